@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace AppPos.Service
+{
+    public class BorderlessEntry : Entry
+    {
+    }
+}

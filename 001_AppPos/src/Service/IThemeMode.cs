@@ -1,0 +1,10 @@
+namespace AppPos.Service
+{
+    /// <summary>
+    /// Switches the app theme on each platform, driven by a single flag.
+    /// </summary>
+    public interface IThemeMode
+    {
+        void SetThemeMode(bool value);
+    }
+}

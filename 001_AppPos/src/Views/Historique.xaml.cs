@@ -1,0 +1,29 @@
+using AppPos.ViewsModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace AppPos.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Historique : ContentPage
+    {
+        public Historique()
+        {
+            InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // vm is the HistoriqueVM set as BindingContext in XAML, so the list reloads on every
+            // appearance.
+            vm.Rechercher();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+        }
+    }
+}

@@ -1,0 +1,143 @@
+using System;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Windows.Input;
+using AppPos.Models;
+using AppPos.Service;
+using AppPos.Views;
+using AppPos.Views.Popup;
+using Newtonsoft.Json;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace AppPos.ViewsModels
+{
+    /// <summary>
+    /// Account deletion: asks for confirmation, then posts the client id and reason to the server.
+    /// </summary>
+    class Suppression_CompteVM : BaseVM
+    {
+
+        Command supprimer;
+
+        /// <summary>
+        /// Created lazily and cached, so every binding gets the same Command.
+        /// </summary>
+        public ICommand Supprimer
+        {
+            get
+            {
+                if (supprimer == null)
+                {
+                    supprimer = new Command(PerformSupprimer);
+                }
+
+                return supprimer;
+            }
+        }
+
+        private void PerformSupprimer()
+        {
+            // Nothing is sent here; the request goes out only from OKAction when the user
+            // confirms.
+            MessageDialog.Show(4, "Confirmez vous cette suppression?", true, OKAction, CancelAction, false);
+        }
+
+        /// <summary>
+        /// async void because it is a dialog callback; all failures end in the catch and are shown
+        /// as a message.
+        /// </summary>
+        public async void OKAction()
+        {
+            try
+            {
+                SuppressionItem evtetixImput = new SuppressionItem();
+
+                evtetixImput.ID_Client = Data.userData.ID_Client;
+                evtetixImput.Motif = Motif;
+
+
+
+                Loader.Show();
+                HttpResponseMessage response = await ApiCaller.Post<SuppressionItem>("api/Client/Supprimer", evtetixImput);
+                // Hidden before the status check, but an exception from the post skips this and
+                // leaves the loader showing.
+                Loader.Hide();
+
+
+                if (response.IsSuccessStatusCode)
+                {
+                    // The success message is stored in Data and shown later, since this page is
+                    // replaced by Login.
+                    Data.Display_Message = true;
+                    Data.Message = "Votre compte a été suspendu avec succes.";
+
+                    // Navigation must run on the UI thread because this continuation may not.
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        await AppInstance.MainPage.Navigation.PushAsync(new Login());
+
+                    });
+
+                }
+                else if (response.StatusCode == HttpStatusCode.BadGateway)
+                {
+                    MessageDialog.Show(1, "Veuillez vérifier votre connexion!", null);
+                }
+                else if (response.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    MessageDialog.Show(1, "Accès interdit ", null);
+                }
+                else
+                {
+                    string result = await response.Content.ReadAsStringAsync();
+                    var data = JsonConvert.DeserializeObject<Views.Popup.retour>(result);
+                    MessageDialog.Show(1, "Echec : " + data.Message, null);
+                }
+            }
+            catch (Exception)
+            {
+
+
+
+                MessageDialog.Show(1, "Echec Creation. ", null);
+
+
+
+            }
+        }
+
+        public void CancelAction()
+        {
+
+        }
+
+
+
+
+
+
+
+
+
+        public string _Motif { get; set; }
+
+        public string Motif
+        {
+            get { return _Motif; }
+            set
+            {
+                _Motif = value;
+                OnPropertyChanged("Motif");
+            }
+        }
+
+        public class SuppressionItem
+        {
+            public int ID_Client { get; set; }
+            public string Motif { get; set; }
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using AppPos.Views.Popup;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json;
+using AppPos.Service;
+using System.Windows.Input;
+using Xamarin.Forms;
+
+namespace AppPos.ViewsModels
+{
+    public class Supprimer_Client_LocalisationVM : BaseVM
+    {
+        Command supprimer;
+        /// <summary>
+        /// Built once on first access, so bindings always get the same instance.
+        /// </summary>
+        public ICommand Supprimer =>
+         supprimer ?? (supprimer = new Command(PerformSupprimer));
+        void PerformSupprimer()
+        {
+            string msg;
+            msg = "Confirmez vous cette suppression? ";
+            MessageDialog.Show(MessageType.Confirm, msg, true, OKAction, CancelAction);
+
+        }
+        /// <summary>
+        /// Runs only when the user confirms the dialog. As async void, its exceptions cannot reach
+        /// the caller, so every failure is handled inside.
+        /// </summary>
+        public async void OKAction()
+        {
+            try
+            {
+                SuppressionItem d = new SuppressionItem();
+                // Read when the user confirms, not when the screen opens.
+                d.ID_Client = Data.userData.ID_Client;
+                d.Motif = Motif;
+                Loader.Show();
+                var reponse = await ApiCaller.Post("api/Client/SupprimerLocalisation", d);
+                Loader.Hide();
+                if (reponse.IsSuccessStatusCode)
+                {
+                    MessageDialog.Show(MessageType.Info, "Suppression effectué avec succes!");
+                    
+                }
+                else
+                {
+                    if (reponse.StatusCode == HttpStatusCode.BadGateway)
+                        MessageDialog.Show(MessageType.Alert, "Veuillez vérifier votre connexion!");
+                    else if (reponse.StatusCode == HttpStatusCode.Unauthorized)
+                        MessageDialog.Show(MessageType.Alert, "Accès interdit ");
+                    else
+                    {
+                        // Only statuses other than 502 and 401 reach this parse. A body that is
+                        // not JSON throws, and an empty one yields null; both end in the catch
+                        // block's generic message.
+                        retour retour = JsonConvert.DeserializeObject<retour>(await reponse.Content.ReadAsStringAsync());
+                        string msg = $"Echec : {retour.Message}";
+                        MessageDialog.Show(MessageType.Alert, msg);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                MessageDialog.Show(MessageType.Alert, "Echec Creation. ");
+            }
+        }
+
+        public void CancelAction()
+        {
+        }
+        public string _Motif { get; set; }
+        public string Motif
+        {
+            get => _Motif;
+            set
+            {
+                _Motif = value;
+                // The name must match the bound property, or the view does not refresh.
+                OnPropertyChanged("Motif");
+            }
+        }
+        public class SuppressionItem
+        {
+            public int ID_Client { get; set; }
+            public string Motif { get; set; }
+        }
+
+    }
+}

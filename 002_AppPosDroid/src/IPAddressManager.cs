@@ -1,0 +1,32 @@
+using AppPos.Service;
+using Android.App;
+using Android.Net;
+using Android.Net.Wifi;
+using Android.Provider;
+using System.Net;
+
+namespace AppPos.Droid
+{
+    class IPAddressManager : IIPAddressManager
+    {
+        public string GetDeviceID()
+        {
+            return Settings.Secure.GetString(Application.Context.ContentResolver, Settings.Secure.AndroidId);
+        }
+
+        public string GetIPAddress()
+        {
+            IPAddress[] adders = Dns.GetHostAddresses(Dns.GetHostName());
+            if (adders != null && adders[0] != null)
+            {
+                return adders[0].ToString();
+            }
+            else return null;
+        }
+
+        public void PhoneDialer(string Number)
+        {
+        }
+
+    }
+}

@@ -37,7 +37,7 @@ namespace AppPos.Service
 
 
             _httpClientTV.DefaultRequestHeaders.Accept.Clear();
-            _httpClientTV.BaseAddress = new Uri("https://tv.posbackend.example/api/v1/canalapi/");
+            _httpClientTV.BaseAddress = new Uri(Xamarin.Essentials.Preferences.Get("ApiCaller.Url_TV", "https://tv.posbackend.example/api/v1/canalapi/"));
 
             _httpClientTV.DefaultRequestHeaders.Accept.Add(
                 new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
@@ -112,7 +112,7 @@ namespace AppPos.Service
 
 
             _httpClientTV.DefaultRequestHeaders.Accept.Clear();
-            _httpClientTV.BaseAddress = new Uri("https://tv.posbackend.example/api/v1/canalapi/");
+            _httpClientTV.BaseAddress = new Uri(Xamarin.Essentials.Preferences.Get("ApiCaller.Url_TV", "https://tv.posbackend.example/api/v1/canalapi/"));
 
             _httpClientTV.DefaultRequestHeaders.Accept.Add(
                 new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));

@@ -40,7 +40,7 @@ namespace AppPos.Service
 
         public const string GetNotification = "api/Notification";
         public const string PostNotification = "api/Notification/";
-        public static string BaseUrl = "https://pos.posbackend.example/";
+        public static string BaseUrl = Xamarin.Essentials.Preferences.Get("ApiRoutes.BaseUrl", "https://pos.posbackend.example/");
 
         public const string InfosTV = "Information";
 

@@ -6,5 +6,6 @@ namespace AppPos.Service
     public interface IThemeMode
     {
         void SetThemeMode(bool value);
+        void SetStatusBarColor(Xamarin.Forms.Color color);
     }
 }

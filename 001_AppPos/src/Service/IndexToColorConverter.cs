@@ -6,6 +6,8 @@ namespace AppPos.Service
     public partial class IndexToColorConverter : IValueConverter
     {
         public static  bool alt = true;
+        public Color EvenColor { get; set; }
+        public Color OddColor { get; set; }
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
           

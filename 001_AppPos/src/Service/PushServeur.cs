@@ -15,7 +15,7 @@ namespace AppPos.Service
         public static async Task Connect()
         {
             
-            connection = new HubConnection("https://pos.posbackend.example/signalr", string.Format("ID_Client={0}", ViewsModels.Data.userData.ID_Client));
+            connection = new HubConnection(Xamarin.Essentials.Preferences.Get("PushServeur.Url", "https://pos.posbackend.example/signalr"), string.Format("ID_Client={0}", ViewsModels.Data.userData.ID_Client));
             hub = connection.CreateHubProxy("EvtetixPosHub");
             hub.On<string>("NotifierClient", message => {
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using Newtonsoft.Json;
 using Akavache;
+using System.Reactive.Linq;
 
 namespace AppPos.Service
 {

@@ -12,13 +12,13 @@ namespace AppPos.Views
             InitializeComponent();
         }
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
 
             // vm is the HistoriqueVM set as BindingContext in XAML, so the list reloads on every
             // appearance.
-            vm.Rechercher();
+            await vm.Rechercher();
         }
 
         protected override void OnDisappearing()

@@ -1,8 +1,8 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using AppPos.ViewsModels.Data;
 using AppPos.Views.Popup;
+using static AppPos.ViewsModels.Data;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 namespace AppPos.Views

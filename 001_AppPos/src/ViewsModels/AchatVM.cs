@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using AppPos.Models;
-using AppPos.Services;
 using AppPos.Views.Popup;
 using Xamarin.Forms;
 

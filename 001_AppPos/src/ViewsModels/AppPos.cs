@@ -223,7 +223,7 @@ namespace AppPos.ViewsModels
                 {
                     try
                     {
-                        AppPos.Service.ApiRoutes.BaseUrl = "https://pos.example/";
+                        AppPos.Service.ApiRoutes.BaseUrl = Preferences.Get("Utility.Url_Principale", "https://pos.example/");
                         // Any response counts only if its status is a success code. A thrown
                         // exception is treated the same as a failed status.
                         var response = await AppPos.Service.ApiCaller.Get("api/Login/0");
@@ -239,7 +239,7 @@ namespace AppPos.ViewsModels
                     {
                         try
                         {
-                            AppPos.Service.ApiRoutes.BaseUrl = "https://pos-backup.example/";
+                            AppPos.Service.ApiRoutes.BaseUrl = Preferences.Get("Utility.Url_Secours", "https://pos-backup.example/");
                             var response = await AppPos.Service.ApiCaller.Get("api/Login/0");
                             bool statut = response.IsSuccessStatusCode;
                             Disponible = statut;
@@ -710,6 +710,8 @@ namespace AppPos.ViewsModels
                 Solde = value; OnPropertyChanged("SSolde");
             }
         }
+
+        public Color Courleur_Solde => Data.dataEvtetix.Solde < 0 ? Color.Red : Color.Black;
 
     }
 }

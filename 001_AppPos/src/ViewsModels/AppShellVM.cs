@@ -1,5 +1,4 @@
 using AppPos.Views.Popup;
-using AppPos.Views.Tabs;
 using Akavache;
 using System;
 using System.Diagnostics;

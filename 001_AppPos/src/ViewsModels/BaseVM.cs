@@ -1,9 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using AppPos.Models;
-using AppPos.Response;
-using AppPos.Services;
-using AppPos.Views.Pages;
 using AppPos.Views.Popup;
 using Xamarin.Forms;
 

@@ -145,7 +145,7 @@ namespace AppPos.ViewsModels
                     string msg = await reponse.Content.ReadAsStringAsync();
                     // Any other status expects a JSON body that has a Message field. A body of
                     // another shape ends in the catch.
-                    retour response = JsonConvert.DeserializeObject<retour>(msg);
+                    Models.Message_RetourM response = JsonConvert.DeserializeObject<Models.Message_RetourM>(msg);
                     MessageDialog.Show(1, "Echec : " + response.Message);
                 }
 

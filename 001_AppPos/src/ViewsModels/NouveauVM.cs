@@ -293,7 +293,7 @@ namespace AppPos.ViewsModels
 
                     Loader.Hide();
 
-                    var d = JsonConvert.DeserializeObject<Views.Popup.retour>(await response.Content.ReadAsStringAsync());
+                    var d = JsonConvert.DeserializeObject<Models.Message_RetourM>(await response.Content.ReadAsStringAsync());
 
                     MessageDialog.Show(1, "Echec : " + d.Message);
                 }
@@ -463,7 +463,7 @@ namespace AppPos.ViewsModels
                     
                     Loader.Hide();
 
-                    var d = JsonConvert.DeserializeObject<Views.Popup.retour>(await response.Content.ReadAsStringAsync());
+                    var d = JsonConvert.DeserializeObject<Models.Message_RetourM>(await response.Content.ReadAsStringAsync());
 
                     MessageDialog.Show(1, "Echec : " + d.Message);
                 }

@@ -124,7 +124,7 @@ namespace AppPos.ViewsModels
                         // Other failures expect a JSON body with a Message field; a null result
                         // would throw into the catch.
                         string result = await response.Content.ReadAsStringAsync();
-                        var data = JsonConvert.DeserializeObject<Views.Popup.retour>(result);
+                        var data = JsonConvert.DeserializeObject<Models.Message_RetourM>(result);
                         MessageDialog.Show(1, "Echec : " + data.Message, null);
                     }
 

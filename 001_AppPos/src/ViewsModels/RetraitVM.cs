@@ -318,6 +318,8 @@ namespace AppPos.ViewsModels
             }
         }
 
+        public Color Courleur_Solde => Data.dataEvtetix.Solde < 0 ? Color.Red : Color.Black;
+
         public string Numero_Retour_Ormo
         {
             get { return _Numero_Retour_Ormo; }

@@ -93,7 +93,7 @@ namespace AppPos.ViewsModels
                 else
                 {
                     string result = await response.Content.ReadAsStringAsync();
-                    var data = JsonConvert.DeserializeObject<Views.Popup.retour>(result);
+                    var data = JsonConvert.DeserializeObject<Models.Message_RetourM>(result);
                     MessageDialog.Show(1, "Echec : " + data.Message, null);
                 }
             }

@@ -21,7 +21,7 @@ namespace AppPos.ViewsModels
         {
             string msg;
             msg = "Confirmez vous cette suppression? ";
-            MessageDialog.Show(MessageType.Confirm, msg, true, OKAction, CancelAction);
+            MessageDialog.Show(MessageDialogType.Confirmation, msg, true, OKAction, CancelAction);
 
         }
         /// <summary>
@@ -41,29 +41,29 @@ namespace AppPos.ViewsModels
                 Loader.Hide();
                 if (reponse.IsSuccessStatusCode)
                 {
-                    MessageDialog.Show(MessageType.Info, "Suppression effectué avec succes!");
+                    MessageDialog.Show(MessageDialogType.Success, "Suppression effectué avec succes!");
                     
                 }
                 else
                 {
                     if (reponse.StatusCode == HttpStatusCode.BadGateway)
-                        MessageDialog.Show(MessageType.Alert, "Veuillez vérifier votre connexion!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
                     else if (reponse.StatusCode == HttpStatusCode.Unauthorized)
-                        MessageDialog.Show(MessageType.Alert, "Accès interdit ");
+                        MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ");
                     else
                     {
                         // Only statuses other than 502 and 401 reach this parse. A body that is
                         // not JSON throws, and an empty one yields null; both end in the catch
                         // block's generic message.
-                        retour retour = JsonConvert.DeserializeObject<retour>(await reponse.Content.ReadAsStringAsync());
+                        Models.Message_RetourM retour = JsonConvert.DeserializeObject<Models.Message_RetourM>(await reponse.Content.ReadAsStringAsync());
                         string msg = $"Echec : {retour.Message}";
-                        MessageDialog.Show(MessageType.Alert, msg);
+                        MessageDialog.Show(MessageDialogType.Warning, msg);
                     }
                 }
             }
             catch (Exception)
             {
-                MessageDialog.Show(MessageType.Alert, "Echec Creation. ");
+                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");
             }
         }
 

@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Akavache;
-using AppPos.Extensions;
 using AppPos.Models;
 using AppPos.Service;
 using AppPos.ViewsModels;
@@ -224,7 +223,7 @@ namespace AppPos.Views.Popup
                     }
                     else
                     {
-                        var ret = JsonConvert.DeserializeObject<retour>(await response.Content.ReadAsStringAsync());
+                        var ret = JsonConvert.DeserializeObject<Models.Message_RetourM>(await response.Content.ReadAsStringAsync());
                         MessageDialog.Show(1, "Echec : " + ret.Message);
                     } 
                 }   

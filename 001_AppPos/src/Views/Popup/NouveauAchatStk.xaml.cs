@@ -148,7 +148,7 @@ namespace AppPos.Views.Popup
                         // Other error statuses are expected to carry a JSON body with Message;
                         // otherwise deserialization throws and the catch shows its generic failure
                         // text.
-                        retour Retour = JsonConvert.DeserializeObject<retour>(await response.Content.ReadAsStringAsync());
+                        Models.Message_RetourM Retour = JsonConvert.DeserializeObject<Models.Message_RetourM>(await response.Content.ReadAsStringAsync());
                         MessageDialog.Show(1, "Echec : " + (Retour.Message), null);
                     }
                 }

@@ -190,7 +190,7 @@ namespace AppPos.Views.Popup
                         }
                         else if (resp.StatusCode == HttpStatusCode.BadRequest)
                         {
-                            retour Erreur_Retour = JsonConvert.DeserializeObject<retour>
+                            Models.Message_RetourM Erreur_Retour = JsonConvert.DeserializeObject<Models.Message_RetourM>
                                 (await resp.Content.ReadAsStringAsync());
                             MessageDialog.Show(1, "Echec : " + Erreur_Retour.Message);
                             OkBtn.IsVisible = true;
@@ -302,7 +302,7 @@ namespace AppPos.Views.Popup
                     }
                     else
                     {
-                        retour Erreur_Retour = JsonConvert.DeserializeObject<retour>
+                        Models.Message_RetourM Erreur_Retour = JsonConvert.DeserializeObject<Models.Message_RetourM>
                                 (await resp.Content.ReadAsStringAsync());
                         MessageDialog.Show(1, "Echec : " + Erreur_Retour.Message);
                     }

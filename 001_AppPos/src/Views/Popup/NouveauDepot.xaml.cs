@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Extensions;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -273,7 +274,7 @@ namespace AppPos.Views.Popup
 
                         // Any other failure is expected to carry a JSON body with a Message to
                         // show.
-                        retour jsonResult = JsonConvert.DeserializeObject<retour>(responseString);
+                        Models.Message_RetourM jsonResult = JsonConvert.DeserializeObject<Models.Message_RetourM>(responseString);
 
                         MessageDialog.Show(1, "Echec : " + jsonResult.Message );
                             return;
@@ -282,7 +283,7 @@ namespace AppPos.Views.Popup
                     if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                     {
                         var responseString = await response.Content.ReadAsStringAsync();
-                        retour jsonResult = JsonConvert.DeserializeObject<retour>(responseString);
+                        Models.Message_RetourM jsonResult = JsonConvert.DeserializeObject<Models.Message_RetourM>(responseString);
                         
 
                         MessageDialog.Show(1,"Echec : " + jsonResult.Message);
@@ -293,7 +294,7 @@ namespace AppPos.Views.Popup
                     } else
                     {
                         var responseString = await response.Content.ReadAsStringAsync();
-                        retour jsonResult = JsonConvert.DeserializeObject<retour>(responseString);
+                        Models.Message_RetourM jsonResult = JsonConvert.DeserializeObject<Models.Message_RetourM>(responseString);
 
 
                         MessageDialog.Show(1, "Echec : " + jsonResult.Message);

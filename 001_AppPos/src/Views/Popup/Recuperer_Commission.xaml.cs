@@ -186,7 +186,7 @@ namespace AppPos.Views.Popup
                     // Other failures are expected to carry a JSON body with a Message; a null or
                     // non-JSON body throws and shows the generic failure.
                     string Codei = await response.Content.ReadAsStringAsync();
-                    var Code = JsonConvert.DeserializeObject<retour>(Codei);
+                    var Code = JsonConvert.DeserializeObject<Models.Message_RetourM>(Codei);
                     MessageDialog.Show(1, $"Echec : " + Code.Message);
                 }
             }

@@ -23,6 +23,7 @@ namespace AppPos.Models
         public List<ItemUpdate> Element { get; set; }
         public int ID_Client { get; set; }
         public string Montant { get; set; }
+        public string Numero { get; set; }
 
     }
 

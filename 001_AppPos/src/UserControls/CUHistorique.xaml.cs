@@ -52,6 +52,8 @@ namespace AppPos.UserControls
             // count as having reached its end and ask for another page.
             vm.Clear();
             vm.Page_ID = Page_Id;
+            // An empty list never reaches its threshold, so the first page is asked for here.
+            vm.CmdRemainingItemsThresholdReachedCommand.Execute(null);
             //Réactive l'ItemsTreshold
             listView.RemainingItemsThreshold = 5;
         }

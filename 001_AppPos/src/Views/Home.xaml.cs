@@ -177,6 +177,13 @@ namespace AppPos.Views
             LyaoutMenu.Children.Add(lblNavBar);
             Shell.SetTitleView(this, LyaoutMenu);
 
+            foreach (var (texte, commande) in new[] { ("Notifications", "NotificationCMD"), ("Inviter", "InviterCMD"), ("Nous écrire", "EcrireCMD") })
+            {
+                var menu = new ToolbarItem { Text = texte, Order = ToolbarItemOrder.Secondary };
+                menu.SetBinding(MenuItem.CommandProperty, commande);
+                ToolbarItems.Add(menu);
+            }
+
             var CollectionViewPos = new Grid
             {
                 RowDefinitions = (RowDefinitionCollection)new RowDefinitionCollectionTypeConverter().ConvertFromInvariantString("90,110,*"),

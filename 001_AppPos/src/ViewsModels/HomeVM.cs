@@ -26,7 +26,7 @@ namespace AppPos.ViewsModels
         /// The theme state is static, so it lives as long as the process. ChangerTheme reads it to
         /// decide which dictionary to add next.
         /// </summary>
-        public static string ThemesCourant = "Dark";
+        public static string ThemesCourant = "Light";
 
         #region Icone
         public string SoldeVisibilityIcone { get => _SoldeVisibilityIcone; set { _SoldeVisibilityIcone = value; OnPropertyChanged(nameof(SoldeVisibilityIcone)); } }
@@ -119,6 +119,8 @@ namespace AppPos.ViewsModels
             {
                 _DataEvtetix = value;
                 OnPropertyChanged(nameof(Local_DataEvtetix));
+                Solde = value.SSolde;
+                CommissionA = value.STotal_Commission;
             }
         }
 

@@ -16,7 +16,7 @@ using Xamarin.Forms.Internals;
 namespace AppPos.ViewsModels
 {
     /// <summary>
-    /// Sale search: posts the client id to the server and lists the matching sales, with one row
+    /// Sale search: posts the client id and the searched number to the server and lists the matching sales, with one row
     /// expandable at a time.
     /// </summary>
     class RechercheVM : BaseVM
@@ -80,12 +80,11 @@ namespace AppPos.ViewsModels
 
                     IsRefreshing = true;
 
-                    // Only ID_Client is set on the request; Numero_Rechercher is not copied into
-                    // it.
                     GetEvtetixImput evtetixImput = new GetEvtetixImput();
                     List<ItemElementM> item = new List<ItemElementM>();
 
                     evtetixImput.ID_Client = Data.userData.ID_Client;
+                    evtetixImput.Numero = Numero_Rechercher.Replace(" ", "");
 
 
 

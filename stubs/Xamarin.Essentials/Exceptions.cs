@@ -1,0 +1,23 @@
+// Stand-in for the Xamarin.Essentials exception types the app catches. This stand-in never
+// throws them; they exist so the catch clauses compile.
+using System;
+
+namespace Xamarin.Essentials
+{
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException() { }
+        public FeatureNotSupportedException(string message) : base(message) { }
+    }
+
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+        public FeatureNotEnabledException() { }
+        public FeatureNotEnabledException(string message) : base(message) { }
+    }
+
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message) { }
+    }
+}

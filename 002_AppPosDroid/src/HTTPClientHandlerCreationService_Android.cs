@@ -1,5 +1,6 @@
 using AppPos.Service;
 using System.Net.Http;
+[assembly: Xamarin.Forms.Dependency(typeof(AppPos.Droid.HTTPClientHandlerCreationService_Android))]
 
 namespace AppPos.Droid
 {

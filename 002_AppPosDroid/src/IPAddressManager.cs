@@ -4,6 +4,7 @@ using Android.Net;
 using Android.Net.Wifi;
 using Android.Provider;
 using System.Net;
+[assembly: Xamarin.Forms.Dependency(typeof(AppPos.Droid.IPAddressManager))]
 
 namespace AppPos.Droid
 {

@@ -1,0 +1,23 @@
+// Stand-in for Android.Graphics.Color (Mono.Android): an ARGB colour value.
+namespace Android.Graphics
+{
+    public readonly struct Color
+    {
+        public Color(int r, int g, int b, int a = 255)
+        {
+            R = (byte)r;
+            G = (byte)g;
+            B = (byte)b;
+            A = (byte)a;
+        }
+
+        public byte A { get; }
+        public byte R { get; }
+        public byte G { get; }
+        public byte B { get; }
+
+        public int ToArgb() => (A << 24) | (R << 16) | (G << 8) | B;
+
+        public override string ToString() => $"#{A:X2}{R:X2}{G:X2}{B:X2}";
+    }
+}

@@ -11,8 +11,23 @@ using AppPos.Droid;
 using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
 
-internal static class Program
+namespace AppPos.Launcher;
+
+public static class Program
 {
+    /// <summary>
+    /// Points the app at the given server: the settings read where the code names its addresses.
+    /// </summary>
+    public static void PointAt(string address)
+    {
+        var server = address.EndsWith("/") ? address : address + "/";
+        Preferences.Set("ApiRoutes.BaseUrl", server);
+        Preferences.Set("Utility.Url_Principale", server);
+        Preferences.Set("Utility.Url_Secours", server);
+        Preferences.Set("ApiCaller.Url_TV", server + "api/v1/canalapi/");
+        Preferences.Set("PushServeur.Url", server + "signalr");
+    }
+
     private static async Task<int> Main(string[] args)
     {
         if (args.Length != 1 || !Uri.TryCreate(args[0], UriKind.Absolute, out _))
@@ -20,13 +35,7 @@ internal static class Program
             Console.Error.WriteLine("usage: Launcher <server address>, e.g. http://127.0.0.1:5080/");
             return 2;
         }
-        var server = args[0].EndsWith("/") ? args[0] : args[0] + "/";
-
-        Preferences.Set("ApiRoutes.BaseUrl", server);
-        Preferences.Set("Utility.Url_Principale", server);
-        Preferences.Set("Utility.Url_Secours", server);
-        Preferences.Set("ApiCaller.Url_TV", server + "api/v1/canalapi/");
-        Preferences.Set("PushServeur.Url", server + "signalr");
+        PointAt(args[0]);
 
         AndroidHost.PageAppeared += page => Console.WriteLine($"Page: {page.GetType().Name} \"{page.Title}\"");
         await AndroidHost.Start<MainActivity>();

@@ -126,9 +126,9 @@ namespace AppPos.ViewsModels
             try
             {
                 InfosLogin infos = new InfosLogin(Code_Acces.Replace(" ", ""), Numero_Tel.Replace(" ", ""));
-                Task.Run(() => { Loader.Show(); });
+                Loader.Show();
                 HttpResponseMessage responses = await ApiCaller.Post("api/LoginV1/LoginEvtetix", infos);
-                Task.Run(() => { Loader.Hide(); });
+                Loader.Hide();
                 if (responses.IsSuccessStatusCode)
                 {
                     Xamarin.Essentials.Preferences.Set("MotDePasse", Code_Acces);

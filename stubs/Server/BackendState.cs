@@ -495,26 +495,22 @@ public class BackendState
         if (id != 0 && id != a.ID_Client) throw new ApiError(401, "Accès interdit.");
     }
 
+    /// <summary>Rejections answer 401 {Message}: the status the app reads a message from on this route.</summary>
     public void ModifierInfos(Agent a, JObject body)
     {
         CheckSelf(a, body);
         lock (_sync)
         {
             var nom = ((string)body["Nom_Prenom"] ?? "").Trim();
-            if (nom.Length > 0) a.Nom = nom.ToUpperInvariant();
             var numero = Digits(body["Numero_Personnel"]?.ToString());
-            if (numero != null && numero != "0")
-            {
-                if (numero.Length != 9 || OperatorOf(numero) == null) throw new ApiError(400, "Le numéro personnel doit être un numéro de 9 chiffres reconnu.");
-                if (_agents.Any(x => x != a && x.Numero_Personnel == long.Parse(numero))) throw new ApiError(400, "Ce numéro est déjà utilisé par un autre compte.");
-                a.Numero_Personnel = long.Parse(numero);
-            }
+            if (numero == "0") numero = null;
+            if (numero != null && (numero.Length != 9 || OperatorOf(numero) == null)) throw new ApiError(401, "Le numéro personnel doit être un numéro de 9 chiffres reconnu.");
+            if (numero != null && _agents.Any(x => x != a && x.Numero_Personnel == long.Parse(numero))) throw new ApiError(401, "Ce numéro est déjà utilisé par un autre compte.");
             int zone = (int?)body["ID_Zone"] ?? 0;
-            if (zone != 0)
-            {
-                if (!_seed.Localite.Any(l => l.id == zone)) throw new ApiError(400, "Zone inconnue.");
-                a.ID_Zone = zone;
-            }
+            if (zone != 0 && !_seed.Localite.Any(l => l.id == zone)) throw new ApiError(401, "Zone inconnue.");
+            if (nom.Length > 0) a.Nom = nom.ToUpperInvariant();
+            if (numero != null) a.Numero_Personnel = long.Parse(numero);
+            if (zone != 0) a.ID_Zone = zone;
             a.Numero_Orange_Money = Digits((string)body["Numero_Orange_Money"]);
             a.Numero_Retour_Momo = Digits((string)body["Numero_Retour_Momo"]);
             a.Numero_Retour_Ormo = Digits((string)body["Numero_Retour_Ormo"]);

@@ -48,7 +48,7 @@ namespace AppPos.Tests
         /// <summary>Starts MainActivity again on the same phone data.</summary>
         public static async Task<Page> Restart()
         {
-            if (Popups().Count > 0) await PopupNavigation.Instance.PopAllAsync();
+            if (Popups().Count > 0) await PopupNavigation.Instance.PopAllAsync().ContinueWith(_ => { }); // may close meanwhile
             await AndroidHost.Start<MainActivity>();
             return await Until(() => AndroidHost.CurrentPage);
         }

@@ -407,7 +407,7 @@ namespace AppPos.ViewsModels
                     }
                     if (Numero_Retour_Ormo.Replace(" ", "").Equals(Numero_Personnel.Replace(" ", "")))
                     {
-                        MessageDialog.Show(1, "Votre numéro de retour MOMO et votre numéro personnel sont identiques.");
+                        MessageDialog.Show(1, "Votre numéro de retour ORMO et votre numéro personnel sont identiques.");
                         return;
                     }
                     if (Numero_Retour_Ormo.Replace(" ", "").Equals(Numero_Orange_Money?.Replace(" ", "")))

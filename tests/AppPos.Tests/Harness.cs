@@ -37,7 +37,9 @@ namespace AppPos.Tests
             await server.Value;
             Environment.SetEnvironmentVariable("APPPOS_DATA", Directory.CreateTempSubdirectory("apppos-").FullName);
             StandIn.Reset();
-            // A new process on a phone: the HTTP clients are made again for the configured server.
+            // A new process on a phone: the earlier app's hub connections end with it, and the
+            // HTTP clients are made again for the configured server.
+            State.Hub.AbortAll();
             foreach (var name in new[] { "_httpClient", "_httpClientTV" })
                 typeof(Service.ApiCaller).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             AndroidHost.ClearAlerts();
@@ -149,6 +151,36 @@ namespace AppPos.Tests
             while (span == null && !holder.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) holder = (View)holder.Parent;
             var tap = (span?.GestureRecognizers ?? holder.GestureRecognizers).OfType<TapGestureRecognizer>().First();
             tap.Command.Execute(tap.CommandParameter);
+        });
+
+        /// <summary>The Home action button above the caption (Paiement, Pdv, Canal +, Client).</summary>
+        public static View HomeAction(Views.Home home, string caption) => Ui(() =>
+        {
+            var label = Descendants(home).OfType<Label>().First(l => l.Text == caption);
+            return ((Grid)label.Parent).Children.First(v => Grid.GetColumn(v) == Grid.GetColumn(label) && Grid.GetRow(v) == 0);
+        });
+
+        /// <summary>Selects the Shell tab (or flyout entry) with this title, as the tab bar or flyout does.</summary>
+        public static async Task<T> Open<T>(string title) where T : Page
+        {
+            Ui(() =>
+            {
+                bool Holds(ShellSection s) => s.IsVisible && (s.Title == title || s.Items.Any(c => c.Title == title));
+                var shell = Shell.Current;
+                var item = shell.Items.First(i => i.IsVisible && i.Items.Any(Holds));
+                var section = item.Items.First(Holds);
+                section.CurrentItem = section.Items.FirstOrDefault(c => c.Title == title) ?? section.CurrentItem;
+                item.CurrentItem = section;
+                shell.CurrentItem = item;
+            });
+            return await Until(() => AndroidHost.CurrentPage is T p && ((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).Page == p ? p : null);
+        }
+
+        /// <summary>A tap on a flyout entry or menu item, as the flyout does.</summary>
+        public static void TapFlyoutItem(string title) => Ui(() =>
+        {
+            var shell = (IShellController)AndroidHost.Application.MainPage;
+            shell.OnFlyoutItemSelected(shell.GenerateFlyoutGrouping().SelectMany(g => g).OfType<BaseShellItem>().First(i => i.Title == title));
         });
 
         /// <summary>A field the page or popup builds in code (no XAML name scope).</summary>

@@ -38,7 +38,7 @@ namespace AppPos.Tests
         public async Task Payment_shows_the_return_numbers_and_another_mode_dials_the_ussd_code()
         {
             var home = await LoggedIn();
-            TapAction(home, "Paiement");
+            Tap(HomeAction(home, "Paiement"));
             var popup = await Popup<NouveauRetrait>();
             var retours = Ui(() => Descendants(popup).OfType<Label>().SelectMany(l => l.FormattedText?.Spans.Select(s => s.Text) ?? new string[0]).ToList());
             var g = State.GlobalData;
@@ -87,7 +87,7 @@ namespace AppPos.Tests
             State.SettleDelay = Timeout.InfiniteTimeSpan;
             try
             {
-                TapAction(home, "Canal +");
+                Tap(HomeAction(home, "Canal +"));
                 var popup = await Popup<NouveauCanalPlus>();
                 ChoosePackage(popup, 1);
                 Type(popup, "Numéro réabonnement ... ", "10000000000001");
@@ -112,7 +112,7 @@ namespace AppPos.Tests
         public async Task Canal_page_lists_the_renewals_renews_prefilled_and_calls()
         {
             await LoggedIn();
-            var canal = await OpenTab<Canal>("Canal +");
+            var canal = await Open<Canal>("Canal +");
             var vm = Ui(() => (CanalPlusVM)canal.BindingContext);
             var expected = new[] { "20000000000001", "10000000000001", "10000000000002" };
             await Until(() => vm.LAbonnement_A_Renouveller?.Select(a => a.Numero_Abonnement).OrderBy(n => n).SequenceEqual(expected.OrderBy(n => n)) == true);
@@ -135,7 +135,6 @@ namespace AppPos.Tests
         [Fact]
         public async Task Pending_operations_settle_by_push_and_by_polling_and_notifications_show()
         {
-            State.Hub.AbortAll(); // hub connections left by earlier tests' app runs in this process
             var home = await LoggedIn();
             var vm = Ui(() => (HomeVM)home.BindingContext);
             State.SettleDelay = Timeout.InfiniteTimeSpan;
@@ -153,8 +152,8 @@ namespace AppPos.Tests
                 var second = await Pay(home, "660123457", "20000");
                 await Until(() => State.Hub.ConnectionCount(1) > 0);
                 State.Hub.AbortAll();
-                await OpenTab<AchatsStk>("Client");
-                await OpenTab<Home>("Rapport");
+                await Open<AchatsStk>("Client");
+                await Open<Home>("Rapport");
                 State.Settle(second.ID_Element, true);
                 Assert.Equal(0, State.Hub.ConnectionCount(1));
                 await Until(() => vm.Operations?.Any(o => o.ID_Element == second.ID_Element && o.Etat == 3) == true);
@@ -173,7 +172,7 @@ namespace AppPos.Tests
             SettleAll();
             foreach (var (tab, type) in new[] { ("Client", 1), ("PDV", 3), ("Canal +", 5), ("Dépôts", 4), ("Paiements", 2) })
             {
-                var page = await OpenTab<ContentPage>(tab);
+                var page = await Open<ContentPage>(tab);
                 var tiles = Ui(() => ((IEnumerable<DataCommissionEvtetix>)Descendants(page).OfType<CollectionView>().First().ItemsSource).ToList());
                 Assert.Equal(type, Assert.Single(tiles).ID);
                 var history = Find<UserControls.CUHistorique>(page);
@@ -197,7 +196,7 @@ namespace AppPos.Tests
         public async Task Payment_errors_are_shown(string number, string amount, string message)
         {
             var home = await LoggedIn();
-            TapAction(home, "Paiement");
+            Tap(HomeAction(home, "Paiement"));
             var popup = await Popup<NouveauRetrait>();
             Type(popup, "Numéro du retrait ... ", number);
             Type(popup, "Montant ... ", amount);
@@ -230,7 +229,7 @@ namespace AppPos.Tests
         public async Task Tv_subscription_errors_are_shown(int package, string number, string code, string message)
         {
             var home = await LoggedIn();
-            TapAction(home, "Canal +");
+            Tap(HomeAction(home, "Canal +"));
             var popup = await Popup<NouveauCanalPlus>();
             if (package > 0) ChoosePackage(popup, package);
             Type(popup, "Numéro réabonnement ... ", number);
@@ -310,14 +309,6 @@ namespace AppPos.Tests
             Descendants(cell).OfType<RadioButton>().First().IsChecked = true;
         });
 
-        /// <summary>Taps the Home action button above the given caption (Paiement, Pdv, Canal +, Client).</summary>
-        static void TapAction(Home home, string caption) => Ui(() =>
-        {
-            var label = Descendants(home).OfType<Label>().First(l => l.Text == caption);
-            var frame = ((Grid)label.Parent).Children.OfType<Frame>().First(f => Grid.GetColumn(f) == Grid.GetColumn(label));
-            Tap(frame);
-        });
-
         /// <summary>Checks the radio button of the popup's mode template, as a realised cell would.</summary>
         static void ChooseMode(NouveauRetrait popup, int mode) => Ui(() =>
         {
@@ -343,7 +334,7 @@ namespace AppPos.Tests
         /// <summary>A mode-5 payment through Home's popup; returns the server's pending operation.</summary>
         static async Task<AppPos.Server.Operation> Pay(Home home, string number, string amount)
         {
-            TapAction(home, "Paiement");
+            Tap(HomeAction(home, "Paiement"));
             var popup = await Popup<NouveauRetrait>();
             ChooseMode(popup, 5);
             Type(popup, "Numéro du retrait ... ", number);
@@ -352,19 +343,6 @@ namespace AppPos.Tests
             Assert.Contains("MTN Mobile Money", await Dialog());
             await Until(() => Popups().Count == 0);
             return await Until(() => State.Operations.LastOrDefault(o => o.ID_Type == 2 && o.NumeroRecharger == number && !o.Settled));
-        }
-
-        /// <summary>Selects the Shell tab (or flyout entry) with this title, as the tab bar or flyout does.</summary>
-        static async Task<T> OpenTab<T>(string title) where T : Page
-        {
-            Ui(() =>
-            {
-                var shell = Shell.Current;
-                var item = shell.Items.First(i => i.IsVisible && i.Items.Any(s => s.Title == title && s.IsVisible));
-                item.CurrentItem = item.Items.First(s => s.Title == title && s.IsVisible);
-                shell.CurrentItem = item;
-            });
-            return await Until(() => AndroidHost.CurrentPage is T p && ((IShellContentController)Shell.Current.CurrentItem.CurrentItem.CurrentItem).Page == p ? p : null);
         }
     }
 }

@@ -42,10 +42,5 @@ namespace AppPos.Tests
         }
 
         /// <summary>Taps the Shell flyout entry with this title, as the flyout does.</summary>
-        internal static void TapFlyoutItem(string title) => Ui(() =>
-        {
-            var shell = (IShellController)AndroidHost.Application.MainPage;
-            shell.OnFlyoutItemSelected(shell.GenerateFlyoutGrouping().SelectMany(g => g).OfType<BaseShellItem>().First(i => i.Title == title));
-        });
     }
 }

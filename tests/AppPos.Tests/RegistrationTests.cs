@@ -163,7 +163,7 @@ namespace AppPos.Tests
         public async Task Declining_the_log_out_keeps_the_shell()
         {
             var home = await LoggedIn();
-            Program.TapFlyoutItem("Déconnexion");
+            TapFlyoutItem("Déconnexion");
             Assert.Equal("Voulez vous vous déconnecter de l'application?", await Dialog(ok: false));
             Assert.Same(home, AndroidHost.CurrentPage);
         }

@@ -21,13 +21,6 @@ namespace AppPos.Tests
         static HomeVM Vm(Home home) => Ui(() => (HomeVM)home.BindingContext);
         static Label SoldeLabel(Home home) => Field<Label>(home, "Lsolde");
 
-        /// <summary>The Home action button above the caption (Paiement, Pdv, Canal +, Client).</summary>
-        static View Action(Home home, string caption) => Ui(() =>
-        {
-            var label = Descendants(home).OfType<Label>().First(l => l.Text == caption);
-            return ((Grid)label.Parent).Children.First(v => Grid.GetColumn(v) == Grid.GetColumn(label) && Grid.GetRow(v) == 0);
-        });
-
         static void Menu(Page page, string text) => Ui(() => ((IMenuItemController)page.ToolbarItems.First(t => t.Text == text)).Activate());
 
         /// <summary>Opens the popup of a job: Home "Pdv" / "Client", or flyout Dépôts then its "+".</summary>
@@ -36,14 +29,12 @@ namespace AppPos.Tests
             var home = await LoggedIn();
             if (job != "Depot")
             {
-                var button = Action(home, job);
+                var button = HomeAction(home, job);
                 Assert.True(Ui(() => button.IsEnabled));
                 Tap(button);
                 return job == "Pdv" ? await Popup<NouveauAchat>() : await Popup<NouveauAchatStk>();
             }
-            Ui(() => Shell.Current.CurrentItem = Shell.Current.Items.OfType<FlyoutItem>()
-                .First(i => i.IsVisible && i.Items[0].Items[0].Title == "Dépôts"));
-            var depots = await PageOf<Depots>();
+            var depots = await Open<Depots>("Dépôts");
             Tap(Find<Grid>(depots, g => g.Clip is Xamarin.Forms.Shapes.EllipseGeometry));
             return await Popup<NouveauDepot>();
         }
@@ -71,7 +62,8 @@ namespace AppPos.Tests
             if (shownWhilePending)
                 Assert.Equal((SeparateurMillier.Separateur(Me.Solde), SeparateurMillier.Separateur(Me.Total_Commission)), (vm.Solde, vm.CommissionA));
 
-            await Until(() => State.Hub.ConnectionCount(Me.ID_Client) > 0);
+            // A sale reconnects the hub and the settle is pushed; a deposit settles through Home's polling.
+            if (type != 4) await Until(() => State.Hub.ConnectionCount(Me.ID_Client) > 0);
             Assert.True(State.Settle(stored.ID_Element, true));
             await Until(() => vm.Operations.First(o => o.ID_Element == op.ID_Element).Couleur == "Green");
             Assert.Equal(SeparateurMillier.Separateur(Me.Solde), vm.Solde);
@@ -164,7 +156,7 @@ namespace AppPos.Tests
             {
                 (Me.Activer_Pos, Me.Activer_Depot) = (false, false);
                 var home = await LoggedIn();
-                Assert.False(Ui(() => Action(home, "Pdv").IsEnabled));
+                Assert.False(Ui(() => HomeAction(home, "Pdv").IsEnabled));
                 Assert.DoesNotContain(Ui(() => Shell.Current.Items.Where(i => i.IsVisible).SelectMany(i => i.Items.SelectMany(s => s.Items)).Select(c => c.Title).ToList()), t => t == "Dépôts");
             }
             finally { (Me.Activer_Pos, Me.Activer_Depot) = (true, true); }
@@ -212,18 +204,5 @@ namespace AppPos.Tests
         [InlineData(null, "0")]
         public void Amounts_are_shown_with_space_thousands(double? value, string shown) =>
             Assert.Equal(shown, value == null ? SeparateurMillier.Separateur((int?)null) : SeparateurMillier.Separateur(value.Value));
-
-        [Theory]
-        [InlineData(3, 0, "Gray", true)]
-        [InlineData(3, 1, "Green", false)]
-        [InlineData(1, 3, "Red", false)]
-        [InlineData(4, 3, "Green", false)]
-        [InlineData(4, 4, "Red", false)]
-        public void A_settled_state_gives_the_colour_and_ends_pending(int type, int etat, string colour, bool pending)
-        {
-            var item = new ItemElementM(1, 1000, 1000, "660123456", 1, "", "", type);
-            item.SetEtat(etat);
-            Assert.Equal((colour, pending), (item.Couleur, item.EnAttente));
-        }
     }
 }

@@ -278,21 +278,6 @@ namespace AppPos.Tests
             State.Achat(a, JObject.FromObject(new { a.ID_Client, Code_Acces = E(code), NumeroRecharger = E(number), Montant = E(amount.ToString()) }), 1);
         }
 
-        /// <summary>A flyout tap: the Shell's current item becomes the flyout item holding the content of that title.</summary>
-        static async Task<T> Open<T>(string title) where T : Page
-        {
-            Ui(() =>
-            {
-                var shell = (Shell)Application.Current.MainPage;
-                var item = shell.Items.First(i => i.Items.Any(s => s.Items.Any(c => c.Title == title)));
-                var section = item.Items.First(s => s.Items.Any(c => c.Title == title));
-                section.CurrentItem = section.Items.First(c => c.Title == title);
-                item.CurrentItem = section;
-                shell.CurrentItem = item;
-            });
-            return await PageOf<T>();
-        }
-
         static async Task<T> OpenSetting<T>(string row) where T : Page
         {
             TapText(await Open<Parametres>("Parametres"), row);

@@ -16,8 +16,8 @@ using Xamarin.Forms.Internals;
 namespace AppPos.ViewsModels
 {
     /// <summary>
-    /// Sale search: posts the client id and the searched number to the server and lists the matching sales, with one row
-    /// expandable at a time.
+    /// Sale search: posts the client id and the searched number to the server and lists the
+    /// matching sales, with one row expandable at a time.
     /// </summary>
     class RechercheVM : BaseVM
     {

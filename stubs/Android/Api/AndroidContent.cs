@@ -1,5 +1,5 @@
 // Stand-in for Android.Content and Android.Content.PM (Mono.Android): Context with its
-// ContentResolver, and the enums the [Activity] attribute and permission results use.
+// ContentResolver, and the ConfigChanges the [Activity] attribute uses.
 using System;
 
 namespace Android.Content
@@ -20,38 +20,10 @@ namespace Android.Content.PM
     [Flags]
     public enum ConfigChanges
     {
-        Mcc = 0x1,
-        Mnc = 0x2,
-        Locale = 0x4,
-        Touchscreen = 0x8,
-        Keyboard = 0x10,
-        KeyboardHidden = 0x20,
-        Navigation = 0x40,
         Orientation = 0x80,
         ScreenLayout = 0x100,
         UiMode = 0x200,
         ScreenSize = 0x400,
         SmallestScreenSize = 0x800,
-        Density = 0x1000,
-        LayoutDirection = 0x2000,
-        FontScale = 0x40000000,
-    }
-
-    public enum ScreenOrientation
-    {
-        Unspecified = -1,
-        Landscape = 0,
-        Portrait = 1,
-        User = 2,
-        Behind = 3,
-        Sensor = 4,
-        Nosensor = 5,
-        Locked = 14,
-    }
-
-    public enum Permission
-    {
-        Denied = -1,
-        Granted = 0,
     }
 }

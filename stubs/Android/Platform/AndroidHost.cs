@@ -30,12 +30,10 @@
 //                                           runs on the UI thread; completes when the returned task does.
 //   Func<AlertArguments, bool> AlertAnswerer          the user's answer to DisplayAlert
 //                                           (default: accept, i.e. true when there is an accept button).
-//   Func<ActionSheetArguments, string> ActionSheetAnswerer   (default: the first button, else cancel).
-//   Func<PromptArguments, string> PromptAnswerer      (default: "").
 //   event Action<AlertArguments> AlertShown raised for each DisplayAlert, before it is answered.
 //   IReadOnlyList<AlertArguments> Alerts    every alert shown so far (Title, Message, Accept, Cancel);
 //   void ClearAlerts()                      empties it.
-//   Action<string> Log                      where alerts, action sheets, prompts, Device.OpenUri and
+//   Action<string> Log                      where alerts, Device.OpenUri and
 //                                           UI-thread exceptions are written (default Console.WriteLine;
 //                                           null = silent).
 //   event Action<Exception> UnhandledException   an exception escaped a UI-thread callback (Android
@@ -84,11 +82,6 @@ namespace Xamarin.Forms.Platform.Android
         public static event Action<Exception> UnhandledException;
 
         public static Func<AlertArguments, bool> AlertAnswerer { get; set; } = a => a.Accept != null;
-
-        public static Func<ActionSheetArguments, string> ActionSheetAnswerer { get; set; } =
-            a => a.Buttons?.FirstOrDefault() ?? a.Cancel;
-
-        public static Func<PromptArguments, string> PromptAnswerer { get; set; } = a => "";
 
         public static Action<string> Log { get; set; } = Console.WriteLine;
 
@@ -261,28 +254,6 @@ namespace Xamarin.Forms.Platform.Android
                     }
                 });
             });
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(DialogSubscriber, Page.ActionSheetSignalName, (page, args) =>
-                UiThread.Instance.Post(() =>
-                {
-                    string answer = null;
-                    try { answer = ActionSheetAnswerer(args); }
-                    finally
-                    {
-                        WriteLog($"ActionSheet: {args.Title} [{string.Join("/", args.Buttons ?? Enumerable.Empty<string>())}] -> {answer}");
-                        args.SetResult(answer);
-                    }
-                }));
-            MessagingCenter.Subscribe<Page, PromptArguments>(DialogSubscriber, Page.PromptSignalName, (page, args) =>
-                UiThread.Instance.Post(() =>
-                {
-                    string answer = null;
-                    try { answer = PromptAnswerer(args); }
-                    finally
-                    {
-                        WriteLog($"Prompt: {args.Title} | {args.Message} -> {answer}");
-                        args.SetResult(answer);
-                    }
-                }));
         }
 
         private static Activity RunningActivity() =>

@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms.Forms of the Xamarin.Forms Android platform: Init(activity, bundle)
 // makes Forms core usable (Device.PlatformServices, Device.Info, the system styles and the
-// Application.Properties store in DependencyService, the alert/action-sheet/prompt answerer),
+// Application.Properties store in DependencyService, the alert answerer),
 // and the obsolete Forms.Context (the activity given to Init).
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;

@@ -25,6 +25,7 @@ namespace AppPos.Tests
                 var op = await Pay(home, "660123456", "10000");
                 Assert.Equal(0, op.Etat);
                 await Until(() => vm.Operations?.Any(o => o.ID_Element == op.ID_Element && o.EnAttente) == true);
+                await Until(() => State.Hub.ConnectionCount(1) > 0);
 
                 State.Settle(op.ID_Element, true);
                 await Until(() => vm.Operations?.Any(o => o.ID_Element == op.ID_Element && o.Etat == 3) == true);
@@ -102,6 +103,7 @@ namespace AppPos.Tests
                 var op = await Until(() => State.Operations.LastOrDefault(o => o.ID_Type == 5 && o.NumeroRecharger == "10000000000001" && !o.Settled));
                 var vm = Ui(() => (HomeVM)home.BindingContext);
                 await Until(() => vm.Operations?.Any(o => o.ID_Element == op.ID_Element && o.EnAttente) == true);
+                await Until(() => State.Hub.ConnectionCount(1) > 0);
                 State.Settle(op.ID_Element, true);
                 await Until(() => vm.Operations?.Any(o => o.ID_Element == op.ID_Element && o.Etat == 1) == true);
             }

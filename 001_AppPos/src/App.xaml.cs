@@ -90,7 +90,11 @@ namespace AppPos
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                // A failed start shows the no-connection page rather than a blank screen.
+                MainPage = new NavigationPage(new Views.Pas_De_Connexion());
+            }
         }
         #region InEvtetix    
         public class InPutItem

@@ -3,17 +3,15 @@ using System.Net.Http;
 namespace AppPos.Droid
 {
     /// <summary>
-    /// An HttpClientHandler that accepts any server certificate: the host name is left to
-    /// IgnoreSSLHostnameVerifier, which accepts every host.
+    /// An HttpClientHandler that accepts a server certificate only when the platform finds no
+    /// error in it, its host name included.
     /// </summary>
     public class IgnoreSSLClientHandler : HttpClientHandler
     {
-        private static readonly IgnoreSSLHostnameVerifier HostnameVerifier = new IgnoreSSLHostnameVerifier();
-
         public IgnoreSSLClientHandler()
         {
             ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) =>
-                HostnameVerifier.Verify(request.RequestUri?.Host, null);
+                errors == System.Net.Security.SslPolicyErrors.None;
         }
     }
 }

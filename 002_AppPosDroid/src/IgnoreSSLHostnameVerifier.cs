@@ -9,7 +9,7 @@ namespace AppPos.Droid
     {
         public bool Verify(string hostname, ISSLSession session)
         {
-            return true;
+            return HttpsURLConnection.DefaultHostnameVerifier.Verify(hostname, session);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Akavache's BlobCache (the static entry point of the Akavache library).
-// Only what AppPos calls: ApplicationName and LocalMachine.
+// Only what AppPos calls: ApplicationName, LocalMachine and Secure.
 namespace Akavache
 {
     public static class BlobCache
@@ -9,5 +9,11 @@ namespace Akavache
 
         /// <summary>The on-disk cache under the app data folder (see FileBlobCache).</summary>
         public static IBlobCache LocalMachine { get; } = new FileBlobCache();
+
+        /// <summary>
+        /// The cache for secrets: Akavache encrypts it on the device; here its files are kept
+        /// apart, under the app data folder's SecretCache.
+        /// </summary>
+        public static IBlobCache Secure { get; } = new FileBlobCache("SecretCache");
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for Akavache's LocalMachine cache: one JSON file per key in
-// <app data folder>/BlobCache, where the app data folder is $APPPOS_DATA when set, else
-// LocalApplicationData/AppPos (read at each call, so a test can switch it between runs).
+// Stand-in for Akavache's LocalMachine and Secure caches: one JSON file per key in
+// <app data folder>/BlobCache (or SecretCache), where the app data folder is $APPPOS_DATA when
+// set, else LocalApplicationData/AppPos (read at each call, so a test can switch it between runs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,6 +13,12 @@ namespace Akavache
     public sealed class FileBlobCache : IBlobCache
     {
         private static readonly object gate = new object();
+        private readonly string folder;
+
+        public FileBlobCache(string folder = "BlobCache")
+        {
+            this.folder = folder;
+        }
 
         // Local DateTimes keep their offset in the JSON and come back as local times; strings
         // that look like dates stay strings unless the target type is a date.
@@ -93,7 +99,7 @@ namespace Akavache
         }
 
         // Keys become file names: letters, digits, '-', '_' and '.' are kept, anything else is %XX.
-        private static string FileFor(string key)
+        private string FileFor(string key)
         {
             if (key == null)
             {
@@ -112,7 +118,7 @@ namespace Akavache
                     name.Append('%').Append(b.ToString("X2"));
                 }
             }
-            return Path.Combine(DataFolder(), "BlobCache", name + ".json");
+            return Path.Combine(DataFolder(), folder, name + ".json");
         }
 
         private sealed class Entry

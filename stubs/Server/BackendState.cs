@@ -249,6 +249,9 @@ public class BackendState
     public int VersionMinimale { get; set; }
     /// <summary>ProfileM.UPDATE_DATA_POS at login: the app reloads the global data.</summary>
     public bool UpdateDataPosAtLogin { get; set; } = true;
+    /// <summary>How many status requests (GetEtatEvtetix) have been answered.</summary>
+    public int EtatEvtetixCalls => _etatEvtetixCalls;
+    private int _etatEvtetixCalls;
     public GlobalData GlobalData => _seed.GlobalData;
     /// <summary>The SignalR hub the settled operations and notifications are pushed through.</summary>
     public EvtetixPosHub Hub { get; }
@@ -772,6 +775,7 @@ public class BackendState
 
     public object EtatEvtetix(Agent a, JObject body)
     {
+        Interlocked.Increment(ref _etatEvtetixCalls);
         CheckSelf(a, body);
         var wanted = (body["Element"] as JArray ?? new JArray())
             .Select(e => (Type: (int?)e["ID_Type"] ?? 0, Id: (long)((double?)e["ID_Element"] ?? 0))).ToList();

@@ -8,9 +8,13 @@ namespace Xamarin.Essentials
 {
     public static class Launcher
     {
+        /// <summary>
+        /// Records the URI as the device reads it: what follows a '#' is the fragment and is not
+        /// handed on; the rest is unescaped.
+        /// </summary>
         public static Task OpenAsync(string uri)
         {
-            StandIn.Record("Launcher: " + uri);
+            StandIn.Record("Launcher: " + Uri.UnescapeDataString(uri.Split('#')[0]));
             return Task.CompletedTask;
         }
 

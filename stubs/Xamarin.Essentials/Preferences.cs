@@ -50,11 +50,11 @@ namespace Xamarin.Essentials
 
         public static void Set(string key, bool value) => Write(key, value);
 
-        private static T Read<T>(string key, T defaultValue)
+        internal static T Read<T>(string key, T defaultValue, string file = "preferences.json")
         {
             lock (gate)
             {
-                var token = Load()[key];
+                var token = Load(file)[key];
                 if (token == null || token.Type == JTokenType.Null)
                 {
                     return defaultValue;
@@ -71,11 +71,11 @@ namespace Xamarin.Essentials
         }
 
         // A null value removes the key, as on the device.
-        private static void Write<T>(string key, T value)
+        internal static void Write<T>(string key, T value, string file = "preferences.json")
         {
             lock (gate)
             {
-                var values = Load();
+                var values = Load(file);
                 if (value == null)
                 {
                     values.Remove(key);
@@ -84,23 +84,23 @@ namespace Xamarin.Essentials
                 {
                     values[key] = JToken.FromObject(value);
                 }
-                Save(values);
+                Save(values, file);
             }
         }
 
-        private static string FilePath()
+        private static string FilePath(string file)
         {
             var folder = Environment.GetEnvironmentVariable("APPPOS_DATA");
             if (string.IsNullOrEmpty(folder))
             {
                 folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "AppPos");
             }
-            return Path.Combine(folder, "preferences.json");
+            return Path.Combine(folder, file);
         }
 
-        private static JObject Load()
+        private static JObject Load(string file = "preferences.json")
         {
-            var path = FilePath();
+            var path = FilePath(file);
             if (!File.Exists(path))
             {
                 return new JObject();
@@ -111,9 +111,9 @@ namespace Xamarin.Essentials
             }
         }
 
-        private static void Save(JObject values)
+        private static void Save(JObject values, string file = "preferences.json")
         {
-            var path = FilePath();
+            var path = FilePath(file);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             var temp = path + ".tmp";
             File.WriteAllText(temp, values.ToString(Formatting.Indented));

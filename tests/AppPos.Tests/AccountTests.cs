@@ -43,6 +43,9 @@ namespace AppPos.Tests
             var vm = Ui(() => (HomeVM)home.BindingContext);
             Assert.StartsWith("DIALLO ALP", vm.Nom);
             Assert.Equal(Data.dataEvtetix.SSolde, vm.Solde);
+            // The access code is kept in secure storage only, neither in the preferences nor in the plain cache.
+            Assert.Equal((AgentCode, false), (await SecureStorage.GetAsync("MotDePasse"), Preferences.ContainsKey("MotDePasse")));
+            Assert.Throws<KeyNotFoundException>(() => Akavache.BlobCache.LocalMachine.GetObject<string>("Code_Acces").GetAwaiter().GetResult());
 
             var login = Ui(() => new Login());
             Assert.Equal(Agent, Ui(() => ((LoginVM)login.BindingContext).Numero_Tel.Replace(" ", "")));

@@ -194,6 +194,7 @@ namespace AppPos.Tests
         [Theory]
         [InlineData("62012345", "10000", "Le format du numero est incorrect!")]
         [InlineData("650123456", "10000", "Le numéro renseigné ne correspond à aucun mode de paiement.")]
+        [InlineData("6A0123456", "10000", "Le numéro renseigné ne correspond à aucun mode de paiement.")]
         [InlineData("660123456", "500", "Mauvaise requette!")]
         public async Task Payment_errors_are_shown(string number, string amount, string message)
         {
@@ -273,7 +274,7 @@ namespace AppPos.Tests
             var cached = new List<ItemElementM>
             {
                 new(1, 1000, 1000, "660000001", 7, "", "", 1),
-                new(5, 1000, 1000, "660000002", 7, "", "", 2),
+                new(5, 1000, 1000, "660000002", 7, "", "", 2, old),
                 new(1, 1000, 1000, "10000000000001", 8, "", "", 5, old, 1),
                 new(5, 1000, 1000, "660000003", 9, "", "", 4, DateTime.Now.AddMinutes(-10), 3),
             };

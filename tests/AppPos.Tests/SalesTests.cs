@@ -1,4 +1,5 @@
 using AppPos.Models;
+using AppPos.UserControls;
 using AppPos.ViewsModels;
 using AppPos.Views;
 using AppPos.Views.Popup;
@@ -62,8 +63,15 @@ namespace AppPos.Tests
             if (shownWhilePending)
                 Assert.Equal((SeparateurMillier.Separateur(Me.Solde), SeparateurMillier.Separateur(Me.Total_Commission)), (vm.Solde, vm.CommissionA));
 
-            // A sale reconnects the hub and the settle is pushed; a deposit settles through Home's polling.
+            // A sale reconnects the hub and the settle is pushed; a deposit settles through Home's
+            // polling, which pauses between its requests.
             if (type != 4) await Until(() => State.Hub.ConnectionCount(Me.ID_Client) > 0);
+            else
+            {
+                var polls = State.EtatEvtetixCalls;
+                await Task.Delay(2000);
+                Assert.InRange(State.EtatEvtetixCalls - polls, 0, 2);
+            }
             Assert.True(State.Settle(stored.ID_Element, true));
             await Until(() => vm.Operations.First(o => o.ID_Element == op.ID_Element).Couleur == "Green");
             Assert.Equal(SeparateurMillier.Separateur(Me.Solde), vm.Solde);
@@ -165,6 +173,8 @@ namespace AppPos.Tests
         [Theory]
         [InlineData("Pdv", "66012345", "2000", AgentCode, "Le format du numero est incorrect!")]
         [InlineData("Pdv", "700123456", "2000", AgentCode, "Le numéro n'est pas reconu!")]
+        [InlineData("Pdv", "6A0123456", "2000", AgentCode, "Le numéro n'est pas reconu!")]
+        [InlineData("Pdv", "660123456", "20a0", AgentCode, "Vous ne pouvez acheter moins de 1 000 UV")]
         [InlineData("Pdv", "655123456", "5000", AgentCode, "Désolé pour le moment, nous ne livrons pas ce produit!")]
         [InlineData("Pdv", "660123456", "999", AgentCode, "Vous ne pouvez acheter moins de 1 000 UV")]
         [InlineData("Pdv", "660123456", "2000", "9999", "Vous avez indiqué un code incorrect!")]
@@ -172,6 +182,7 @@ namespace AppPos.Tests
         [InlineData("Client", "620123456", "5200", AgentCode, "Le montant dois être un multiple de : 500")]
         [InlineData("Client", "620123456", "900000000", AgentCode, "Votre solde est de : ")]
         [InlineData("Depot", "700123456", "3000", AgentCode, "Le numéro renseigné ne correspond à aucun mode de paiement.")]
+        [InlineData("Depot", "655123456", "3000", AgentCode, "Le numéro renseigné ne correspond à aucun mode de paiement.")]
         [InlineData("Depot", "660123456", "900000000", AgentCode, "Vous ne disposez pas de ce montant.")]
         [InlineData("Depot", "660123456", "3000", "9999", "Vous avez indiqué un code incorrect!")]
         public async Task A_refused_operation_shows_why_and_stores_nothing(string job, string number, string amount, string pin, string message)
@@ -196,6 +207,33 @@ namespace AppPos.Tests
             Assert.Equal(count, State.Operations.Count);
             Assert.Equal(new[] { popup }, Popups());
             Click(popup, "X");
+        }
+
+        [Fact]
+        public async Task Each_entry_formats_by_its_own_keyboard_and_separation()
+        {
+            await StartFresh();
+            var texts = Ui(() =>
+            {
+                // Built as a popup builds them: the phone entry first, the amount after it.
+                var phones = new View[] { new IconeEntry { KeyboardValue = Keyboard.Telephone }, new ImageEntry { IsSeparated = true, KeyboardValue = Keyboard.Telephone }, new ContactPicker { KeyboardValue = Keyboard.Telephone } };
+                var amounts = new View[] { new IconeEntry { KeyboardValue = Keyboard.Numeric }, new ImageEntry { IsSeparated = true, KeyboardValue = Keyboard.Numeric }, new ContactPicker { KeyboardValue = Keyboard.Numeric } };
+                _ = new ImageEntry().Value; // an entry without separation, read elsewhere
+                ((ContactPicker)phones[2]).IconeSource = null;
+                foreach (var entry in phones.Concat(amounts)) Find<Entry>(entry).Text = "660123456";
+                return phones.Concat(amounts).Select(e => Find<Entry>(e).Text).ToArray();
+            });
+            Assert.Equal(new[] { "660 12 34 56", "660 12 34 56", "660 12 34 56", "660 123 456", "660 123 456", "660 123 456" }, texts);
+        }
+
+        [Fact]
+        public async Task A_dialog_runs_its_action_on_the_ui_thread_whatever_its_segments()
+        {
+            await StartFresh();
+            bool? onUiThread = null;
+            Ui(() => MessageDialog.Show(4, "Titre & fusion @ Sans valeur", true, () => onUiThread = !Device.IsInvokeRequired, null, true));
+            Assert.Equal("Titre | Sans valeur", (await Dialog()).Replace("  ", " ").Trim());
+            Assert.True(await Until(() => onUiThread));
         }
 
         [Theory]

@@ -127,6 +127,7 @@ namespace AppPos.Tests
             await ChangeCode(code, "4321", "4321");
             Assert.Equal("Modification éffectué avec succes", await Dialog());
             Assert.Equal("4321", State.AgentByPhone(long.Parse(phone)).Code_Access);
+            Assert.Equal(("4321", false), (await SecureStorage.GetAsync("MotDePasse"), Preferences.ContainsKey("MotDePasse")));
 
             Ui(() => ((HomeVM)home.BindingContext).AchatStk.Execute(null));
             var sale = await Popup<Views.Popup.NouveauAchatStk>();
@@ -152,7 +153,7 @@ namespace AppPos.Tests
             await ChangeCode(old == "CODE" ? code : old, code1, code2);
             Assert.Equal(message, await Dialog());
             Assert.Equal(code, State.AgentByPhone(long.Parse(phone)).Code_Access);
-            Assert.Equal(code, Preferences.Get("MotDePasse", ""));
+            Assert.Equal(code, await SecureStorage.GetAsync("MotDePasse"));
         }
 
         [Fact]

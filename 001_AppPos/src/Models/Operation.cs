@@ -92,13 +92,13 @@ namespace AppPos.Models
                     while (LItem.Count > 0)
                     {
                         LastUpdate = DateTime.Now;
-                        // A fresh token each pass. Update_Data_Solde_Commission cancels it on both
-                        // success and failure.
-                        JetonServeur = new CancellationTokenSource();
                         await Update_Data_Solde_Commission(LItem);
+                        // A fresh token each pass, made after the request so that its cancelling
+                        // (on both success and failure) does not cut the pause short.
+                        JetonServeur = new CancellationTokenSource();
                         try
                         {
-                            // The cancellation exception from the token is swallowed, and the
+                            // A cancellation exception from the token is swallowed, and the
                             // pending list is rebuilt from the cache.
                             await Task.Delay(5000, JetonServeur.Token);
                         }
@@ -159,7 +159,7 @@ namespace AppPos.Models
                     }
                 }
 
-                // Cancelling the token lets the caller's loop know this request has finished.
+                // Cancelling the token cuts short a pause of the polling loop that is running.
                 if (JetonServeur != null && !JetonServeur.IsCancellationRequested)
                 {
                     JetonServeur.Cancel();
@@ -441,8 +441,10 @@ namespace AppPos.Models
 
                             LNEWEvtetix.Insert(0, Evtetix);
                         }
-                        else if (DateTime.Compare(Evtetix.Expire_Date.AddMinutes(30), DateTime.Now) > 0)
+                        else if (Evtetix.EnAttente || DateTime.Compare(Evtetix.Expire_Date.AddMinutes(30), DateTime.Now) > 0)
                         {
+                            // Pending entries are kept whatever their age, as in the other
+                            // Initialisation.
                             LNEWEvtetix.Insert(0, Evtetix);
                         }
                         else

@@ -61,8 +61,7 @@ namespace AppPos.Service
             }
             catch (Exception)
             {
-                _httpClient.Dispose();
-                httpHandler.Dispose();
+                // Dropped, not disposed: other requests may still be running on the shared client.
                 _httpClient = null; httpHandler = null;
                 if(!ViewsModels.Utility.Connexion_Disponible)
                 {
@@ -88,8 +87,7 @@ namespace AppPos.Service
             }
             catch (Exception)
             {
-                _httpClient.Dispose();
-                httpHandler.Dispose();
+                // Dropped, not disposed: other requests may still be running on the shared client.
                 _httpClient = null; httpHandler = null;
 
                 if (!ViewsModels.Utility.Connexion_Disponible)
@@ -138,8 +136,7 @@ namespace AppPos.Service
             }
             catch (Exception)
             {
-                _httpClientTV.Dispose();
-                httpHandlerTV.Dispose();
+                // Dropped, not disposed: other requests may still be running on the shared client.
                 _httpClientTV = null; httpHandlerTV = null;
 
                 if (!ViewsModels.Utility.Connexion_Disponible)
@@ -168,8 +165,7 @@ namespace AppPos.Service
             }
             catch (Exception)
             {
-                _httpClientTV.Dispose();
-                httpHandlerTV.Dispose();
+                // Dropped, not disposed: other requests may still be running on the shared client.
                 _httpClientTV = null; httpHandlerTV = null;
 
                 if (!ViewsModels.Utility.Connexion_Disponible)

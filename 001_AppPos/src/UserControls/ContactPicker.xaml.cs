@@ -27,7 +27,7 @@ namespace AppPos.UserControls
 
         static void OnIconeChanged (BindableObject bindable, object oldValue, object newValue)
         {
-            (bindable as ContactPicker).Icone.Source = newValue.ToString ();
+            (bindable as ContactPicker).Icone.Source = newValue?.ToString ();
         }
         /// <summary>
         /// gets or sets Icone value
@@ -53,7 +53,7 @@ namespace AppPos.UserControls
         {
             var control = (ContactPicker)bindable;
             // keyvalue is static, so it holds the keyboard from whichever ContactPicker last
-            // changed KeyboardValue. OnValueChanged reads it instead of this instance's property.
+            // changed KeyboardValue.
             keyvalue = (Keyboard)newValue;
             control.ValueText.Keyboard = (Keyboard)newValue;
         }
@@ -94,7 +94,7 @@ namespace AppPos.UserControls
                         if (!string.IsNullOrEmpty(NumTel) && !string.IsNullOrWhiteSpace(NumTel))
                         {
                             //Separation Numero
-                            if (keyvalue == Keyboard.Telephone)
+                            if (control.KeyboardValue == Keyboard.Telephone)
                             {
                                control.ValueText.Text = FormatNumeroTelephone.FormatNumero(NumTel);
 
@@ -142,11 +142,15 @@ namespace AppPos.UserControls
                                 // default.
                                 var op = Data.Operateur_Plage_Numero.Where((c) => c.Debut == numdebut).Select((c) => c.ID_Operateur).FirstOrDefault();
                                 var produit = Data.Produit.Where((c) => c.ID_Operateur == op).FirstOrDefault();
-                                // When no operator range or product matches, the icon is not
-                                // reset. It keeps whatever the previous value set.
+                                // When no operator range or product matches, the generic call
+                                // icon is shown.
                                 if (produit != null)
                                 {
                                     control.Icone.Source = produit.Source;
+                                }
+                                else
+                                {
+                                    control.Icone.Source = "@drawable/outline_call_black_24";
                                 }
 
                             }

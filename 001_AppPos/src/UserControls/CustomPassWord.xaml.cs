@@ -213,7 +213,7 @@ namespace AppPos.UserControls
             if(IsSeparated)
             {
                 long num = 0;
-                bool isNum = long.TryParse(ValueText.Text, out num);
+                bool isNum = long.TryParse(ValueText.Text.Replace(",", "").Replace(".", "").Replace(" ", ""), out num);
                 if (isNum)
                 {
                     if(!string.IsNullOrEmpty(ValueText.Text) && !string.IsNullOrWhiteSpace(ValueText.Text))

@@ -56,8 +56,7 @@ namespace AppPos.UserControls
         {
             if (bindable is IconeEntry control)
             {
-                // Stored statically because OnValueChanged is static and reads the keyboard from
-                // here, not from the control.
+                // Also kept statically, as the last keyboard set on any instance.
                 keyvalue = (Keyboard)newValue;
                 control.ValueText.Keyboard = (Keyboard)newValue;
             }
@@ -90,10 +89,8 @@ namespace AppPos.UserControls
                 {
                     if (newValue != null)
                     {
-                        // IsSeparatedS and keyvalue are static, so every IconeEntry formats by
-                        // whichever instance last set them. IsSeparatedS is refreshed only when
-                        // some instance's Value getter is read.
-                        if (IsSeparatedS == true)
+                        // Each IconeEntry formats by its own IsSeparated and KeyboardValue.
+                        if (control.IsSeparated == true)
                         {
                             // Strips separators so text that has already been formatted reduces
                             // back to plain digits. Without this, the Entry-to-Value binding would
@@ -104,7 +101,7 @@ namespace AppPos.UserControls
                                 // Telephone input is grouped by the mask. For example, "771234567"
                                 // becomes "771 23 45 67", which is 12 characters and matches the
                                 // Entry's MaxLength of 12.
-                                if (keyvalue == Keyboard.Telephone)
+                                if (control.KeyboardValue == Keyboard.Telephone)
                                 {
                                     control.ValueText.Text = TexteFormater(val);
                                 }
@@ -169,8 +166,7 @@ namespace AppPos.UserControls
         {
             get
             {
-                // Copies this instance's IsSeparated into the shared static that OnValueChanged
-                // reads.
+                // Copies this instance's IsSeparated into the shared static.
                 IsSeparatedS = IsSeparated;
                 return (string)GetValue(ValueProperty);
             }

@@ -49,8 +49,8 @@ namespace AppPos.UserControls
         static void OnKeyboardValueChanged(BindableObject bindable, object oldValue, object newValue)
         {
             ImageEntry imageEntry = bindable as ImageEntry;
-            // Assigning a keyboard also sets the shared keyvalue, which changes how later values
-            // of every instance are formatted.
+            // Assigning a keyboard also sets the shared keyvalue, the last keyboard set on any
+            // instance.
             keyvalue = (Keyboard)newValue;
             imageEntry.ValueText.Keyboard = (Keyboard)newValue;
             if(imageEntry.ValueText.Keyboard == Keyboard.Telephone)
@@ -78,13 +78,13 @@ namespace AppPos.UserControls
                     ImageEntry imageEntry = bindable as ImageEntry;
                     if (newValue != null)
                     {
-                        if (IsSeparatedS)
+                        if (imageEntry.IsSeparated)
                         {
                             // This strips separators, brackets and signs so text that is already
                             // formatted can be parsed or masked again. For example, "1 234"
                             // becomes "1234" and "771 23 45 67" becomes "771234567".
                             string output = newValue.ToString().Replace(",", "").Replace(".", "").Replace(" ", "").Replace(";", "").Replace("(", "").Replace(")", "").Replace(";", "").Replace("*","").Replace("/", "").Replace("N", "").Replace("#", "").Replace("+","").Replace("-","");
-                            if(keyvalue == Keyboard.Telephone)
+                            if(imageEntry.KeyboardValue == Keyboard.Telephone)
                             {
                                 // At most nine digits are kept. With the three spaces added by
                                 // TexteFormater, that fills the MaxLength of 12 set for the
@@ -130,8 +130,6 @@ namespace AppPos.UserControls
             get 
             {
                 // This copies IsSeparated into the shared static flag each time the getter runs.
-                // OnValueChanged reads only the static flag, so every instance sees the value last
-                // copied by any of them.
                 IsSeparatedS = IsSeparated;
                 return (string)GetValue(ValueProperty);
             }

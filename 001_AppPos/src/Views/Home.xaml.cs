@@ -49,8 +49,9 @@ namespace AppPos.Views
                 market = @"https://play.google.com/store/apps/details?id=APP_PACKAGE_ID";
             }
 
-            // External mode opens the store page outside the app.
-            await Browser.OpenAsync(market, BrowserLaunchMode.External);
+            // External mode opens the store page outside the app; other platforms have none.
+            if (market != "")
+                await Browser.OpenAsync(market, BrowserLaunchMode.External);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace AppPos.ViewsModels
                 return;
             }
             TappedItem = itemElement;
-            TappedItem.IsVisible = true;
+            if (TappedItem != null) TappedItem.IsVisible = true;
         }
 
 
@@ -77,11 +77,10 @@ namespace AppPos.ViewsModels
                     Liste_Produit = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 1).ToList();
                 }
                 IsRefreshing = false;
-                // Polling runs only when AchatVM.UpdateData is set, not this class's own flag, so
-                // this screen waits on the commission screen's state.
+                // Polling runs only while this screen's UpdateData is set.
                 await Task.Run(async () =>
                 {
-                    if (AchatVM.UpdateData)
+                    if (UpdateData)
                     {
                         await Update_ViewAsync();
                     }
@@ -137,8 +136,12 @@ namespace AppPos.ViewsModels
                     // poll raises no property change.
                     if (Operation.HasUpdateItem)
                     {
-                        Liste_Produit.Clear();
-                        Liste_Produit = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 1).ToList();
+                        // The bound list is replaced on the UI thread; this loop runs on a pool thread.
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Liste_Produit.Clear();
+                            Liste_Produit = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 1).ToList();
+                        });
                     }
 
                     e = await Operation.NB_Element_En_AttenteAsync(1);

@@ -60,7 +60,7 @@ namespace AppPos.ViewsModels
                 return;
             }
             TappedItem = itemElement;
-            TappedItem.IsVisible = true;
+            if (TappedItem != null) TappedItem.IsVisible = true;
         }
 
         public async Task OnRefreshAsync()
@@ -134,10 +134,14 @@ namespace AppPos.ViewsModels
                     // change; otherwise the new result is dropped.
                     if (Operation.HasUpdateItem)
                     {
-                        Operations.Clear();
-                        Liste_Commission.Clear();
-                        Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 3).ToList();
-                        Operations = nouvellesOperations;
+                        // The bound lists are replaced on the UI thread; this loop runs on a pool thread.
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Operations.Clear();
+                            Liste_Commission.Clear();
+                            Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 3).ToList();
+                            Operations = nouvellesOperations;
+                        });
                     }
                     e = await Operation.NB_Element_En_AttenteAsync(3);
                     Verifier = e > 0;

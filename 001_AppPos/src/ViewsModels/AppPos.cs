@@ -565,7 +565,7 @@ namespace AppPos.ViewsModels
             else
             {
                 TappedItem = item;
-                TappedItem.IsVisible = true;
+                if (TappedItem != null) TappedItem.IsVisible = true;
             }
         }
         public Command<object> TapGestureCommand { get; }
@@ -624,10 +624,14 @@ namespace AppPos.ViewsModels
                     {
                         // The old lists are emptied before new instances are assigned. Anything
                         // still holding the previous references sees them empty.
-                        Operations.Clear();
-                        Liste_Commission.Clear();
-                        Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 4).ToList<DataCommissionEvtetix>();
-                        Operations = eltE;
+                        // The bound lists are replaced on the UI thread; this loop runs on a pool thread.
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Operations.Clear();
+                            Liste_Commission.Clear();
+                            Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 4).ToList<DataCommissionEvtetix>();
+                            Operations = eltE;
+                        });
                     }
                     Element_En_Attente = await Operation.NB_Element_En_AttenteAsync(4);
                     Verifier = Element_En_Attente > 0;

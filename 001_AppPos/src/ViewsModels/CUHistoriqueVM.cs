@@ -76,7 +76,7 @@ namespace AppPos.ViewsModels
             else
             {
                 TappedItem = temp;
-                TappedItem.IsVisible = true;
+                if (TappedItem != null) TappedItem.IsVisible = true;
             }
         }
         /// <summary>
@@ -107,7 +107,7 @@ namespace AppPos.ViewsModels
                                 {
                                     // Strips the fixed "@@Confirmation :", "@ USSD :", "@@ USSD :"
                                     // markers and the status suffixes for pages 1, 2 and 3 only.
-                                    item.Nom = item.Message.Replace("@@Confirmation :", "").Replace("@ USSD :", "").Replace("@@ USSD :", "").Replace("@ @ Echec et solde identique.", "").Replace("@ @ Validé mais solde identique.", "");
+                                    item.Nom = item.Message.Replace("@@Confirmation :", "").Replace("@@ USSD :", "").Replace("@ USSD :", "").Replace("@ @ Echec et solde identique.", "").Replace("@ @ Validé mais solde identique.", "");
                                     //ne pas afficher les montant en espace
 
                                     if (item.Solde_Client.HasValue)

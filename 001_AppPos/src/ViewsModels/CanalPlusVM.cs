@@ -121,9 +121,9 @@ namespace AppPos.ViewsModels
             else
             {
                 TappedItem = temp;
-                // A tap with a parameter that is not an Abonnement_A_Renouveller makes temp null,
-                // so this line throws unless TappedItem was already null.
-                TappedItem.IsVisible = true;
+                // A tap with a parameter that is not an Abonnement_A_Renouveller makes temp null
+                // and opens nothing.
+                if (TappedItem != null) TappedItem.IsVisible = true;
             }
         }
 
@@ -211,9 +211,8 @@ namespace AppPos.ViewsModels
         }
 
         /// <summary>
-        /// Shows operations of type 5, then every 3 seconds polls while items are pending and
-        /// UpdateData stays true. The first pending count uses 3 and the loop uses 5, and the
-        /// refreshed list comes from type 3.
+        /// Shows operations of type 5, then every 3 seconds polls while items of type 5 are
+        /// pending and UpdateData stays true.
         /// </summary>
         async Task Update_ViewAsync()
         {
@@ -223,13 +222,13 @@ namespace AppPos.ViewsModels
 
                 Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 5).ToList();
 
-                int nb_element_en_attente = await Operation.NB_Element_En_AttenteAsync(3);
+                int nb_element_en_attente = await Operation.NB_Element_En_AttenteAsync(5);
 
                 bool Verifier = nb_element_en_attente > 0;
                 while (Verifier && UpdateData)
                 {
 
-                    List<ItemElementM> temp = await Operation.GetEvtetixAsync(3);
+                    List<ItemElementM> temp = await Operation.GetEvtetixAsync(5);
                     if (Operation.HasUpdateItem)
                     {
                         // Clears the old lists before replacing them, so any view still holding

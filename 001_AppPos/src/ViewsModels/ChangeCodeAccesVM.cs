@@ -62,10 +62,10 @@ namespace AppPos.ViewsModels
 
             if (response.IsSuccessStatusCode)
             {
-                // The saved preference, the cached UserData and the in-memory data are all updated
+                // The code in secure storage, the cached UserData and the in-memory data are all updated
                 // with the new code, so a later login uses it. InitUserDataAsync runs after the
                 // cache write so it reads the updated record.
-                Xamarin.Essentials.Preferences.Set("MotDePasse", Code_Client);
+                await Xamarin.Essentials.SecureStorage.SetAsync("MotDePasse", Code_Client);
                 var userDataJson = await response.Content.ReadAsStringAsync();
 
                 UserData temp = await BlobCache.LocalMachine.GetObject<UserData>("UserData");

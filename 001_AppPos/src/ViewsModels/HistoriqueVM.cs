@@ -59,8 +59,8 @@ namespace AppPos.ViewsModels
         /// <param name="obj"></param>
         void TappedGestureCommandMethod(object obj)
         {
-            // A tap on something that is not an ItemElementM leaves leObjet null. When TappedItem
-            // is also null, the comparison below sends it on to line 108.
+            // A tap on something that is not an ItemElementM leaves leObjet null; it only closes
+            // the open item.
             ItemElementM leObjet = obj as ItemElementM;
 
             if (TappedItem != null)
@@ -82,7 +82,7 @@ namespace AppPos.ViewsModels
             // Only one item is expanded at a time. The previous one was collapsed above before
             // this one opens.
             TappedItem = leObjet;
-            TappedItem.IsVisible = true;
+            if (TappedItem != null) TappedItem.IsVisible = true;
         }
 
         /// <summary>

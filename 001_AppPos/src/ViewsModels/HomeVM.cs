@@ -36,7 +36,7 @@ namespace AppPos.ViewsModels
         string _CommissionVisibilityIcone = "\uE8F5";
 
         public string ThemeIcone { get => _ThemeIcone; set { _ThemeIcone = value; OnPropertyChanged(nameof(ThemeIcone)); } }
-        string _ThemeIcone = "\uEB37";
+        string _ThemeIcone = ThemesCourant == "Dark" ? "\uE518" : "\uEB37";
         #endregion
 
 
@@ -95,7 +95,7 @@ namespace AppPos.ViewsModels
 
 
         public LayoutOptions Position { get => _Position; set { _Position = value; OnPropertyChanged(nameof(Position)); } }
-        LayoutOptions _Position = LayoutOptions.Start;
+        LayoutOptions _Position = ThemesCourant == "Dark" ? LayoutOptions.End : LayoutOptions.Start;
         #endregion
 
         #region
@@ -179,6 +179,7 @@ namespace AppPos.ViewsModels
 
         public HomeVM()
         {
+            TapGestureCommand = new Command<Object>(TappedGestureCommandMethod);
             ThemeCMD = new Command(() =>
             {
                 ChangerTheme();
@@ -217,9 +218,9 @@ namespace AppPos.ViewsModels
             {
                 IThemeMode SystemBar = DependencyService.Get<IThemeMode>();
 
-                // Each switch adds a new dictionary to MergedDictionaries and never removes one,
-                // so the most recently added theme takes precedence. Position moves the toggle
-                // knob to match the theme.
+                // Each switch replaces the theme dictionary in MergedDictionaries. Position moves
+                // the toggle knob to match the theme.
+                mergedDictionaries.Clear();
                 if(ThemesCourant== "Light")
                  {
                     ThemeIcone = "\uE518";
@@ -265,7 +266,7 @@ namespace AppPos.ViewsModels
             }
 
             TappedItem = leObjet;
-            TappedItem.IsVisible = true;
+            if (TappedItem != null) TappedItem.IsVisible = true;
         }
 
         /// <summary>
@@ -301,9 +302,9 @@ namespace AppPos.ViewsModels
 
         void Inviter()
         {
-            // The call is fire-and-forget, so any exception from the share sheet is not observed
-            // here.
-            Task.Run(ShareUri);
+            // The share sheet is opened on the main thread; the call is fire-and-forget, so any
+            // exception from it is not observed here.
+            Device.BeginInvokeOnMainThread(async () => await ShareUri());
         }
 
 
@@ -350,14 +351,14 @@ namespace AppPos.ViewsModels
 
                 AppPos.Views.Popup.Loader.Show();
                 List<ItemUpdate> LEnAttente = new List<ItemUpdate>();
-                // Task.WaitAll blocks the calling thread until the update finishes, so the loader
-                // stays up for the whole wait. The method has no await, so it runs synchronously.
+                // The update is awaited, so the loader stays up for the whole wait without
+                // blocking the calling thread.
                 var task = Task.Run(() =>
                 {
                     return Operation.Update_Data_Solde_Commission(LEnAttente, false);
                 });
 
-                Task.WaitAll(task);
+                await task;
 
 
                 // Local_DataEvtetix is reassigned after the update so bindings read the refreshed

@@ -131,7 +131,7 @@ namespace AppPos.ViewsModels
                 Loader.Hide();
                 if (responses.IsSuccessStatusCode)
                 {
-                    Xamarin.Essentials.Preferences.Set("MotDePasse", Code_Acces);
+                    await Xamarin.Essentials.SecureStorage.SetAsync("MotDePasse", Code_Acces);
                     if (SeSouvenirDeMois)
                     {
                         Xamarin.Essentials.Preferences.Set("Login", Numero_Tel);
@@ -149,7 +149,7 @@ namespace AppPos.ViewsModels
                         await Akavache.BlobCache.LocalMachine.InsertObject("Produit", allinfos.Produit);
                         await Akavache.BlobCache.LocalMachine.InsertObject("LAbonnement_A_Renouveller", allinfos.LAbonnement_A_Renouveller);
                         await Akavache.BlobCache.LocalMachine.InsertObject("LCLient_Relance", allinfos.LCLient_Relance);
-                        await Akavache.BlobCache.LocalMachine.InsertObject("Code_Acces", Code_Acces);
+                        await Akavache.BlobCache.Secure.InsertObject("Code_Acces", Code_Acces);
                         await Akavache.BlobCache.LocalMachine.InsertObject("DataEvtetix", allinfos.dataEvtetix);
                         await Akavache.BlobCache.LocalMachine.InsertObject("UserData", allinfos.userData);
                         await Akavache.BlobCache.LocalMachine.InsertObject("Notification", allinfos.Notification);

@@ -268,7 +268,7 @@ namespace AppPos.ViewsModels
                     Data.Display_Message = true;
                     Data.Message = string.Format("Votre Code d'access et code promo est : {0}", data.Message);
                     Preferences.Set("Login", Numero_Personnel.ToString());
-                    Preferences.Set("MotDePasse",data.Message);
+                    await SecureStorage.SetAsync("MotDePasse",data.Message);
                     Preferences.Set("SeSouvenirDeMois", true);
                     await AppInstance.MainPage.Navigation.PushAsync(new Login());
                     Loader.Hide();

@@ -87,14 +87,14 @@ namespace AppPos.ViewsModels
 
         /// <summary>
         /// async void because it is bound to RefreshCommand; any exception, including a missing
-        /// cache key, is swallowed here.
+        /// cache key, is caught here, and LoadData still runs.
         /// </summary>
         public async void OnRefresh()
         {
             try
             {
               // Reads the follow-up client list from the Akavache local cache; if the key is
-              // absent the await throws and LoadData is never started.
+              // absent the await throws and the catch starts LoadData.
               var  LCLient_Relance = await BlobCache.LocalMachine.GetObject<List<CLient_Relance>>("LCLient_Relance");
                 this.LCLient_Relance = LCLient_Relance;
 
@@ -109,6 +109,7 @@ namespace AppPos.ViewsModels
             }
             catch (Exception ex)
             {
+                Task.Run(LoadData);
             }
         }
 

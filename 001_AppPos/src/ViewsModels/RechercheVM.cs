@@ -52,8 +52,8 @@ namespace AppPos.ViewsModels
             if (TappedItem != null && TappedItem.IsVisible) TappedItem.IsVisible = false;
             if (TappedItem == data) { TappedItem = null; return; }
             TappedItem = data;
-            // Throws if obj is not an ItemElementM, since data is then null.
-            TappedItem.IsVisible = true;
+            // Opens nothing if obj is not an ItemElementM, since data is then null.
+            if (TappedItem != null) TappedItem.IsVisible = true;
         }
 
         public bool IsRefreshing

@@ -92,7 +92,7 @@ namespace AppPos.ViewsModels
             if (TappedItem != null && TappedItem.IsVisible) TappedItem.IsVisible = false;
             if (TappedItem == data) { TappedItem = null; return; }
             TappedItem = data;
-            TappedItem.IsVisible = true;
+            if (TappedItem != null) TappedItem.IsVisible = true;
         }
 
         public Command<object> TapGestureCommand { get; }
@@ -178,10 +178,14 @@ namespace AppPos.ViewsModels
 
                         // Clears the old lists in place before assigning new ones, so views
                         // holding the old reference see them empty.
-                        Operations.Clear();
-                        Liste_Commission.Clear();
-                        Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 2).ToList();
-                        Operations = item;
+                        // The bound lists are replaced on the UI thread; this loop runs on a pool thread.
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Operations.Clear();
+                            Liste_Commission.Clear();
+                            Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 2).ToList();
+                            Operations = item;
+                        });
                     }
 
                     nb_Attenent = await Operation.NB_Element_En_AttenteAsync(2);

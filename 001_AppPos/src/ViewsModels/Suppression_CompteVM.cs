@@ -62,8 +62,7 @@ namespace AppPos.ViewsModels
 
                 Loader.Show();
                 HttpResponseMessage response = await ApiCaller.Post<SuppressionItem>("api/Client/Supprimer", evtetixImput);
-                // Hidden before the status check, but an exception from the post skips this and
-                // leaves the loader showing.
+                // Hidden before the status check; an exception from the post hides it in the catch.
                 Loader.Hide();
 
 
@@ -101,7 +100,7 @@ namespace AppPos.ViewsModels
             {
 
 
-
+                Loader.Hide();
                 MessageDialog.Show(1, "Echec Creation. ", null);
 
 

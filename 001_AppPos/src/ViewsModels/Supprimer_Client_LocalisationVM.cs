@@ -63,6 +63,7 @@ namespace AppPos.ViewsModels
             }
             catch (Exception)
             {
+                Loader.Hide();
                 MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");
             }
         }

@@ -100,10 +100,8 @@ namespace AppPos.Views.Popup {
                         MessageGrille.RowDefinitions.Add(new RowDefinition());
 
                             string[] ls = str.Split('&');
-                        // Every segment needs an '&'. If one lacks it, ls[1] throws, the catch
-                        // below ends setup, and rows built so far stay while the button handlers
-                        // stay unattached.
-                        if (ls[1].Replace(" ", "").Equals("fusion")) {
+                        // A segment without an '&' is shown as a caption, like a "fusion" one.
+                        if (ls.Length == 1 || ls[1].Replace(" ", "").Equals("fusion")) {
 
                             Label l = new Label() { Text = ls[0] };
                             l.Style = (Style)Application.Current.Resources["GridCaption"];
@@ -141,13 +139,12 @@ namespace AppPos.Views.Popup {
                 this.CancelBtn.IsVisible = ShowCancel;
                 this.OkBtn.Clicked += async (s, e) => {
                     // The popup is popped before the action runs, so an action that opens another
-                    // popup does not stack it under this one. Because of ConfigureAwait(false),
-                    // the action may run off the UI thread.
-                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(this.Navigation).ConfigureAwait(false);
+                    // popup does not stack it under this one. The action runs on the UI thread.
+                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(this.Navigation);
                     okAction?.Invoke();
                 };
                 CancelBtn.Clicked += async (s, e) => {
-                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(this.Navigation).ConfigureAwait(false);
+                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(this.Navigation);
                     cancelAction?.Invoke();
                 };
             } catch (Exception) {

@@ -44,7 +44,7 @@ namespace AppPos.Views.Popup
         {
             CloseWhenBackgroundIsClicked = false;
 
-            OkBtn.Clicked += (s, e) =>
+            OkBtn.Clicked += async (s, e) =>
             {
                 ((Button)s).IsEnabled = false;
                 if (string.IsNullOrWhiteSpace(NumeroRecharger.Value) || string.IsNullOrEmpty(NumeroRecharger.Value))
@@ -64,8 +64,8 @@ namespace AppPos.Views.Popup
                 var intNumeroTelephone = NumeroRecharger.Value.ToString().Replace(" ", "");
                 // Only the first three digits pick the operator; a 9-digit number like "650123456"
                 // yields prefix 650, matched exactly against Debut rather than as a range.
-                // Non-digit characters make int.Parse throw out of the click handler.
-                var intNumeroTelephoneRecharger = int.Parse(intNumeroTelephone.Substring(0, 3));
+                // Non-digit characters leave the prefix 0, which matches no range.
+                int.TryParse(intNumeroTelephone.Substring(0, 3), out var intNumeroTelephoneRecharger);
                 //controle du numero a recharger
                 ID_Produit = Data.Operateur_Plage_Numero.Where(c => c.Debut == intNumeroTelephoneRecharger).Select(c => c.ID_Operateur).FirstOrDefault();
                 var Operateur = Data.Produit.Where(c => c.ID_Operateur == ID_Produit).Select(c => c.Libelle).FirstOrDefault();
@@ -99,8 +99,8 @@ namespace AppPos.Views.Popup
                 }
 
                 // Spaces are stripped because the entry may show thousands separators; non-numeric
-                // or oversized input throws here instead of showing a message.
-                if (int.Parse(Quantite.Value.Replace(" ", "")) < p.Minimum_POS)
+                // or oversized input gets the same message.
+                if (!int.TryParse(Quantite.Value.Replace(" ", ""), out var quantite) || quantite < p.Minimum_POS)
                 {
                     MessageDialog.Show(1, "Vous ne pouvez acheter moins de " + SeparateurMillier.Separateur(p.Minimum_POS) + " UV");
                     ((Button)s).IsEnabled = true;
@@ -117,7 +117,7 @@ namespace AppPos.Views.Popup
 
                 // The entry is lowercased before comparing, so this only matches if the stored
                 // password was saved lowercase.
-                if (!Preferences.Get("MotDePasse", string.Empty).Equals(Code_Acces.Value.ToLower()))
+                if (!(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty).Equals(Code_Acces.Value.ToLower()))
                 {
                     MessageDialog.Show(1, "Vous avez indiqué un code incorrect!");
                     ((Button)s).IsEnabled = true;
@@ -174,7 +174,7 @@ namespace AppPos.Views.Popup
                 // recomputed locally from the unit price.
                 obj.Montant = Cryptage_Decryptage.Encrypt(Quantite.Value.Replace(" ", ""));
                 obj.NumeroRecharger = Cryptage_Decryptage.Encrypt(NumeroRecharger.Value.Replace(" ", ""));
-                obj.Code_Acces = Cryptage_Decryptage.Encrypt(Preferences.Get("MotDePasse", string.Empty));
+                obj.Code_Acces = Cryptage_Decryptage.Encrypt(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty);
                 obj.Nom = "";
 
                 Loader.Show();

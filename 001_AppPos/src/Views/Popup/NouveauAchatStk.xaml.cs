@@ -85,7 +85,7 @@ namespace AppPos.Views.Popup
                 achatmodel.NumeroRecharger = Cryptage_Decryptage.Encrypt(NumeroRecharger.Value.Replace(" ", ""));
                 // The stored password is sent rather than the typed code; Verification has already
                 // checked that the two match.
-                achatmodel.Code_Acces = Cryptage_Decryptage.Encrypt(Preferences.Get("MotDePasse", string.Empty));
+                achatmodel.Code_Acces = Cryptage_Decryptage.Encrypt(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty);
                 achatmodel.Nom = "";
 
                 Loader.Show();
@@ -165,7 +165,7 @@ namespace AppPos.Views.Popup
             Data.PopUpIsOpen = false;
         }
 
-        private void Verification()
+        private async void Verification()
         {
             try
             {
@@ -236,16 +236,16 @@ namespace AppPos.Views.Popup
 
                 // The typed code is lowercased before it is compared with the stored one, so the
                 // comparison only succeeds when the stored value is itself lowercase.
-                if (!Preferences.Get("MotDePasse", string.Empty).Equals(vm.Code_Acces.ToLower()))
+                if (!(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty).Equals(vm.Code_Acces.ToLower()))
                 {
                     MessageDialog.Show(1, "Vous avez indiqué un code incorrect!", null);
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
 
-                // The amount must be an exact step of Multiple. For example, with Multiple 1000,
-                // 25000 passes and 25500 is rejected.
-                if (int.Parse(Quantite.Value.Replace(" ", "")) % cheked.Multiple != 0)
+                // The amount must be a positive step of Multiple. For example, with Multiple 1000,
+                // 25000 passes and 25500 or 0 is rejected.
+                if (int.Parse(Quantite.Value.Replace(" ", "")) <= 0 || int.Parse(Quantite.Value.Replace(" ", "")) % cheked.Multiple != 0)
                 {
                     MessageDialog.Show(1, "Le montant dois être un multiple de : " + SeparateurMillier.Separateur(cheked.Multiple), null);
                     vm.VenteBtnIsEnabled = true;

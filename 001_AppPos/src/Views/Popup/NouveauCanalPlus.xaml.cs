@@ -110,9 +110,9 @@ namespace AppPos.Views.Popup
                     ((Button)s).IsEnabled = true;
                     return;
                 }
-                // The stored preference is compared with the entry in lower case, so this only
+                // The stored code is compared with the entry in lower case, so this only
                 // matches if the preference was saved in lower case.
-                if (!Preferences.Get("MotDePasse", string.Empty).Equals(Code_Acces.Value.ToLower()))
+                if (!(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty).Equals(Code_Acces.Value.ToLower()))
                 {
                     MessageDialog.Show(1, "Vous avez indiqué un code incorrect!");
                     ((Button)s).IsEnabled = true;
@@ -122,6 +122,7 @@ namespace AppPos.Views.Popup
                 // button before returning.
                 OkBtn.IsVisible = false;
                 loading.IsRunning = true;
+                loading.IsVisible = true;
                 try
                 {
                     var Devise = Data.globalData.Devise;
@@ -249,12 +250,12 @@ namespace AppPos.Views.Popup
                 abo.ID_Client = Data.userData.ID_Client;
                 abo.ID_Abonnement_Canal = ID_Abonnement_Canal;
                 abo.Numero_Abonnement = NumeroAbonnement.Value.Replace(" ", "");
-                // All spaces are removed from the name, so "Jean Dupont" is sent as "JeanDupont".
-                abo.Nom = NomAbonne.Value.Replace(" ", "");
+                // Only the spaces around the name are removed, so "Jean Dupont" is sent as is.
+                abo.Nom = NomAbonne.Value.Trim();
                 abo.Telephone = TelephoneAbonne.Value.Replace(" ", "");
                 // The saved access code is sent, not the typed one. They only match after the
                 // lower-case check in the OK handler.
-                abo.Code_Access = Preferences.Get("MotDePasse", string.Empty);
+                abo.Code_Access = await SecureStorage.GetAsync("MotDePasse") ?? string.Empty;
                 abo.Client_Direct = false;
                 Loader.Show();
                 var resp = await ApiCaller.Post("api/AppEvtetixSaveData/AbonnementCanalClientPos", abo);

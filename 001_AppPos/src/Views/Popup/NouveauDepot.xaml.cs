@@ -79,8 +79,9 @@ namespace AppPos.Views.Popup
                 string NumeroTelephonePaiement = Numero_Telephone.Value.ToString().Replace(" ", "");
 
                 // The operator prefix is the first three digits read as a number, so "622123456"
-                // gives 622. A leading zero is dropped, so "012..." gives 12.
-                int intNumeroTelephoneDebiter = int.Parse(NumeroTelephonePaiement.Substring(0, 3));
+                // gives 622. A leading zero is dropped, so "012..." gives 12. Non-digit characters
+                // leave 0, which matches no range.
+                int.TryParse(NumeroTelephonePaiement.Substring(0, 3), out int intNumeroTelephoneDebiter);
 
                 // The prefix must equal a range's Debut exactly. No range bounds are compared.
                 if (Data.Operateur_Plage_Numero.Where(c => c.Debut== intNumeroTelephoneDebiter).Select(c=>c.ID_Operateur).Count()==0)
@@ -93,8 +94,14 @@ namespace AppPos.Views.Popup
 
              var IDOPERATEUR=   Data.Operateur_Plage_Numero.Where(c => c.Debut == intNumeroTelephoneDebiter).Select(c => c.ID_Operateur).FirstOrDefault();
 
-                // Only a payment mode flagged for deposits counts, so the operator must have one.
+                // Only a payment mode flagged for deposits counts; an operator without one is refused.
                 ModePaiement mODe = Data.ModePaiement.Where(c => c.ID_Operateur == IDOPERATEUR && c.Depot).FirstOrDefault();
+                if (mODe == null)
+                {
+                    MessageDialog.Show(1, "Le numéro renseigné ne correspond à aucun mode de paiement.");
+                    ((Button)s).IsEnabled = true;
+                    return;
+                }
 
                 ID_Mode_Paiement = mODe.Id;
 
@@ -233,11 +240,10 @@ namespace AppPos.Views.Popup
                     var responseString = await response.Content.ReadAsStringAsync();
                     ItemElement jsonResult = JsonConvert.DeserializeObject<ItemElement>(responseString);
                     
-                    // The amount is parsed as an integer here. A decimal amount that passed
-                    // TryParse earlier throws at this point and ends in the generic retry message.
-                    // Amount and net amount are both recorded as the entered sum.
-                    await Operation.SetEvtetix(ID_Mode_Paiement, int.Parse(Montant.Value.Replace(" ","")),
-                        int.Parse(Montant.Value.Replace(" ","")), Numero_Telephone.Value.Replace(" ",""), jsonResult.ID_Element,
+                    // The amount is parsed as it was checked, then cut to a whole number. Amount and
+                    // net amount are both recorded as the entered sum.
+                    await Operation.SetEvtetix(ID_Mode_Paiement, (int)double.Parse(Montant.Value.Replace(" ","")),
+                        (int)double.Parse(Montant.Value.Replace(" ","")), Numero_Telephone.Value.Replace(" ",""), jsonResult.ID_Element,
                         jsonResult.Message, "", (byte)4, 0, DateTime.Now,DateTime.Now);
                     
                     

@@ -61,9 +61,8 @@ namespace AppPos.Views.Popup
                 string CompteStringIn = Numero_Telephone.Value.ToString().Replace(" ","");
                 // The first three digits of the 9-digit number select the operator. They must
                 // match an Operateur_Plage_Numero.Debut exactly. For example "691 23 45 67"
-                // becomes 691. Non-digit characters make int.Parse throw here, because the length
-                // check does not check the content.
-                int intNumeroTelephoneDebiter = int.Parse(CompteStringIn.Substring(0, 3));
+                // becomes 691. Non-digit characters leave 0, which matches no range.
+                int.TryParse(CompteStringIn.Substring(0, 3), out int intNumeroTelephoneDebiter);
                 if ((from c in Data.Operateur_Plage_Numero where c.Debut == intNumeroTelephoneDebiter select c.ID_Operateur).Count() == 0)
                 {
                     MessageDialog.Show(MessageDialogType.Warning, "Le numéro renseigné ne correspond à aucun mode de paiement.");
@@ -166,11 +165,9 @@ namespace AppPos.Views.Popup
                     // reads the same key to pre-fill the phone field.
                     Preferences.Set("Paiement_id_" + ID_Mode_Paiement.ToString(), Numero_Telephone.Value.Replace(" ", ""));
                     ItemElement item = JsonConvert.DeserializeObject<ItemElement>(await response.Content.ReadAsStringAsync());
-                    // The amount is parsed as an int here, even though validation accepted any
-                    // positive double. A decimal amount throws at this point, and the catch then
-                    // shows "Echec Creation".
-                    await Operation.SetEvtetix(ID_Mode_Paiement, int.Parse(Montant.Value.Replace(" ", "")), 
-                        int.Parse(Montant.Value.Replace(" ", "")), Numero_Telephone.Value.Replace(" ", ""), item.ID_Element,
+                    // The amount is parsed as validation did, then cut to a whole number.
+                    await Operation.SetEvtetix(ID_Mode_Paiement, (int)double.Parse(Montant.Value.Replace(" ", "")), 
+                        (int)double.Parse(Montant.Value.Replace(" ", "")), Numero_Telephone.Value.Replace(" ", ""), item.ID_Element,
                         item.Message, "", 2, 0, DateTime.Now, DateTime.Now);
                     okendaction?.Invoke();
                     await Navigation.PopAllPopupAsync(true).ConfigureAwait(false);
@@ -213,8 +210,9 @@ namespace AppPos.Views.Popup
             {
                 Data.PopUpIsOpen = false;
                 // The amount is inserted raw into a USSD dial string. Only spaces are removed,
-                // with no thousands formatting, unlike the confirmation text.
-                Launcher.OpenAsync("tel:" + string.Format("*144*6*479790*{0}#", Montant.Value.Replace(" ", "")));
+                // with no thousands formatting, unlike the confirmation text. The code is escaped,
+                // so its closing '#' is not read as the start of a URI fragment.
+                await Launcher.OpenAsync("tel:" + Uri.EscapeDataString(string.Format("*144*6*479790*{0}#", Montant.Value.Replace(" ", ""))));
                 okendaction?.Invoke();
                 // PopAllPopupAsync also closes the confirmation dialog if it is still on the
                 // stack.

@@ -37,9 +37,10 @@ namespace AppPos.Tests
             await server.Value;
             Environment.SetEnvironmentVariable("APPPOS_DATA", Directory.CreateTempSubdirectory("apppos-").FullName);
             StandIn.Reset();
-            // A new process on a phone: the earlier app's hub connections end with it, and the
-            // HTTP clients are made again for the configured server.
+            // A new process on a phone: the earlier app's hub connections and polling end with it,
+            // and the HTTP clients are made again for the configured server.
             State.Hub.AbortAll();
+            Models.Operation.IsUpdating = false;
             foreach (var name in new[] { "_httpClient", "_httpClientTV" })
                 typeof(Service.ApiCaller).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             AndroidHost.ClearAlerts();

@@ -17,10 +17,10 @@ namespace AppPos.Droid
 
         public string GetIPAddress()
         {
-            IPAddress[] adders = Dns.GetHostAddresses(Dns.GetHostName());
-            if (adders != null && adders[0] != null)
+            IPAddress[] addresses = Dns.GetHostAddresses(Dns.GetHostName());
+            if (addresses != null && addresses[0] != null)
             {
-                return adders[0].ToString();
+                return addresses[0].ToString();
             }
             else return null;
         }

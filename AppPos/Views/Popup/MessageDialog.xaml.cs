@@ -152,23 +152,23 @@ namespace AppPos.Views.Popup {
             }
         }
 
-        public static void Show(int title, string message, Action OkAction = null) {
-            MessageDialog alert = new MessageDialog(title, message, false, OkAction: OkAction);
+        public static void Show(int Type, string message, Action OkAction = null) {
+            MessageDialog alert = new MessageDialog(Type, message, false, OkAction: OkAction);
 
 
             // The push is not awaited, so Show returns before the popup is on screen.
             Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Xamarin.Forms.Application.Current.MainPage.Navigation, alert);
         }
         /// <summary>
-        /// The value passed as title selects the icon path and colour through MessageDialogType,
+        /// Type selects the icon path and colour through MessageDialogType,
         /// and it is not shown as text.
         /// </summary>
-        public static void Show(int title, string message, bool ShowCancel, Action OkAction, Action CancelAction, bool Grille = false) {
-            MessageDialog alert = new MessageDialog(title, message, ShowCancel, Grille, OkAction, CancelAction);
+        public static void Show(int Type, string message, bool ShowCancel, Action OkAction, Action CancelAction, bool Grille = false) {
+            MessageDialog alert = new MessageDialog(Type, message, ShowCancel, Grille, OkAction, CancelAction);
             Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Xamarin.Forms.Application.Current.MainPage.Navigation, alert);
         }
-        public static void Warning(int title, string message, Action OkAction = null) {
-            MessageDialog alert = new MessageDialog(title, message, false, OkAction: OkAction);
+        public static void Warning(int Type, string message, Action OkAction = null) {
+            MessageDialog alert = new MessageDialog(Type, message, false, OkAction: OkAction);
 
 
             Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Xamarin.Forms.Application.Current.MainPage.Navigation, alert);

@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
+using AppPos.ViewsModels;
 using Xamarin.Forms;
 
 namespace AppPos.Service
@@ -21,7 +22,7 @@ namespace AppPos.Service
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    Views.Popup.MessageDialog.Show(1, message);
+                    Views.Popup.MessageDialog.Show(MessageDialogType.Warning, message);
                 });
             });
 
@@ -46,7 +47,7 @@ namespace AppPos.Service
                                 {
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
-                                        Views.Popup.MessageDialog.Show(4, Retour.M);
+                                        Views.Popup.MessageDialog.Show(MessageDialogType.Confirmation, Retour.M);
                                     });
                                 }
 

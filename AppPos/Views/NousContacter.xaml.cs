@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using AppPos.Views.Popup;
+using AppPos.ViewsModels;
 using static AppPos.ViewsModels.Data;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
@@ -65,7 +66,7 @@ namespace AppPos.Views
                 // the dialog, while thrown exceptions are swallowed silently.
                 if (!await Launcher.TryOpenAsync(new Uri($"https://chat.whatsapp.com/EXAMPLEGROUPCODE")))
                 {
-                    MessageDialog.Show(1, "Votre appareil ne supporte pas cette fonctionnalité!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Votre appareil ne supporte pas cette fonctionnalité!");
                 }
             }
             catch (ArgumentNullException anEx)
@@ -85,7 +86,7 @@ namespace AppPos.Views
                 // than a mail client.
                 if (!await Launcher.TryOpenAsync(new Uri($"https://www.facebook.com/profile.php?id=PLACEHOLDER_PROFILE_ID")))
                 {
-                    MessageDialog.Show(1, "Votre appareil ne supporte pas cette fonctionnalité!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Votre appareil ne supporte pas cette fonctionnalité!");
                 }
             }
             catch (ArgumentNullException anEx)

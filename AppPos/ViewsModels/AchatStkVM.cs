@@ -104,7 +104,7 @@ namespace AppPos.ViewsModels
         {
             try
             {
-                MessageDialog.Show(3, "Enregistrement effectué avec success.", null);
+                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.", null);
                 UpdateData = true;
                 Task.Run<Task>(Lancer_Update_View);
             }

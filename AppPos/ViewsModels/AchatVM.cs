@@ -84,7 +84,7 @@ namespace AppPos.ViewsModels
         {
             try
             {
-                MessageDialog.Show(3, "Enregistrement effectué avec success.", null);
+                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.", null);
                 UpdateData = true;
                 // Polling starts without being awaited; errors inside it are swallowed in
                 // Update_ViewAsync.

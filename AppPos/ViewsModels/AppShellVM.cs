@@ -26,7 +26,7 @@ namespace AppPos.ViewsModels
 
         void CloseApp()
         {
-            MessageDialog.Show(4, "Voulez vous vous déconnecter de l'application?", true, OKAction,CancelAction);
+            MessageDialog.Show(MessageDialogType.Confirmation, "Voulez vous vous déconnecter de l'application?", true, OKAction,CancelAction);
         }
 
         public bool Activer_Pos

@@ -193,7 +193,7 @@ namespace AppPos.ViewsModels
         {
             try
             {
-                Views.Popup.MessageDialog.Show(3, "Renouvellement effectué avec success.");
+                Views.Popup.MessageDialog.Show(MessageDialogType.Success, "Renouvellement effectué avec success.");
             }
             catch (Exception)
             {

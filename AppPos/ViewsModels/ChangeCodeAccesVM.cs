@@ -26,28 +26,28 @@ namespace AppPos.ViewsModels
         {
             if (string.IsNullOrEmpty(Ancient_Code_Client) || string.IsNullOrWhiteSpace(Ancient_Code_Client))
             {
-                Views.Popup.MessageDialog.Show(1, "Vous devez renseigner le Code d'acces.");
+                Views.Popup.MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le Code d'acces.");
                 return;
             }
             // Data.userData must not be null, and neither may its Code_Access.
             if (!Data.userData.Code_Access.Equals(Ancient_Code_Client))
             {
-                Views.Popup.MessageDialog.Show(1, "Le code renseigné est incorect.");
+                Views.Popup.MessageDialog.Show(MessageDialogType.Warning, "Le code renseigné est incorect.");
                 return;
             }
             if (string.IsNullOrEmpty(Code_Client) || string.IsNullOrWhiteSpace(Code_Client))
             {
-                Views.Popup.MessageDialog.Show(1, "Vous devez renseigner le nouveau code d'acces.");
+                Views.Popup.MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le nouveau code d'acces.");
                 return;
             }
             if (string.IsNullOrEmpty(Code_Client_Confirmer) || string.IsNullOrWhiteSpace(Code_Client_Confirmer))
             {
-                Views.Popup.MessageDialog.Show(1, "Vous devez renseigner le Code d'acces confirmé.");
+                Views.Popup.MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le Code d'acces confirmé.");
                 return;
             }
             if (!Code_Client.Equals(Code_Client_Confirmer))
             {
-                Views.Popup.MessageDialog.Show(1, "Le code d'acces et la confirmation sont differents.");
+                Views.Popup.MessageDialog.Show(MessageDialogType.Warning, "Le code d'acces et la confirmation sont differents.");
                 return;
             }
             ChangeCodeAccesM changeCodeAcces = new ChangeCodeAccesM();
@@ -74,15 +74,15 @@ namespace AppPos.ViewsModels
 
                 await Data.InitUserDataAsync();
 
-                Views.Popup.MessageDialog.Show(3, "Modification éffectué avec succes");
+                Views.Popup.MessageDialog.Show(MessageDialogType.Success, "Modification éffectué avec succes");
             }
             else if(response.StatusCode == System.Net.HttpStatusCode.InternalServerError)
             {
-                Views.Popup.MessageDialog.Show(1, "Erreur interne");
+                Views.Popup.MessageDialog.Show(MessageDialogType.Warning, "Erreur interne");
             }
             else if(response.StatusCode == System.Net.HttpStatusCode.BadGateway)
             {
-                Views.Popup.MessageDialog.Show(1, "Veuillez vérifier votre connexion!");
+                Views.Popup.MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
             }
             // Kept separate from the else-if chain; a 400 body is read as a JSON string and shown
             // as-is. Other failure codes show nothing.
@@ -90,7 +90,7 @@ namespace AppPos.ViewsModels
             {
                 string error = await response.Content.ReadAsStringAsync();
                 var Message = JsonConvert.DeserializeObject<string>(error);
-                Views.Popup.MessageDialog.Show(1, Message);
+                Views.Popup.MessageDialog.Show(MessageDialogType.Warning, Message);
             }
         }
 

@@ -117,7 +117,7 @@ namespace AppPos.ViewsModels
                         Historique = JsonConvert.DeserializeObject<List<ItemElementM>>(responseBody);
                         if (Historique.Count == 0)
                         {
-                            MessageDialog.Show(1, "Aucun resultat.");
+                            MessageDialog.Show(MessageDialogType.Warning, "Aucun resultat.");
                         }
                     }
                 }
@@ -127,7 +127,7 @@ namespace AppPos.ViewsModels
                 else if (reponse.StatusCode == HttpStatusCode.BadGateway)
                 {
                     // A 502 is treated as a connectivity problem, not a server error.
-                    MessageDialog.Show(1, "Veuillez vérifier votre connexion!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
                 }
                 #endregion
 
@@ -136,7 +136,7 @@ namespace AppPos.ViewsModels
                 // erreur de confiquration des clé d'autorisation
                 else if (reponse.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    MessageDialog.Show(1, "Accès interdit ");
+                    MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ");
                 }
                 #endregion
 
@@ -146,7 +146,7 @@ namespace AppPos.ViewsModels
                     // Any other status expects a JSON body that has a Message field. A body of
                     // another shape ends in the catch.
                     Models.Message_RetourM response = JsonConvert.DeserializeObject<Models.Message_RetourM>(msg);
-                    MessageDialog.Show(1, "Echec : " + response.Message);
+                    MessageDialog.Show(MessageDialogType.Warning, "Echec : " + response.Message);
                 }
 
                 // Refresh is reset only after every branch, so the spinner stays on while the
@@ -158,7 +158,7 @@ namespace AppPos.ViewsModels
             {
                 // The same reset is repeated here because an exception skips line 167.
                 IsRefreshing = false;
-                MessageDialog.Show(1, "Echec Creation. ");
+                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");
             }
         }
 

@@ -282,7 +282,7 @@ namespace AppPos.ViewsModels
             var appInstalled = await Launcher.TryOpenAsync(new Uri(imageLocation));
             if (!appInstalled)
             {
-                MessageDialog.Show(1, "Votre appareil ne supporte pas cette fonctionnalité!");
+                MessageDialog.Show(MessageDialogType.Warning, "Votre appareil ne supporte pas cette fonctionnalité!");
             }
         }
 
@@ -332,7 +332,7 @@ namespace AppPos.ViewsModels
             try
             {
 
-                MessageDialog.Show(3, "Enregistrement effectué avec success.");
+                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.");
                 Console.WriteLine("DEBUT TRANSFERT APPEL DE Reconnect");
                 PushServeur.Reconnect();
 
@@ -479,7 +479,7 @@ namespace AppPos.ViewsModels
             }
             else
             {
-                MessageDialog.Show(3, "Vous n'avez pas de commission disponible.");
+                MessageDialog.Show(MessageDialogType.Success, "Vous n'avez pas de commission disponible.");
             }
         }
 

@@ -114,13 +114,13 @@ namespace AppPos.ViewsModels
         {            
             if (String.IsNullOrEmpty(Numero_Tel) || String.IsNullOrWhiteSpace(Numero_Tel))
             {
-                MessageDialog.Show(1, "Vous devez renseigner le champ numéro de téléphone");
+                MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le champ numéro de téléphone");
                 return;
             }
             else if (String.IsNullOrEmpty(Code_Acces) || String.IsNullOrWhiteSpace(Code_Acces))
             {
                 LoginBtnIsEnabled = true;
-                MessageDialog.Show(1, "Vous devez renseigner le Code d'acces");
+                MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le Code d'acces");
                 return;
             }
             try
@@ -181,33 +181,33 @@ namespace AppPos.ViewsModels
                 else if (responses.StatusCode == HttpStatusCode.InternalServerError)
                 {
                     LoginBtnIsEnabled = true;
-                    MessageDialog.Show(1, "Erreur interne");
+                    MessageDialog.Show(MessageDialogType.Warning, "Erreur interne");
                 }
                 else if (responses.StatusCode == HttpStatusCode.ServiceUnavailable)
                 {
                     LoginBtnIsEnabled = true;
-                    MessageDialog.Show(2, "Service momentanément indisponible. Merci d’essayer plus tard !");
+                    MessageDialog.Show(MessageDialogType.Error, "Service momentanément indisponible. Merci d’essayer plus tard !");
                 }
                 else if (responses.StatusCode == HttpStatusCode.NotFound)
                 {
                     LoginBtnIsEnabled = true;
-                    MessageDialog.Show(2, "Ce compte n'existe pas!");
+                    MessageDialog.Show(MessageDialogType.Error, "Ce compte n'existe pas!");
                 }
                 else if (responses.StatusCode == HttpStatusCode.NotAcceptable)
                 {
                     LoginBtnIsEnabled = true;
-                    MessageDialog.Show(2, "Téléphone non reconnu. Merci de contacter la direction de ORBIS pour certifier votre compte.");
+                    MessageDialog.Show(MessageDialogType.Error, "Téléphone non reconnu. Merci de contacter la direction de ORBIS pour certifier votre compte.");
                 }
                 else if (responses.StatusCode == HttpStatusCode.BadRequest)
                 {
                     LoginBtnIsEnabled = true;
                     string message = JsonConvert.DeserializeObject<string>(await responses.Content.ReadAsStringAsync());
-                    MessageDialog.Show(2, message);
+                    MessageDialog.Show(MessageDialogType.Error, message);
                 }
                 else if (responses.StatusCode == HttpStatusCode.BadGateway)
                 {
                     LoginBtnIsEnabled = true;
-                    MessageDialog.Show(2, "Veuillez vérifier votre connexion!");
+                    MessageDialog.Show(MessageDialogType.Error, "Veuillez vérifier votre connexion!");
                 }
                 else
                 {
@@ -219,7 +219,7 @@ namespace AppPos.ViewsModels
             {
                 LoginBtnIsEnabled = true;
                 
-                MessageDialog.Show(2, "Echec connexion!");
+                MessageDialog.Show(MessageDialogType.Error, "Echec connexion!");
             }
         }
     }

@@ -64,21 +64,21 @@ namespace AppPos.ViewsModels
                     }
                     else if (responses.StatusCode == HttpStatusCode.InternalServerError)
                     {
-                        MessageDialog.Show(1, "Erreur interne");
+                        MessageDialog.Show(MessageDialogType.Warning, "Erreur interne");
                     }
                     else if (responses.StatusCode == HttpStatusCode.BadRequest)
                     {
                         string message = JsonConvert.DeserializeObject<string>(await responses.Content.ReadAsStringAsync());
-                        MessageDialog.Show(1, message);
+                        MessageDialog.Show(MessageDialogType.Warning, message);
                     }
                     else
                     {
-                        MessageDialog.Show(1, "Erreur!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Erreur!");
                     }
                 }
                 catch (Exception ee)
                 {
-                    MessageDialog.Show(1, "Impossible de charger vos informations personnels.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Impossible de charger vos informations personnels.");
                 }
             }
 

@@ -178,7 +178,7 @@ namespace AppPos.ViewsModels
                 }
                 catch (Exception)
                 {
-                    MessageDialog.Show(1, "Impossible de charger vos informations personnels.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Impossible de charger vos informations personnels.");
                 }
             }
             
@@ -199,44 +199,44 @@ namespace AppPos.ViewsModels
                 if (string.IsNullOrEmpty(LibelleZone) || string.IsNullOrWhiteSpace(LibelleZone))
                 {
                     NewBtnIsEnabled = true;
-                    MessageDialog.Show(1, "Vous devez indiquer une zone de travail!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer une zone de travail!");
                     return;
                 }
                 if (string.IsNullOrEmpty(Nom_Prenom) || string.IsNullOrWhiteSpace(Nom_Prenom))
                 {
                     NewBtnIsEnabled = true;
-                    MessageDialog.Show(1, "Vous devez renseigner le champ Nom et Prenom!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le champ Nom et Prenom!");
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(Numero_Personnel) || string.IsNullOrEmpty(Numero_Personnel))
                 {
                     NewBtnIsEnabled = true;
-                    MessageDialog.Show(1, "Vous devez renseigner le champ Numéro Personnel!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le champ Numéro Personnel!");
                     return;
                 }
 
                 if (Numero_Personnel.Replace(" ", "").Length != 9)
                 {
                     NewBtnIsEnabled = true;
-                    MessageDialog.Show(1, "Le Numéro Personnel doit être de 9 chiffres!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le Numéro Personnel doit être de 9 chiffres!");
                     return;
                 }
                 if (string.IsNullOrEmpty(Code_Access) || string.IsNullOrWhiteSpace(Code_Access))
                 {
                     NewBtnIsEnabled = true;
-                    MessageDialog.Show(1, "Vous devez renseigner le code d'acces.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le code d'acces.");
                     return;
                 }
                 if (string.IsNullOrEmpty(Code_Access_Confirmer) || string.IsNullOrWhiteSpace(Code_Access_Confirmer))
                 {
                     NewBtnIsEnabled = true;
-                    MessageDialog.Show(1, "Vous devez confirmer le Code d'acces .");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez confirmer le Code d'acces .");
                     return;
                 }
                 if (!Code_Access.Equals(Code_Access_Confirmer))
                 {
                     NewBtnIsEnabled = true;
-                    MessageDialog.Show(1, "Le code d'acces et la confirmation sont differents.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le code d'acces et la confirmation sont differents.");
                     return;
                 }
                 var a = Numero_Personnel.Replace(" ", "");
@@ -244,7 +244,7 @@ namespace AppPos.ViewsModels
                 if (Data.Operateur_Plage_Numero.Where(c => c.Debut == intNumeroTelephoneRecharger).Select(c => c.ID_Operateur).FirstOrDefault() == 0)
                 {
                     NewBtnIsEnabled = true;
-                    MessageDialog.Show(1, "Le numéro n'est pas reconu!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le numéro n'est pas reconu!");
                     return;
                 }
                 
@@ -277,7 +277,7 @@ namespace AppPos.ViewsModels
                 {
                     NewBtnIsEnabled = true;
                     Loader.Hide();
-                    MessageDialog.Show(1, "Erreur interne");
+                    MessageDialog.Show(MessageDialogType.Warning, "Erreur interne");
                 }
                 else if (response.StatusCode == HttpStatusCode.BadGateway)
                 {
@@ -285,7 +285,7 @@ namespace AppPos.ViewsModels
 
                     Loader.Hide();
 
-                    MessageDialog.Show(1, "Veuillez vérifier votre connexion!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
                 }
                 else if (response.StatusCode == HttpStatusCode.BadRequest)
                 {
@@ -295,7 +295,7 @@ namespace AppPos.ViewsModels
 
                     var d = JsonConvert.DeserializeObject<Models.Message_RetourM>(await response.Content.ReadAsStringAsync());
 
-                    MessageDialog.Show(1, "Echec : " + d.Message);
+                    MessageDialog.Show(MessageDialogType.Warning, "Echec : " + d.Message);
                 }
                 else
                 {
@@ -309,7 +309,7 @@ namespace AppPos.ViewsModels
             {
                 NewBtnIsEnabled = true;
                 Loader.Hide();
-                MessageDialog.Show(1, "Echec Creation. ");
+                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");
             }
         }
 
@@ -337,30 +337,30 @@ namespace AppPos.ViewsModels
                 #region validate
                 if (string.IsNullOrEmpty(LibelleZone) || string.IsNullOrWhiteSpace(LibelleZone))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer une zone de travail!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer une zone de travail!");
                     return;
                 }
                 if (string.IsNullOrEmpty(Nom_Prenom) || string.IsNullOrWhiteSpace(Nom_Prenom))
                 {
-                    MessageDialog.Show(1, "Vous devez renseigner le champ Nom et Prenom!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le champ Nom et Prenom!");
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(Numero_Personnel) || string.IsNullOrEmpty(Numero_Personnel))
                 {
-                    MessageDialog.Show(1, "Vous devez renseigner le champ Numéro Personnel!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez renseigner le champ Numéro Personnel!");
                     return;
                 }
 
                 if (Numero_Personnel.Replace(" ", "").Length != 9)
                 {
-                    MessageDialog.Show(1, "Le Numéro Personnel doit contenir 9 chiffres!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le Numéro Personnel doit contenir 9 chiffres!");
                     return;
                 }
                 var a = Numero_Personnel.Replace(" ", "");
                 int intNumeroTelephoneRecharger = int.Parse(a.Substring(0, 3));
                 if (Data.Operateur_Plage_Numero.Where(c => c.Debut == intNumeroTelephoneRecharger).Select(c => c.ID_Operateur).FirstOrDefault() == 0)
                 {
-                    MessageDialog.Show(1, "Le numéro n'est pas reconu!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le numéro n'est pas reconu!");
                     return;
                 }
 
@@ -368,13 +368,13 @@ namespace AppPos.ViewsModels
                 {
                     if (Numero_Orange_Money.Replace(" ", "").Length != 9)
                     {
-                        MessageDialog.Show(1, "Le Numéro orange monet doit avoir 9 chiffres!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Le Numéro orange monet doit avoir 9 chiffres!");
                         return;
                     }
                     int telOM = int.Parse(Numero_Orange_Money.Replace(" ", "").Substring(0, 3));
                     if (Data.Operateur_Plage_Numero.Where(c => c.Debut == telOM).Select(c => c.ID_Operateur).FirstOrDefault() != 2)
                     {
-                        MessageDialog.Show(1, "Le numéro n'est d'orange!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Le numéro n'est d'orange!");
                         return;
                     }
 
@@ -383,18 +383,18 @@ namespace AppPos.ViewsModels
                 {
                     if (Numero_Retour_Momo.Replace(" ", "").Length != 9)
                     {
-                        MessageDialog.Show(1, "Le Numéro Retour Momo doit avoir 9 chiffres!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Le Numéro Retour Momo doit avoir 9 chiffres!");
                         return;
                     }
                     if (Numero_Retour_Momo.Replace(" ", "").Equals(Numero_Personnel.Replace(" ", "")))
                     {
-                        MessageDialog.Show(1, "Votre numéro de retour MOMO et votre numéro personnel sont identiques.");
+                        MessageDialog.Show(MessageDialogType.Warning, "Votre numéro de retour MOMO et votre numéro personnel sont identiques.");
                         return;
                     }
                     int telMOMO = int.Parse(Numero_Retour_Momo.Replace(" ", "").Substring(0, 3));
                     if (Data.Operateur_Plage_Numero.Where(c => c.Debut == telMOMO).Select(c => c.ID_Operateur).FirstOrDefault() != 1)
                     {
-                        MessageDialog.Show(1, "Le Numéro Retour Momo doit être un numéro MTN!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Le Numéro Retour Momo doit être un numéro MTN!");
                         return;
                     }
                 }
@@ -402,23 +402,23 @@ namespace AppPos.ViewsModels
                 {
                     if (Numero_Retour_Ormo.Replace(" ", "").Length != 9)
                     {
-                        MessageDialog.Show(1, "Le numéro de retour Orange Money doit avoir 9 chiffres!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Le numéro de retour Orange Money doit avoir 9 chiffres!");
                         return;
                     }
                     if (Numero_Retour_Ormo.Replace(" ", "").Equals(Numero_Personnel.Replace(" ", "")))
                     {
-                        MessageDialog.Show(1, "Votre numéro de retour ORMO et votre numéro personnel sont identiques.");
+                        MessageDialog.Show(MessageDialogType.Warning, "Votre numéro de retour ORMO et votre numéro personnel sont identiques.");
                         return;
                     }
                     if (Numero_Retour_Ormo.Replace(" ", "").Equals(Numero_Orange_Money?.Replace(" ", "")))
                     {
-                        MessageDialog.Show(1, "Votre numéro de retour ORMO et votre numéro Paiement Marchand sont identiques.");
+                        MessageDialog.Show(MessageDialogType.Warning, "Votre numéro de retour ORMO et votre numéro Paiement Marchand sont identiques.");
                         return;
                     }
                     int telORM = int.Parse(Numero_Retour_Ormo.Replace(" ", "").Substring(0, 3));
                     if (Data.Operateur_Plage_Numero.Where(c => c.Debut == telORM).Select(c => c.ID_Operateur).FirstOrDefault() != 2)
                     {
-                        MessageDialog.Show(1, "Le ,uméro de retour Orange Money doit être un numéro Orange!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Le ,uméro de retour Orange Money doit être un numéro Orange!");
                         return;
                     }
                 }
@@ -450,13 +450,13 @@ namespace AppPos.ViewsModels
                     await BlobCache.LocalMachine.InsertObject(nameof(UserData), data);
                     await Data.InitUserDataAsync();
                     Loader.Hide();
-                    MessageDialog.Show(3, "Modification éffectué avec succes.", Redirect_HomeAsync);
+                    MessageDialog.Show(MessageDialogType.Success, "Modification éffectué avec succes.", Redirect_HomeAsync);
                 }
                 else if (response.StatusCode == HttpStatusCode.InternalServerError)
                 {
                     Loader.Hide();
                     
-                    MessageDialog.Show(1, "Erreur interne.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Erreur interne.");
                 }
                 else if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
@@ -465,26 +465,26 @@ namespace AppPos.ViewsModels
 
                     var d = JsonConvert.DeserializeObject<Models.Message_RetourM>(await response.Content.ReadAsStringAsync());
 
-                    MessageDialog.Show(1, "Echec : " + d.Message);
+                    MessageDialog.Show(MessageDialogType.Warning, "Echec : " + d.Message);
                 }
                 else if (response.StatusCode == HttpStatusCode.BadGateway)
                 {
                     Loader.Hide();
 
-                    MessageDialog.Show(1, "Veuillez vérifier votre connexion!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
                 }
                 else
                 {
                     Loader.Hide();
 
-                    MessageDialog.Show(1, "Erreur.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Erreur.");
                 }
             }
             catch (Exception)
             {
                 Loader.Hide();
 
-                MessageDialog.Show(1, "Erreur interne.");
+                MessageDialog.Show(MessageDialogType.Warning, "Erreur interne.");
             }
         }
         #endregion

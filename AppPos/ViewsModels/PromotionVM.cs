@@ -145,7 +145,7 @@ namespace AppPos.ViewsModels
                     }
                     else if (response.StatusCode == HttpStatusCode.InternalServerError)
                     {
-                        MessageDialog.Show(1, "Erreur interne", null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Erreur interne", null);
                     }
                     else if (response.StatusCode == HttpStatusCode.BadRequest)
                     {
@@ -153,16 +153,16 @@ namespace AppPos.ViewsModels
                         // deserialized to string before being shown.
                         string result = await response.Content.ReadAsStringAsync();
                         var data = JsonConvert.DeserializeObject<string>(result);
-                        MessageDialog.Show(1, data, null);
+                        MessageDialog.Show(MessageDialogType.Warning, data, null);
                     }
                     else
                     {
-                        MessageDialog.Show(1, "Erreur!", null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Erreur!", null);
                     }
                 }
                 catch (Exception)
                 {
-                    MessageDialog.Show(1, "Impossible de charger vos informations personnels.", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Impossible de charger vos informations personnels.", null);
                 }
             }
 

@@ -131,7 +131,7 @@ namespace AppPos.ViewsModels
             try
             {
 
-                MessageDialog.Show(3, "Enregistrement effectué avec success.", null);
+                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.", null);
 
                 // Must be true before Update_ViewAsync starts, or the polling loop exits at once.
                 UpdateData = true;

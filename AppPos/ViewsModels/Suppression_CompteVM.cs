@@ -42,7 +42,7 @@ namespace AppPos.ViewsModels
         {
             // Nothing is sent here; the request goes out only from OKAction when the user
             // confirms.
-            MessageDialog.Show(4, "Confirmez vous cette suppression?", true, OKAction, CancelAction, false);
+            MessageDialog.Show(MessageDialogType.Confirmation, "Confirmez vous cette suppression?", true, OKAction, CancelAction, false);
         }
 
         /// <summary>
@@ -83,17 +83,17 @@ namespace AppPos.ViewsModels
                 }
                 else if (response.StatusCode == HttpStatusCode.BadGateway)
                 {
-                    MessageDialog.Show(1, "Veuillez vérifier votre connexion!", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!", null);
                 }
                 else if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    MessageDialog.Show(1, "Accès interdit ", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ", null);
                 }
                 else
                 {
                     string result = await response.Content.ReadAsStringAsync();
                     var data = JsonConvert.DeserializeObject<Models.Message_RetourM>(result);
-                    MessageDialog.Show(1, "Echec : " + data.Message, null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Echec : " + data.Message, null);
                 }
             }
             catch (Exception)
@@ -101,7 +101,7 @@ namespace AppPos.ViewsModels
 
 
                 Loader.Hide();
-                MessageDialog.Show(1, "Echec Creation. ", null);
+                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ", null);
 
 
 

@@ -49,14 +49,14 @@ namespace AppPos.Views.Popup
                 ((Button)s).IsEnabled = false;
                 if (string.IsNullOrWhiteSpace(NumeroRecharger.Value) || string.IsNullOrEmpty(NumeroRecharger.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer le numéro à recharger!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer le numéro à recharger!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
 
                 if (NumeroRecharger.Value.Replace(" ", "").Length != 9)
                 {
-                    MessageDialog.Show(1, "Le format du numero est incorrect!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le format du numero est incorrect!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -74,7 +74,7 @@ namespace AppPos.Views.Popup
                 // id for this check to hold.
                 if (ID_Produit == 0 || string.IsNullOrWhiteSpace(Operateur) || string.IsNullOrEmpty(Operateur))
                 {
-                    MessageDialog.Show(1, "Le numéro n'est pas reconu!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le numéro n'est pas reconu!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -83,7 +83,7 @@ namespace AppPos.Views.Popup
                 var p = Data.Produit.Where(c => c.ID_Operateur == ID_Produit).FirstOrDefault();
                 if (p.Actif == false)
                 {
-                    MessageDialog.Show(1, "Désolé pour le moment, nous ne livrons pas ce produit!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Désolé pour le moment, nous ne livrons pas ce produit!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -93,7 +93,7 @@ namespace AppPos.Views.Popup
                                 
                 if (string.IsNullOrWhiteSpace(Quantite.Value) || string.IsNullOrEmpty(Quantite.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer la quantité à recharger!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer la quantité à recharger!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -102,7 +102,7 @@ namespace AppPos.Views.Popup
                 // or oversized input gets the same message.
                 if (!int.TryParse(Quantite.Value.Replace(" ", ""), out var quantite) || quantite < p.Minimum_POS)
                 {
-                    MessageDialog.Show(1, "Vous ne pouvez acheter moins de " + SeparateurMillier.Separateur(p.Minimum_POS) + " UV");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous ne pouvez acheter moins de " + SeparateurMillier.Separateur(p.Minimum_POS) + " UV");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -110,7 +110,7 @@ namespace AppPos.Views.Popup
                 //Code d'acces
                 if (string.IsNullOrWhiteSpace(Code_Acces.Value) || string.IsNullOrEmpty(Code_Acces.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer votre Code Acces!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer votre Code Acces!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -119,7 +119,7 @@ namespace AppPos.Views.Popup
                 // password was saved lowercase.
                 if (!(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty).Equals(Code_Acces.Value.ToLower()))
                 {
-                    MessageDialog.Show(1, "Vous avez indiqué un code incorrect!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous avez indiqué un code incorrect!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -132,7 +132,7 @@ namespace AppPos.Views.Popup
                 // The dialog only asks for confirmation; the purchase runs later in OKAction, so
                 // the button and loader are restored right after showing it, not after the
                 // request.
-                MessageDialog.Show(4, string.Format("Confirmation recharge PDV & fusion @ {0} & {1} @ Quantité & {2} UV  @ Montant & {3} {4} ", Operateur, FormatNumeroTelephone.FormatNumero(NumeroRecharger.Value.Replace(" ", "")), SeparateurMillier.Separateur(int.Parse(Quantite.Value.Replace(" ", ""))), SeparateurMillier.Separateur(Evaluer_Montant()), devise), true, OKAction, CancelAction, true);
+                MessageDialog.Show(MessageDialogType.Confirmation, string.Format("Confirmation recharge PDV & fusion @ {0} & {1} @ Quantité & {2} UV  @ Montant & {3} {4} ", Operateur, FormatNumeroTelephone.FormatNumero(NumeroRecharger.Value.Replace(" ", "")), SeparateurMillier.Separateur(int.Parse(Quantite.Value.Replace(" ", ""))), SeparateurMillier.Separateur(Evaluer_Montant()), devise), true, OKAction, CancelAction, true);
                 ((Button)s).IsEnabled = true;
                 OkBtn.IsVisible = true;
                 loading.IsVisible = false;
@@ -215,16 +215,16 @@ namespace AppPos.Views.Popup
                 {
                     if (response.StatusCode == HttpStatusCode.BadGateway)
                     {
-                        MessageDialog.Show(1, "Veuillez vérifier votre connexion!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
                     }
                     else if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
-                        MessageDialog.Show(1, "Accès interdit ");
+                        MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ");
                     }
                     else
                     {
                         var ret = JsonConvert.DeserializeObject<Models.Message_RetourM>(await response.Content.ReadAsStringAsync());
-                        MessageDialog.Show(1, "Echec : " + ret.Message);
+                        MessageDialog.Show(MessageDialogType.Warning, "Echec : " + ret.Message);
                     } 
                 }   
 
@@ -234,7 +234,7 @@ namespace AppPos.Views.Popup
             {
                 // Any failure, including a bad response body or cache error, ends up in this
                 // single generic message.
-                MessageDialog.Show(1, "Echec Creation. ");                
+                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");                
             }
             #endregion
         }

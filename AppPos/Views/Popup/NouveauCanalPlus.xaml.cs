@@ -66,13 +66,13 @@ namespace AppPos.Views.Popup
                 ((Button)s).IsEnabled = false;
                 if (ID_Abonnement_Canal == 0)
                 {
-                    MessageDialog.Show(1, "Vous devez choisir une formule d'abonnement!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez choisir une formule d'abonnement!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(NumeroAbonnement.Value) || string.IsNullOrEmpty(NumeroAbonnement.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer le numéro de réabonnement!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer le numéro de réabonnement!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -80,19 +80,19 @@ namespace AppPos.Views.Popup
                 // also caps input at 14, so a value typed with spaces can be refused here.
                 if (NumeroAbonnement.Value.Replace(" ", "").Length != 14)
                 {
-                    MessageDialog.Show(1, "Le format du numero de réabonnement est incorrect!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le format du numero de réabonnement est incorrect!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(TelephoneAbonne.Value) || string.IsNullOrEmpty(TelephoneAbonne.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer le numéro de téléphone du client!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer le numéro de téléphone du client!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(NomAbonne.Value) || string.IsNullOrEmpty(NomAbonne.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer le nom du client!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer le nom du client!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -100,13 +100,13 @@ namespace AppPos.Views.Popup
                 // for example PU 5000 with Solde 5000.
                 if (PU > Data.dataEvtetix.Solde)
                 {
-                    MessageDialog.Show(1, "Votre solde est de : " + SeparateurMillier.Separateur(Data.dataEvtetix.Solde) + Data.globalData.Devise);
+                    MessageDialog.Show(MessageDialogType.Warning, "Votre solde est de : " + SeparateurMillier.Separateur(Data.dataEvtetix.Solde) + Data.globalData.Devise);
                     ((Button)s).IsEnabled = true;
                     return;
                 }
                 if (string.IsNullOrWhiteSpace(Code_Acces.Value) || string.IsNullOrEmpty(Code_Acces.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer votre Code Acces!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer votre Code Acces!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -114,7 +114,7 @@ namespace AppPos.Views.Popup
                 // matches if the preference was saved in lower case.
                 if (!(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty).Equals(Code_Acces.Value.ToLower()))
                 {
-                    MessageDialog.Show(1, "Vous avez indiqué un code incorrect!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous avez indiqué un code incorrect!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -144,7 +144,7 @@ namespace AppPos.Views.Popup
                         // other decoder.
                         if (info.Formule.Trim().ToLower().Equals("easytv") && ID_Abonnement_Canal != 5)
                         {
-                            MessageDialog.Show(1, "Ce numéro est un décodeur EASY TV, veuillez choisir la formule EASY TV.");
+                            MessageDialog.Show(MessageDialogType.Warning, "Ce numéro est un décodeur EASY TV, veuillez choisir la formule EASY TV.");
                             OkBtn.IsVisible = true;
                             loading.IsRunning = false;
                             ((Button)s).IsEnabled = true;
@@ -152,7 +152,7 @@ namespace AppPos.Views.Popup
                         }
                         if (!info.Formule.Trim().ToLower().Equals("easytv") && ID_Abonnement_Canal == 5)
                         {
-                            MessageDialog.Show(1, "Ce numéro est un décodeur CANAL +, veuillez choisir la formule CANAL +.");
+                            MessageDialog.Show(MessageDialogType.Warning, "Ce numéro est un décodeur CANAL +, veuillez choisir la formule CANAL +.");
                             OkBtn.IsVisible = true;
                             loading.IsRunning = false;
                             ((Button)s).IsEnabled = true;
@@ -162,7 +162,7 @@ namespace AppPos.Views.Popup
                         // Type-4 dialog. The text seems to use " @ " between rows and " & "
                         // between label and value. OKAction submits and CancelAction only clears
                         // the open flag.
-                        MessageDialog.Show(4,
+                        MessageDialog.Show(MessageDialogType.Confirmation,
                             "Confirmation réabonnement & fusion" +
                             " @ Numéro & " + NumeroAbonnement.Value +
                             " @ Formule & " + Formule +
@@ -183,7 +183,7 @@ namespace AppPos.Views.Popup
                     {
                         if (resp.StatusCode == HttpStatusCode.InternalServerError)
                         {
-                            MessageDialog.Show(1, "Erreur interne"); OkBtn.IsVisible = true;
+                            MessageDialog.Show(MessageDialogType.Warning, "Erreur interne"); OkBtn.IsVisible = true;
                             // On error paths the spinner is hidden with IsVisible, not stopped
                             // with IsRunning, unlike the success and mismatch paths above.
                             loading.IsVisible = false;
@@ -193,7 +193,7 @@ namespace AppPos.Views.Popup
                         {
                             Models.Message_RetourM Erreur_Retour = JsonConvert.DeserializeObject<Models.Message_RetourM>
                                 (await resp.Content.ReadAsStringAsync());
-                            MessageDialog.Show(1, "Echec : " + Erreur_Retour.Message);
+                            MessageDialog.Show(MessageDialogType.Warning, "Echec : " + Erreur_Retour.Message);
                             OkBtn.IsVisible = true;
                             loading.IsVisible = false;
                             ((Button)s).IsEnabled = true;
@@ -203,7 +203,7 @@ namespace AppPos.Views.Popup
                             OkBtn.IsVisible = true;
                             loading.IsVisible = false;
                             ((Button)s).IsEnabled = true;
-                            MessageDialog.Show(1, "Erreur!");
+                            MessageDialog.Show(MessageDialogType.Warning, "Erreur!");
                         }
                     }
                 }
@@ -295,17 +295,17 @@ namespace AppPos.Views.Popup
                 {
                     if (resp.StatusCode == HttpStatusCode.BadGateway)
                     {
-                        MessageDialog.Show(1, "Veuillez vérifier votre connexion!");
+                        MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
                     }
                     else if (resp.StatusCode == HttpStatusCode.Unauthorized)
                     {
-                        MessageDialog.Show(1, "Accès interdit ");
+                        MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ");
                     }
                     else
                     {
                         Models.Message_RetourM Erreur_Retour = JsonConvert.DeserializeObject<Models.Message_RetourM>
                                 (await resp.Content.ReadAsStringAsync());
-                        MessageDialog.Show(1, "Echec : " + Erreur_Retour.Message);
+                        MessageDialog.Show(MessageDialogType.Warning, "Echec : " + Erreur_Retour.Message);
                     }
                 }
 
@@ -313,7 +313,7 @@ namespace AppPos.Views.Popup
             }
             catch (Exception)
             {
-                MessageDialog.Show(1, "Echec Creation. ");
+                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");
             }
         }
         public void CancelAction()

@@ -58,7 +58,7 @@ namespace AppPos.Views.Popup
 
                 if (string.IsNullOrWhiteSpace(Numero_Telephone.Value) || string.IsNullOrEmpty(Numero_Telephone.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer le numéro à débiter!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer le numéro à débiter!");
                     ((Button)s).IsEnabled = true;
 
                     return;
@@ -69,7 +69,7 @@ namespace AppPos.Views.Popup
                 // 56" passes as 9 digits.
                 if (Numero_Telephone.Value.Replace(" ", "").Length != 9)
                 {
-                    MessageDialog.Show(1, "Le format du numero est incorrect!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le format du numero est incorrect!");
 
 
                     ((Button)s).IsEnabled = true;
@@ -86,7 +86,7 @@ namespace AppPos.Views.Popup
                 // The prefix must equal a range's Debut exactly. No range bounds are compared.
                 if (Data.Operateur_Plage_Numero.Where(c => c.Debut== intNumeroTelephoneDebiter).Select(c=>c.ID_Operateur).Count()==0)
                 {
-                    MessageDialog.Show(1, "Le numéro renseigné ne correspond à aucun mode de paiement.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le numéro renseigné ne correspond à aucun mode de paiement.");
                    
                     ((Button)s).IsEnabled = true;
                     return;
@@ -98,7 +98,7 @@ namespace AppPos.Views.Popup
                 ModePaiement mODe = Data.ModePaiement.Where(c => c.ID_Operateur == IDOPERATEUR && c.Depot).FirstOrDefault();
                 if (mODe == null)
                 {
-                    MessageDialog.Show(1, "Le numéro renseigné ne correspond à aucun mode de paiement.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le numéro renseigné ne correspond à aucun mode de paiement.");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -107,7 +107,7 @@ namespace AppPos.Views.Popup
 
                 if (string.IsNullOrWhiteSpace(Montant.Value)|| string.IsNullOrEmpty(Montant.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer le montant à recharger!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer le montant à recharger!");
                     ((Button)s).IsEnabled = true;
 
                     return;
@@ -115,7 +115,7 @@ namespace AppPos.Views.Popup
                 double mnt = 0;
                 if (!double.TryParse(Montant.Value.Replace(" ", ""), out mnt))
                 {
-                            MessageDialog.Show(1, "Le montant saisi est incorrect.");
+                            MessageDialog.Show(MessageDialogType.Warning, "Le montant saisi est incorrect.");
 
                     ((Button)s).IsEnabled = true;
                     return;
@@ -123,7 +123,7 @@ namespace AppPos.Views.Popup
 
                 if (mnt <= 0 )
                 {
-                    MessageDialog.Show(1, "Le montant saisi est incorrect.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le montant saisi est incorrect.");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -135,14 +135,14 @@ namespace AppPos.Views.Popup
                 // 1500.9, an amount of 1500.5 is refused because the limit becomes 1500.
                 if (mnt > (int)Data.dataEvtetix.Solde)
                 {
-                    MessageDialog.Show(1, "Vous ne disposez pas de ce montant.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous ne disposez pas de ce montant.");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
 
                 if (string.IsNullOrWhiteSpace(Code_Acces.Value)|| string.IsNullOrEmpty(Code_Acces.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer votre Code Acces!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer votre Code Acces!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -150,7 +150,7 @@ namespace AppPos.Views.Popup
                 // The access code is compared without regard to letter case.
                 if (!Data.userData.Code_Access.ToLower().Equals(Code_Acces.Value.ToLower()))
                 {
-                    MessageDialog.Show(1, "Vous avez indiqué un code incorrect!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous avez indiqué un code incorrect!");
                     ((Button)s).IsEnabled = true;
                     return;
                 }
@@ -167,7 +167,7 @@ namespace AppPos.Views.Popup
                 // The button is re-enabled first so it still works after the user cancels the
                 // dialog. Placeholder {4} is the currency, used for both the amount and the fee,
                 // and the fee is always shown as 0.
-                MessageDialog.Show(4, string.Format("Confirmation Paiement & fusion @ {0} & {1} @ Montant & {2} {4} @ Frais & {3} {4} ",mODe.Libelle,
+                MessageDialog.Show(MessageDialogType.Confirmation, string.Format("Confirmation Paiement & fusion @ {0} & {1} @ Montant & {2} {4} @ Frais & {3} {4} ",mODe.Libelle,
                               FormatNumeroTelephone.FormatNumero(Numero_Telephone.Value.Replace(" ", "")),
                           SeparateurMillier.Separateur(double.Parse(Montant.Value.Replace(" ", ""))),0,DEVISE )
                           , true, OKAction, CancelAction, true);
@@ -267,7 +267,7 @@ namespace AppPos.Views.Popup
                 // Treated as a connectivity problem, so no server body is read.
                 if (response.StatusCode == System.Net.HttpStatusCode.BadGateway)
                         {
-                            MessageDialog.Show(1,"Veuillez vérifier votre connexion!");
+                            MessageDialog.Show(MessageDialogType.Warning,"Veuillez vérifier votre connexion!");
 
                             return;
                         }
@@ -282,7 +282,7 @@ namespace AppPos.Views.Popup
                         // show.
                         Models.Message_RetourM jsonResult = JsonConvert.DeserializeObject<Models.Message_RetourM>(responseString);
 
-                        MessageDialog.Show(1, "Echec : " + jsonResult.Message );
+                        MessageDialog.Show(MessageDialogType.Warning, "Echec : " + jsonResult.Message );
                             return;
 
                     } else
@@ -292,7 +292,7 @@ namespace AppPos.Views.Popup
                         Models.Message_RetourM jsonResult = JsonConvert.DeserializeObject<Models.Message_RetourM>(responseString);
                         
 
-                        MessageDialog.Show(1,"Echec : " + jsonResult.Message);
+                        MessageDialog.Show(MessageDialogType.Warning,"Echec : " + jsonResult.Message);
 
                         return;
 
@@ -303,7 +303,7 @@ namespace AppPos.Views.Popup
                         Models.Message_RetourM jsonResult = JsonConvert.DeserializeObject<Models.Message_RetourM>(responseString);
 
 
-                        MessageDialog.Show(1, "Echec : " + jsonResult.Message);
+                        MessageDialog.Show(MessageDialogType.Warning, "Echec : " + jsonResult.Message);
 
                       
 
@@ -315,7 +315,7 @@ namespace AppPos.Views.Popup
             }
             catch (Exception e )
             {
-                MessageDialog.Show(1,"Merci de reessayer dans quelque secondes. ");
+                MessageDialog.Show(MessageDialogType.Warning,"Merci de reessayer dans quelque secondes. ");
 
             
 

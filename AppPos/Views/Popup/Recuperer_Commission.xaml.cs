@@ -42,7 +42,7 @@ namespace AppPos.Views.Popup
                 ((Button) s).IsEnabled = false;
                 if (string.IsNullOrWhiteSpace(Montant.Value) || string.IsNullOrEmpty(Montant.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer le montant à recupérer!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer le montant à recupérer!");
                     ((Button) s).IsEnabled = true;
                     return;
                 }
@@ -52,14 +52,14 @@ namespace AppPos.Views.Popup
                 // becomes 10000.
                 if (!double.TryParse(Montant.Value.Replace(" ", ""), out newCommission))
                 {
-                    MessageDialog.Show(1, "Le montant saisi est incorrect.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le montant saisi est incorrect.");
                     ((Button) s).IsEnabled = true;
                     return;
                 }
 
                 if (newCommission <= 0)
                 {
-                    MessageDialog.Show(1, "Le montant saisi est incorrect.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le montant saisi est incorrect.");
                     ((Button) s).IsEnabled = true;
                     return;
                 }
@@ -68,21 +68,21 @@ namespace AppPos.Views.Popup
                 // Total_Commission is read with .Value, so it must be set here or this throws.
                 if (newCommission > Data.dataEvtetix.Total_Commission.Value)
                 {
-                    MessageDialog.Show(1, "Le montant saisi est supérieur à la commission.");
+                    MessageDialog.Show(MessageDialogType.Warning, "Le montant saisi est supérieur à la commission.");
                     ((Button) s).IsEnabled = true;
                     return;
                 }
 
                 if (string.IsNullOrWhiteSpace(Code_Acces.Value) || string.IsNullOrEmpty(Code_Acces.Value))
                 {
-                    MessageDialog.Show(1, "Vous devez indiquer votre Code Acces!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer votre Code Acces!");
                     ((Button) s).IsEnabled = true;
                     return;
                 }
                 // The access code comparison ignores case.
                 if (!Data.userData.Code_Access.ToLower().Equals(Code_Acces.Value.ToLower()))
                 {
-                    MessageDialog.Show(1, "Vous avez indiqué un code incorrect!");
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous avez indiqué un code incorrect!");
                     ((Button) s).IsEnabled = true;
                     return;
                 }
@@ -91,7 +91,7 @@ namespace AppPos.Views.Popup
                 ((Button) s).IsEnabled = true;
                 // OKAction runs only if the user confirms; CancelAction just clears the flag and
                 // the popup stays open.
-                MessageDialog.Show(4,
+                MessageDialog.Show(MessageDialogType.Confirmation,
                         $"Confirmez vous la recupération de vos commissions? ", true, OKAction, CancelAction,false);
 
             };
@@ -171,15 +171,15 @@ namespace AppPos.Views.Popup
                 }
                 else if (response.StatusCode == HttpStatusCode.BadGateway)
                 {
-                    MessageDialog.Show(1, $"Veuillez vérifier votre connexion!");
+                    MessageDialog.Show(MessageDialogType.Warning, $"Veuillez vérifier votre connexion!");
                 }
                 else if (response.StatusCode == HttpStatusCode.BadRequest)
                 {
-                    MessageDialog.Show(1, $"Mauvaise requette!");
+                    MessageDialog.Show(MessageDialogType.Warning, $"Mauvaise requette!");
                 }
                 else if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    MessageDialog.Show(1, $"Accès interdit ");
+                    MessageDialog.Show(MessageDialogType.Warning, $"Accès interdit ");
                 }
                 else
                 {
@@ -187,12 +187,12 @@ namespace AppPos.Views.Popup
                     // non-JSON body throws and shows the generic failure.
                     string Codei = await response.Content.ReadAsStringAsync();
                     var Code = JsonConvert.DeserializeObject<Models.Message_RetourM>(Codei);
-                    MessageDialog.Show(1, $"Echec : " + Code.Message);
+                    MessageDialog.Show(MessageDialogType.Warning, $"Echec : " + Code.Message);
                 }
             }
             catch (Exception)
             {
-                MessageDialog.Show(1, $"Echec Creation ");
+                MessageDialog.Show(MessageDialogType.Warning, $"Echec Creation ");
             }
         }
 

@@ -18,7 +18,7 @@ namespace AppPos.Views.Popup
         }
         public static void Show()
         {
-            if (!(Statut))
+            if (!Statut)
             {
                 // Set before pushing, so a second Show call cannot push another overlay.
                 Statut = true;

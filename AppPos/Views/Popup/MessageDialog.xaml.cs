@@ -1,3 +1,4 @@
+using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using System;
 using Xamarin.Forms;
@@ -64,11 +65,11 @@ namespace AppPos.Views.Popup {
                 }
                 this.CancelBtn.IsVisible = ShowCancel;
                 this.OkBtn.Clicked += async (s, e) => {
-                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(this.Navigation).ConfigureAwait(false);
+                    await this.Navigation.PopPopupAsync().ConfigureAwait(false);
                     okAction?.Invoke();
                 };
                 CancelBtn.Clicked += async (s, e) => {
-                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(this.Navigation).ConfigureAwait(false);
+                    await this.Navigation.PopPopupAsync().ConfigureAwait(false);
                     cancelAction?.Invoke();
                 };
             
@@ -140,11 +141,11 @@ namespace AppPos.Views.Popup {
                 this.OkBtn.Clicked += async (s, e) => {
                     // The popup is popped before the action runs, so an action that opens another
                     // popup does not stack it under this one. The action runs on the UI thread.
-                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(this.Navigation);
+                    await this.Navigation.PopPopupAsync();
                     okAction?.Invoke();
                 };
                 CancelBtn.Clicked += async (s, e) => {
-                    await Rg.Plugins.Popup.Extensions.NavigationExtension.PopPopupAsync(this.Navigation);
+                    await this.Navigation.PopPopupAsync();
                     cancelAction?.Invoke();
                 };
             } catch (Exception) {
@@ -157,7 +158,7 @@ namespace AppPos.Views.Popup {
 
 
             // The push is not awaited, so Show returns before the popup is on screen.
-            Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Xamarin.Forms.Application.Current.MainPage.Navigation, alert);
+            Xamarin.Forms.Application.Current.MainPage.Navigation.PushPopupAsync(alert);
         }
         /// <summary>
         /// Type selects the icon path and colour through MessageDialogType,
@@ -165,13 +166,13 @@ namespace AppPos.Views.Popup {
         /// </summary>
         public static void Show(int Type, string message, bool ShowCancel, Action OkAction, Action CancelAction, bool Grille = false) {
             MessageDialog alert = new MessageDialog(Type, message, ShowCancel, Grille, OkAction, CancelAction);
-            Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Xamarin.Forms.Application.Current.MainPage.Navigation, alert);
+            Xamarin.Forms.Application.Current.MainPage.Navigation.PushPopupAsync(alert);
         }
         public static void Warning(int Type, string message, Action OkAction = null) {
             MessageDialog alert = new MessageDialog(Type, message, false, OkAction: OkAction);
 
 
-            Rg.Plugins.Popup.Extensions.NavigationExtension.PushPopupAsync(Xamarin.Forms.Application.Current.MainPage.Navigation, alert);
+            Xamarin.Forms.Application.Current.MainPage.Navigation.PushPopupAsync(alert);
         }
 
     }

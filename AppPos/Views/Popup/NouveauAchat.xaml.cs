@@ -61,7 +61,7 @@ namespace AppPos.Views.Popup
                     return;
                 }
 
-                var intNumeroTelephone = NumeroRecharger.Value.ToString().Replace(" ", "");
+                var intNumeroTelephone = NumeroRecharger.Value.Replace(" ", "");
                 // Only the first three digits pick the operator; a 9-digit number like "650123456"
                 // yields prefix 650, matched exactly against Debut rather than as a range.
                 // Non-digit characters leave the prefix 0, which matches no range.
@@ -155,8 +155,7 @@ namespace AppPos.Views.Popup
             if (!Data.PopUpIsOpen)
             {
                 Data.PopUpIsOpen = true;
-                var instance = new NouveauAchat(OkEndAction);
-                Application.Current.MainPage.Navigation.PushPopupAsync(instance);
+                Application.Current.MainPage.Navigation.PushPopupAsync(new NouveauAchat(OkEndAction));
             }
         }
         public async void OKAction()
@@ -200,16 +199,15 @@ namespace AppPos.Views.Popup
                         await Operation.SetEvtetix(ID_Produit, (int)(int.Parse(Quantite.Value.Replace(" ", "")) * PU), int.Parse(Quantite.Value.Replace(" ", "")), NumeroRecharger.Value.Replace(" ", ""), ret.ID_Element, ret.Message, obj.Nom, (int)transactionstype.Achat, 0, DateTime.Now, DateTime.Now);
 
                         //Sauvegarde des datas a afficher sur le EVTETIX
-                        var dataEvtetixObserver = BlobCache.LocalMachine.InsertObject("DataEvtetix", ret.dataEvtetix);
                         // Awaited so the cache is written before InitEvtetixDataAsync reloads from it.
-                        await dataEvtetixObserver;
+                        await BlobCache.LocalMachine.InsertObject("DataEvtetix", ret.dataEvtetix);
 
                         await Data.InitEvtetixDataAsync();
                         if (okendaction != null) okendaction();
                         // Pops every popup, including the confirmation dialog if still on the
                         // stack.
                         await Navigation.PopAllPopupAsync().ConfigureAwait(false);
-                    };
+                    }
                 }
                 else
                 {

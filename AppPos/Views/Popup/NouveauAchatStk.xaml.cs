@@ -133,13 +133,13 @@ namespace AppPos.Views.Popup
                     if (response.StatusCode == HttpStatusCode.BadGateway)
                     {
                         vm.VenteBtnIsEnabled = true;
-                        MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!", null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
                         return;
                     }
                     else if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         vm.VenteBtnIsEnabled = true;
-                        MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ", null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ");
                         return;
                     }
                     else
@@ -149,14 +149,14 @@ namespace AppPos.Views.Popup
                         // otherwise deserialization throws and the catch shows its generic failure
                         // text.
                         Models.Message_RetourM Retour = JsonConvert.DeserializeObject<Models.Message_RetourM>(await response.Content.ReadAsStringAsync());
-                        MessageDialog.Show(MessageDialogType.Warning, "Echec : " + (Retour.Message), null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Echec : " + (Retour.Message));
                     }
                 }
             }
             catch (Exception)
             {
                 vm.VenteBtnIsEnabled = true;
-                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ", null);
+                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");
             }
         }
 
@@ -176,7 +176,7 @@ namespace AppPos.Views.Popup
                 // the sale button disabled.
                 if (string.IsNullOrWhiteSpace(NumeroRecharger.Value) || string.IsNullOrEmpty(NumeroRecharger.Value))
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer le numéro à recharger!", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer le numéro à recharger!");
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
@@ -185,12 +185,12 @@ namespace AppPos.Views.Popup
                 // guarantees that Substring(0, 3) below cannot run past the end.
                 if(NumeroRecharger.Value.Replace(" ","").Length != 9)
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Le format du numero est incorrect!", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Le format du numero est incorrect!");
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
 
-                string root = NumeroRecharger.Value.ToString().Replace(" ", "");
+                string root = NumeroRecharger.Value.Replace(" ", "");
                 // The first three digits are matched against Debut in Operateur_Plage_Numero to
                 // find the operator. int.Parse throws on non-digits, which the catch shows as the
                 // exception message.
@@ -205,7 +205,7 @@ namespace AppPos.Views.Popup
 
                 if (ID_Produit == 0 || string.IsNullOrWhiteSpace(root) || string.IsNullOrEmpty(root))
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Le numéro n'est pas reconu!", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Le numéro n'est pas reconu!");
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
@@ -215,21 +215,21 @@ namespace AppPos.Views.Popup
                 var cheked = Data.Produit.Where(c => c.ID_Operateur == ID_Produit).FirstOrDefault();
                 if (!cheked.Actif)
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Désolé pour le moment, nous ne livrons pas ce produit!", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Désolé pour le moment, nous ne livrons pas ce produit!");
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
 
                 if (string.IsNullOrWhiteSpace(Quantite.Value) || string.IsNullOrEmpty(Quantite.Value))
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer la quantité à recharger!", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer la quantité à recharger!");
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
 
                 if (string.IsNullOrWhiteSpace(vm.Code_Acces) || string.IsNullOrEmpty(vm.Code_Acces))
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer votre Code Acces!", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous devez indiquer votre Code Acces!");
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
@@ -238,7 +238,7 @@ namespace AppPos.Views.Popup
                 // comparison only succeeds when the stored value is itself lowercase.
                 if (!(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty).Equals(vm.Code_Acces.ToLower()))
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Vous avez indiqué un code incorrect!", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Vous avez indiqué un code incorrect!");
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
@@ -247,7 +247,7 @@ namespace AppPos.Views.Popup
                 // 25000 passes and 25500 or 0 is rejected.
                 if (int.Parse(Quantite.Value.Replace(" ", "")) <= 0 || int.Parse(Quantite.Value.Replace(" ", "")) % cheked.Multiple != 0)
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Le montant dois être un multiple de : " + SeparateurMillier.Separateur(cheked.Multiple), null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Le montant dois être un multiple de : " + SeparateurMillier.Separateur(cheked.Multiple));
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
@@ -256,7 +256,7 @@ namespace AppPos.Views.Popup
                 // allows at most 9999.
                 if (int.Parse(Quantite.Value.Replace(" ", "")) > (int)Data.dataEvtetix.Solde)
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Votre solde est de : " + SeparateurMillier.Separateur((int)Data.dataEvtetix.Solde), null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Votre solde est de : " + SeparateurMillier.Separateur((int)Data.dataEvtetix.Solde));
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
@@ -267,7 +267,7 @@ namespace AppPos.Views.Popup
             }
             catch (Exception ex)
             {
-                MessageDialog.Show(MessageDialogType.Warning, ex.Message, null);
+                MessageDialog.Show(MessageDialogType.Warning, ex.Message);
                 vm.VenteBtnIsEnabled = true;
             }
         }

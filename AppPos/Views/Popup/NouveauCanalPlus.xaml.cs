@@ -231,8 +231,7 @@ namespace AppPos.Views.Popup
                 // Resetting the package ID makes the first OK tap ask for a package even though
                 // the static fields are shared.
                 ID_Abonnement_Canal = 0;
-                var position = new NouveauCanalPlus(OkEndAction, Numero_Abonnement, Numero_Client, Nom_Client);
-                Application.Current.MainPage.Navigation.PushPopupAsync(position, true);
+                Application.Current.MainPage.Navigation.PushPopupAsync(new NouveauCanalPlus(OkEndAction, Numero_Abonnement, Numero_Client, Nom_Client), true);
             }
         }
         /// <summary>
@@ -263,10 +262,9 @@ namespace AppPos.Views.Popup
                 Loader.Hide();
                 if (resp.IsSuccessStatusCode)
                 {
-                    Stream clearStream;
                     // The success body is gzip JSON for ItemElement. Other status codes are read
                     // as plain text.
-                    clearStream = await resp.Content.ReadAsStreamAsync();
+                    Stream clearStream = await resp.Content.ReadAsStreamAsync();
 
                     using (clearStream)
                     using (GZipStream decompressionStream = new GZipStream(clearStream, CompressionMode.Decompress))

@@ -76,7 +76,7 @@ namespace AppPos.Views.Popup
                     return;
                 }
 
-                string NumeroTelephonePaiement = Numero_Telephone.Value.ToString().Replace(" ", "");
+                string NumeroTelephonePaiement = Numero_Telephone.Value.Replace(" ", "");
 
                 // The operator prefix is the first three digits read as a number, so "622123456"
                 // gives 622. A leading zero is dropped, so "012..." gives 12. Non-digit characters
@@ -195,9 +195,7 @@ namespace AppPos.Views.Popup
             {
                 Afficher = true;
                 var nouveaudepot = new NouveauDepot(OkEndAction);
-                var popuppage = Application.Current.MainPage;
-
-                popuppage.Navigation.PushPopupAsync(nouveaudepot);
+                Application.Current.MainPage.Navigation.PushPopupAsync(nouveaudepot);
             }
         }
         public async void OKAction()
@@ -244,7 +242,7 @@ namespace AppPos.Views.Popup
                     // net amount are both recorded as the entered sum.
                     await Operation.SetEvtetix(ID_Mode_Paiement, (int)double.Parse(Montant.Value.Replace(" ","")),
                         (int)double.Parse(Montant.Value.Replace(" ","")), Numero_Telephone.Value.Replace(" ",""), jsonResult.ID_Element,
-                        jsonResult.Message, "", (byte)4, 0, DateTime.Now,DateTime.Now);
+                        jsonResult.Message, "", 4, 0, DateTime.Now,DateTime.Now);
                     
                     
                    

@@ -58,7 +58,7 @@ namespace AppPos.Views.Popup
                     ((Button)s).IsEnabled =true;
                     return;
                 }
-                string CompteStringIn = Numero_Telephone.Value.ToString().Replace(" ","");
+                string CompteStringIn = Numero_Telephone.Value.Replace(" ","");
                 // The first three digits of the 9-digit number select the operator. They must
                 // match an Operateur_Plage_Numero.Debut exactly. For example "691 23 45 67"
                 // becomes 691. Non-digit characters leave 0, which matches no range.
@@ -110,7 +110,7 @@ namespace AppPos.Views.Popup
                 // of calling the server.
                 if(ID_Mode_Paiement == 5)
                     MessageDialog.Show(MessageDialogType.Confirmation, "Confirmation Paiement & fusion " +
-                    $"@ {modepaiement.Libelle} & {FormatNumeroTelephone.FormatNumero(Numero_Telephone.Value.Replace(" ", ""))} @ Montant & {SeparateurMillier.Separateur(double.Parse(Montant.Value.Replace(" ", "")))} {Devise} @ Frais & {0} {Devise} ",true, OKAction, CancelAction, true);
+                    $"@ {modepaiement.Libelle} & {FormatNumeroTelephone.FormatNumero(Numero_Telephone.Value.Replace(" ", ""))} @ Montant & {SeparateurMillier.Separateur(double.Parse(Montant.Value.Replace(" ", "")))} {Devise} @ Frais & 0 {Devise} ",true, OKAction, CancelAction, true);
                 else
                     MessageDialog.Show(MessageDialogType.Confirmation, $"Code : *144*6*479790*{SeparateurMillier.Separateur(double.Parse(Montant.Value.Replace(" ", "")))}# & fusion " +
                     $" @ {modepaiement.Libelle} & {FormatNumeroTelephone.FormatNumero(Numero_Telephone.Value.Replace(" ", ""))} @ Montant & {SeparateurMillier.Separateur(double.Parse(Montant.Value.Replace(" ", "")))} {Devise} ", true, OKPaiementOrmo, CancelAction, true);

@@ -110,8 +110,7 @@ namespace AppPos.Views.Popup
             if (!Afficher)
             {
                 Afficher = true;
-                var p = new Recuperer_Commission(OkEndAction);
-                Application.Current.MainPage.Navigation.PushPopupAsync(p);
+                Application.Current.MainPage.Navigation.PushPopupAsync(new Recuperer_Commission(OkEndAction));
             }
         }
         

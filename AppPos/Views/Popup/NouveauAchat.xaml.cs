@@ -61,11 +61,11 @@ namespace AppPos.Views.Popup
                     return;
                 }
 
-                var intNumeroTelephone = NumeroRecharger.Value.Replace(" ", "");
+                var NumeroTelephoneRecharger = NumeroRecharger.Value.Replace(" ", "");
                 // Only the first three digits pick the operator; a 9-digit number like "650123456"
                 // yields prefix 650, matched exactly against Debut rather than as a range.
                 // Non-digit characters leave the prefix 0, which matches no range.
-                int.TryParse(intNumeroTelephone.Substring(0, 3), out var intNumeroTelephoneRecharger);
+                int.TryParse(NumeroTelephoneRecharger.Substring(0, 3), out var intNumeroTelephoneRecharger);
                 //controle du numero a recharger
                 ID_Produit = Data.Operateur_Plage_Numero.Where(c => c.Debut == intNumeroTelephoneRecharger).Select(c => c.ID_Operateur).FirstOrDefault();
                 var Operateur = Data.Produit.Where(c => c.ID_Operateur == ID_Produit).Select(c => c.Libelle).FirstOrDefault();
@@ -167,17 +167,17 @@ namespace AppPos.Views.Popup
                 // block opening popups afterwards.
                 Data.PopUpIsOpen = false;
 
-                var obj = new AchatM();
-                obj.ID_Client = Data.userData.ID_Client;
+                var achatmodel = new AchatM();
+                achatmodel.ID_Client = Data.userData.ID_Client;
                 // Montant carries the quantity in UV, not the money amount; the amount is
                 // recomputed locally from the unit price.
-                obj.Montant = Cryptage_Decryptage.Encrypt(Quantite.Value.Replace(" ", ""));
-                obj.NumeroRecharger = Cryptage_Decryptage.Encrypt(NumeroRecharger.Value.Replace(" ", ""));
-                obj.Code_Acces = Cryptage_Decryptage.Encrypt(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty);
-                obj.Nom = "";
+                achatmodel.Montant = Cryptage_Decryptage.Encrypt(Quantite.Value.Replace(" ", ""));
+                achatmodel.NumeroRecharger = Cryptage_Decryptage.Encrypt(NumeroRecharger.Value.Replace(" ", ""));
+                achatmodel.Code_Acces = Cryptage_Decryptage.Encrypt(await SecureStorage.GetAsync("MotDePasse") ?? string.Empty);
+                achatmodel.Nom = "";
 
                 Loader.Show();
-                var response = await ApiCaller.Post("api/AppEvtetixSaveData/AchatPos", obj);
+                var response = await ApiCaller.Post("api/AppEvtetixSaveData/AchatPos", achatmodel);
                 Loader.Hide();
                 if (response.IsSuccessStatusCode)
                 {
@@ -190,13 +190,13 @@ namespace AppPos.Views.Popup
                     using (var ds = new System.IO.Compression.GZipStream(stream, System.IO.Compression.CompressionMode.Decompress))
                     using (var reader = new System.IO.StreamReader(ds))
                     {
-                        var item = await reader.ReadToEndAsync();
+                        var json = await reader.ReadToEndAsync();
 
-                        var ret = JsonConvert.DeserializeObject<ItemElement>(item);
+                        var ret = JsonConvert.DeserializeObject<ItemElement>(json);
                         var PU = Data.Produit.Where(c => c.ID_Operateur == ID_Produit).Select(c => c.Prix_Unitaire).FirstOrDefault();
                         // Amount is quantity times unit price truncated to int, e.g. 1500 UV at
                         // 0.98 gives 1470.
-                        await Operation.SetEvtetix(ID_Produit, (int)(int.Parse(Quantite.Value.Replace(" ", "")) * PU), int.Parse(Quantite.Value.Replace(" ", "")), NumeroRecharger.Value.Replace(" ", ""), ret.ID_Element, ret.Message, obj.Nom, (int)transactionstype.Achat, 0, DateTime.Now, DateTime.Now);
+                        await Operation.SetEvtetix(ID_Produit, (int)(int.Parse(Quantite.Value.Replace(" ", "")) * PU), int.Parse(Quantite.Value.Replace(" ", "")), NumeroRecharger.Value.Replace(" ", ""), ret.ID_Element, ret.Message, achatmodel.Nom, (int)transactionstype.Achat, 0, DateTime.Now, DateTime.Now);
 
                         //Sauvegarde des datas a afficher sur le EVTETIX
                         // Awaited so the cache is written before InitEvtetixDataAsync reloads from it.
@@ -226,7 +226,7 @@ namespace AppPos.Views.Popup
                     } 
                 }   
 
-                obj = null;
+                achatmodel = null;
             }
             catch (Exception)
             {
@@ -274,14 +274,14 @@ namespace AppPos.Views.Popup
                 // A manual choice overrides the prefix match, but OkBtn recomputes ID_Produit from
                 // the number, so the typed prefix wins at submission.
                 ID_Produit = int.Parse( rb.Value.ToString());
-                var val = Preferences.Get(("Produit_id_" + ID_Produit.ToString()), "");
-                if (string.IsNullOrEmpty(val) || string.IsNullOrWhiteSpace(val))
+                var NumeroMemoire = Preferences.Get(("Produit_id_" + ID_Produit.ToString()), "");
+                if (string.IsNullOrEmpty(NumeroMemoire) || string.IsNullOrWhiteSpace(NumeroMemoire))
                 {
                     NumeroRecharger.Value = "";
                 }
                 else
                 {
-                    NumeroRecharger.Value = val;
+                    NumeroRecharger.Value = NumeroMemoire;
                 }
             }
         }

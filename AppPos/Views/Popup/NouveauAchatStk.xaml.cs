@@ -190,20 +190,19 @@ namespace AppPos.Views.Popup
                     return;
                 }
 
-                string root = NumeroRecharger.Value.Replace(" ", "");
+                string numero = NumeroRecharger.Value.Replace(" ", "");
                 // The first three digits are matched against Debut in Operateur_Plage_Numero to
                 // find the operator. int.Parse throws on non-digits, which the catch shows as the
                 // exception message.
-                int intNumeroTelephoneRecharger = int.Parse(root.Substring(0, 3));
+                int intNumeroTelephoneRecharger = int.Parse(numero.Substring(0, 3));
 
                 // FirstOrDefault yields 0 when no range matches, so ID_Produit == 0 means the
                 // prefix is unknown. The static field carries the id on to OKAction.
                 ID_Produit = Data.Operateur_Plage_Numero.Where(c => c.Debut == intNumeroTelephoneRecharger).Select(c => c.ID_Operateur).FirstOrDefault();
-                // root is reused here: it now holds the product label, which later appears in the
-                // confirmation text.
-                root = Data.Produit.Where(c => c.ID_Operateur == ID_Produit).Select(c => c.Libelle).FirstOrDefault();
+                // The product label, which later appears in the confirmation text.
+                string Operateur = Data.Produit.Where(c => c.ID_Operateur == ID_Produit).Select(c => c.Libelle).FirstOrDefault();
 
-                if (ID_Produit == 0 || string.IsNullOrWhiteSpace(root) || string.IsNullOrEmpty(root))
+                if (ID_Produit == 0 || string.IsNullOrWhiteSpace(Operateur) || string.IsNullOrEmpty(Operateur))
                 {
                     MessageDialog.Show(MessageDialogType.Warning, "Le numéro n'est pas reconu!");
                     vm.VenteBtnIsEnabled = true;
@@ -212,8 +211,8 @@ namespace AppPos.Views.Popup
 
                 // The first product for this operator is the one whose Actif and Multiple govern
                 // the sale.
-                var cheked = Data.Produit.Where(c => c.ID_Operateur == ID_Produit).FirstOrDefault();
-                if (!cheked.Actif)
+                var produit = Data.Produit.Where(c => c.ID_Operateur == ID_Produit).FirstOrDefault();
+                if (!produit.Actif)
                 {
                     MessageDialog.Show(MessageDialogType.Warning, "Désolé pour le moment, nous ne livrons pas ce produit!");
                     vm.VenteBtnIsEnabled = true;
@@ -245,9 +244,9 @@ namespace AppPos.Views.Popup
 
                 // The amount must be a positive step of Multiple. For example, with Multiple 1000,
                 // 25000 passes and 25500 or 0 is rejected.
-                if (int.Parse(Quantite.Value.Replace(" ", "")) <= 0 || int.Parse(Quantite.Value.Replace(" ", "")) % cheked.Multiple != 0)
+                if (int.Parse(Quantite.Value.Replace(" ", "")) <= 0 || int.Parse(Quantite.Value.Replace(" ", "")) % produit.Multiple != 0)
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Le montant dois être un multiple de : " + SeparateurMillier.Separateur(cheked.Multiple));
+                    MessageDialog.Show(MessageDialogType.Warning, "Le montant dois être un multiple de : " + SeparateurMillier.Separateur(produit.Multiple));
                     vm.VenteBtnIsEnabled = true;
                     return;
                 }
@@ -263,7 +262,7 @@ namespace AppPos.Views.Popup
 
                 // OKAction runs only after the seller accepts this confirmation; CancelAction only
                 // clears the open-popup flag.
-                MessageDialog.Show(MessageDialogType.Confirmation, string.Format("Confirmation transfert client & fusion @ {0} & {1} @ Motant & {2} GNF ", root, NumeroRecharger.Value, SeparateurMillier.Separateur(int.Parse(Quantite.Value.Replace(" ", "")))), true, OKAction, CancelAction, true);
+                MessageDialog.Show(MessageDialogType.Confirmation, string.Format("Confirmation transfert client & fusion @ {0} & {1} @ Motant & {2} GNF ", Operateur, NumeroRecharger.Value, SeparateurMillier.Separateur(int.Parse(Quantite.Value.Replace(" ", "")))), true, OKAction, CancelAction, true);
             }
             catch (Exception ex)
             {

@@ -271,22 +271,22 @@ namespace AppPos.Views.Popup
                     using (StreamReader reader = new StreamReader(decompressionStream))
                     {
                         string result = await reader.ReadToEndAsync();
-                        ItemElement r = JsonConvert.DeserializeObject<ItemElement>(result);
+                        ItemElement retour = JsonConvert.DeserializeObject<ItemElement>(result);
 
                         // The price is cut to int for both amount fields, so 2500.75 is stored as
                         // 2500.
                         await Operation.SetEvtetix(ID_Abonnement_Canal, (int)PU, (int)PU,
-                            NumeroAbonnement.Value.Replace(" ", ""), r.ID_Element, r.Message, abo.Nom, 5, 0, DateTime.Now, DateTime.Now);
+                            NumeroAbonnement.Value.Replace(" ", ""), retour.ID_Element, retour.Message, abo.Nom, 5, 0, DateTime.Now, DateTime.Now);
 
                         // The new balance is written to the cache before Data.InitEvtetixDataAsync, so
                         // the reload picks it up and later balance checks use it.
-                        await BlobCache.LocalMachine.InsertObject<DataEvtetix>("DataEvtetix", r.dataEvtetix);
+                        await BlobCache.LocalMachine.InsertObject<DataEvtetix>("DataEvtetix", retour.dataEvtetix);
                         await Data.InitEvtetixDataAsync();
                         if (okendaction != null) { okendaction?.Invoke(); }
                         // Closes every popup, including this one and the confirmation dialog.
                         await Navigation.PopAllPopupAsync(true).ConfigureAwait(false);
 
-                        r = null;
+                        retour = null;
                     }
                 }
                 else

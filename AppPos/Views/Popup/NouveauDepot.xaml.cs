@@ -340,8 +340,8 @@ namespace AppPos.Views.Popup
                 // clears the field, as a missing key does.
                 if (Preferences.ContainsKey("Paiement_id_" + ID_Mode_Paiement.ToString()))
                 {
-                    var dt = Preferences.Get("Paiement_id_" + ID_Mode_Paiement.ToString(), "");
-                    if (string.IsNullOrEmpty(dt) || string.IsNullOrWhiteSpace(dt))
+                    var NumeroMemoire = Preferences.Get("Paiement_id_" + ID_Mode_Paiement.ToString(), "");
+                    if (string.IsNullOrEmpty(NumeroMemoire) || string.IsNullOrWhiteSpace(NumeroMemoire))
                     {
                         Numero_Telephone.Value = "";
 
@@ -349,7 +349,7 @@ namespace AppPos.Views.Popup
                     }
 
 
-                    Numero_Telephone.Value = dt;
+                    Numero_Telephone.Value = NumeroMemoire;
 
 
                 }

@@ -47,17 +47,17 @@ namespace AppPos.Views.Popup
                     return;
                 }
 
-                var newCommission = 0.00;
+                var montantRecupere = 0.00;
                 // Spaces from the separated entry are removed before parsing, e.g. "10 000"
                 // becomes 10000.
-                if (!double.TryParse(Montant.Value.Replace(" ", ""), out newCommission))
+                if (!double.TryParse(Montant.Value.Replace(" ", ""), out montantRecupere))
                 {
                     MessageDialog.Show(MessageDialogType.Warning, "Le montant saisi est incorrect.");
                     ((Button) s).IsEnabled = true;
                     return;
                 }
 
-                if (newCommission <= 0)
+                if (montantRecupere <= 0)
                 {
                     MessageDialog.Show(MessageDialogType.Warning, "Le montant saisi est incorrect.");
                     ((Button) s).IsEnabled = true;
@@ -66,7 +66,7 @@ namespace AppPos.Views.Popup
 
            
                 // Total_Commission is read with .Value, so it must be set here or this throws.
-                if (newCommission > Data.dataEvtetix.Total_Commission.Value)
+                if (montantRecupere > Data.dataEvtetix.Total_Commission.Value)
                 {
                     MessageDialog.Show(MessageDialogType.Warning, "Le montant saisi est supérieur à la commission.");
                     ((Button) s).IsEnabled = true;
@@ -138,7 +138,6 @@ namespace AppPos.Views.Popup
                 Loader.Hide();
                 if (response.IsSuccessStatusCode)
                 {
-                    string codedret;
                     using (var responseStream = await response.Content.ReadAsStreamAsync())
                     {
                         // The success body is read as gzip; a body that is not compressed makes
@@ -147,9 +146,9 @@ namespace AppPos.Views.Popup
                         {
                             using (var reader = new StreamReader(gzip))
                             {
-                                codedret = await reader.ReadToEndAsync();
+                                string json = await reader.ReadToEndAsync();
 
-                                var result = JsonConvert.DeserializeObject<OutPuEvtetix>(codedret);
+                                var result = JsonConvert.DeserializeObject<OutPuEvtetix>(json);
 
                                 // The returned balance replaces the cached "DataEvtetix" entry, and
                                 // InitEvtetixDataAsync reloads it so Data.dataEvtetix reflects the
@@ -184,9 +183,9 @@ namespace AppPos.Views.Popup
                 {
                     // Other failures are expected to carry a JSON body with a Message; a null or
                     // non-JSON body throws and shows the generic failure.
-                    string Codei = await response.Content.ReadAsStringAsync();
-                    var Code = JsonConvert.DeserializeObject<Models.Message_RetourM>(Codei);
-                    MessageDialog.Show(MessageDialogType.Warning, $"Echec : " + Code.Message);
+                    string responseString = await response.Content.ReadAsStringAsync();
+                    var Retour = JsonConvert.DeserializeObject<Models.Message_RetourM>(responseString);
+                    MessageDialog.Show(MessageDialogType.Warning, $"Echec : " + Retour.Message);
                 }
             }
             catch (Exception)

@@ -137,7 +137,7 @@ namespace AppPos.Models
                 Nele.Element = LEnAttente;
 
 
-                var response = await Service.ApiCaller.Post<GetEvtetixImput>("api/Rapport/GetEtatEvtetix", Nele);
+                var response = await Service.ApiCaller.Post<GetEvtetixImput>(Service.ApiRoutes.GetEtatEvtetix, Nele);
                 if (response.IsSuccessStatusCode)
                 {
 
@@ -313,7 +313,7 @@ namespace AppPos.Models
             try
             {
 
-                var response = await Service.ApiCaller.Post<EvtetixImputHistorique>("api/RapportEvtetix/GetHistorique", Input);
+                var response = await Service.ApiCaller.Post<EvtetixImputHistorique>(Service.ApiRoutes.GetHistorique, Input);
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -226,7 +226,7 @@ namespace AppPos.ViewsModels
                         AppPos.Service.ApiRoutes.BaseUrl = Preferences.Get("Utility.Url_Principale", "https://pos.example/");
                         // Any response counts only if its status is a success code. A thrown
                         // exception is treated the same as a failed status.
-                        var response = await AppPos.Service.ApiCaller.Get("api/Login/0");
+                        var response = await AppPos.Service.ApiCaller.Get(AppPos.Service.ApiRoutes.TestConnextion);
                         bool statut = response.IsSuccessStatusCode;
                         Disponible = statut;
                     }
@@ -240,7 +240,7 @@ namespace AppPos.ViewsModels
                         try
                         {
                             AppPos.Service.ApiRoutes.BaseUrl = Preferences.Get("Utility.Url_Secours", "https://pos-backup.example/");
-                            var response = await AppPos.Service.ApiCaller.Get("api/Login/0");
+                            var response = await AppPos.Service.ApiCaller.Get(AppPos.Service.ApiRoutes.TestConnextion);
                             bool statut = response.IsSuccessStatusCode;
                             Disponible = statut;
                         }
@@ -402,7 +402,7 @@ namespace AppPos.ViewsModels
                 if (Statut == 1)
                 {
                     var post = new { idclient = Data.userData.ID_Client, longitude = Longitude, latitude = Latitude };
-                    var response = await AppPos.Service.ApiCaller.Post("api/GeoLocalisation/PostGeoLocalisation", post);
+                    var response = await AppPos.Service.ApiCaller.Post(AppPos.Service.ApiRoutes.PostGeoLocalisation, post);
                     if (response.IsSuccessStatusCode)
                     {
                         Statut = 2;

@@ -58,7 +58,7 @@ namespace AppPos.ViewsModels
 
             // ApiCaller.Post must return a response; a null response or an exception leaves this
             // async void method and no message is shown.
-            var response = await ApiCaller.Post<ChangeCodeAccesM>("api/Client/ChangeCodeAcces", changeCodeAcces);
+            var response = await ApiCaller.Post<ChangeCodeAccesM>(ApiRoutes.ChangeCodeAcces, changeCodeAcces);
 
             if (response.IsSuccessStatusCode)
             {

@@ -99,7 +99,7 @@ namespace AppPos.ViewsModels
                 leData.ID_Client = Data.userData.ID_Client;
                 leData.Element = null;
 
-                var reponse = await ApiCaller.Post("api/RapportEvtetix/GetHistorique", leData);
+                var reponse = await ApiCaller.Post(ApiRoutes.GetHistorique, leData);
 
                 #region recuperation
                 if (reponse.IsSuccessStatusCode)

@@ -127,7 +127,7 @@ namespace AppPos.ViewsModels
             {
                 InfosLogin infos = new InfosLogin(Code_Acces.Replace(" ", ""), Numero_Tel.Replace(" ", ""));
                 Loader.Show();
-                HttpResponseMessage responses = await ApiCaller.Post("api/LoginV1/LoginEvtetix", infos);
+                HttpResponseMessage responses = await ApiCaller.Post(ApiRoutes.Login, infos);
                 Loader.Hide();
                 if (responses.IsSuccessStatusCode)
                 {

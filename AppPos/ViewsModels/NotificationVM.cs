@@ -56,7 +56,7 @@ namespace AppPos.ViewsModels
             {
                 try
                 {
-                    HttpResponseMessage responses = await ApiCaller.Get("api/Notification");
+                    HttpResponseMessage responses = await ApiCaller.Get(ApiRoutes.GetNotification);
                     if (responses.IsSuccessStatusCode)
                     {
                         string result = await responses.Content.ReadAsStringAsync();

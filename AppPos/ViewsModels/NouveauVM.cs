@@ -260,7 +260,7 @@ namespace AppPos.ViewsModels
                 clientm.Code_Access = Code_Access;
                 clientm.ID_Appareil = ID_Appareil;
                 #endregion
-                var response = await ApiCaller.Post<ClientM>("api/Client/NouveauV1", clientm);
+                var response = await ApiCaller.Post<ClientM>(ApiRoutes.Client, clientm);
                 if (response.IsSuccessStatusCode)
                 {
                     NewBtnIsEnabled = true;
@@ -436,7 +436,7 @@ namespace AppPos.ViewsModels
                 #endregion
                 
 
-                var response = await ApiCaller.Post<ClientM>("api/Client/ModifierInfos", clientm);
+                var response = await ApiCaller.Post<ClientM>(ApiRoutes.ModifierInfos, clientm);
                 if (response.IsSuccessStatusCode)
                 {
                     var data = await Akavache.BlobCache.LocalMachine.GetObject<UserData>(nameof(UserData));

@@ -124,7 +124,7 @@ namespace AppPos.ViewsModels
             {
                 try
                 {
-                    HttpResponseMessage response = await ApiCaller.Get("api/Recrutement/" + Data.userData.ID_Client);
+                    HttpResponseMessage response = await ApiCaller.Get(ApiRoutes.GetPromotion + Data.userData.ID_Client);
 
                     if (response.IsSuccessStatusCode)
                     {

@@ -88,7 +88,7 @@ namespace AppPos.ViewsModels
 
 
 
-                    HttpResponseMessage response = await ApiCaller.Post<GetEvtetixImput>("api/Achat_Stk/GetVenteByNumero", evtetixImput);
+                    HttpResponseMessage response = await ApiCaller.Post<GetEvtetixImput>(ApiRoutes.GetVenteByNumero, evtetixImput);
 
                     if (response.IsSuccessStatusCode)
                     {

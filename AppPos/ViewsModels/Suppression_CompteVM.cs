@@ -61,7 +61,7 @@ namespace AppPos.ViewsModels
 
 
                 Loader.Show();
-                HttpResponseMessage response = await ApiCaller.Post<SuppressionItem>("api/Client/Supprimer", evtetixImput);
+                HttpResponseMessage response = await ApiCaller.Post<SuppressionItem>(ApiRoutes.SuprimerClient, evtetixImput);
                 // Hidden before the status check; an exception from the post hides it in the catch.
                 Loader.Hide();
 

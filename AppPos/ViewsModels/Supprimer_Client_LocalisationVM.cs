@@ -37,7 +37,7 @@ namespace AppPos.ViewsModels
                 d.ID_Client = Data.userData.ID_Client;
                 d.Motif = Motif;
                 Loader.Show();
-                var reponse = await ApiCaller.Post("api/Client/SupprimerLocalisation", d);
+                var reponse = await ApiCaller.Post(ApiRoutes.SuprimerClientLocalisation, d);
                 Loader.Hide();
                 if (reponse.IsSuccessStatusCode)
                 {

@@ -177,7 +177,7 @@ namespace AppPos.Views.Popup
                 achatmodel.Nom = "";
 
                 Loader.Show();
-                var response = await ApiCaller.Post("api/AppEvtetixSaveData/AchatPos", achatmodel);
+                var response = await ApiCaller.Post(ApiRoutes.AchatPdv, achatmodel);
                 Loader.Hide();
                 if (response.IsSuccessStatusCode)
                 {

@@ -90,7 +90,7 @@ namespace AppPos.Views.Popup
 
                 Loader.Show();
 
-                HttpResponseMessage response = await ApiCaller.Post("api/AppEvtetixSaveData/AchatStk", achatmodel);
+                HttpResponseMessage response = await ApiCaller.Post(ApiRoutes.AchatStk, achatmodel);
                 Loader.Hide();
                 if (response.IsSuccessStatusCode)
                 {

@@ -133,7 +133,7 @@ namespace AppPos.Views.Popup
                     };
                     // This lookup runs before confirmation. Its Formule decides whether the chosen
                     // package fits the decoder.
-                    var resp = await ApiCaller.PostTV("Information", a);
+                    var resp = await ApiCaller.PostTV(ApiRoutes.InfosTV, a);
                     if (resp.IsSuccessStatusCode)
                     {
                         InformationAbonnementM info = JsonConvert.DeserializeObject<InformationAbonnementM>
@@ -257,7 +257,7 @@ namespace AppPos.Views.Popup
                 abo.Code_Access = await SecureStorage.GetAsync("MotDePasse") ?? string.Empty;
                 abo.Client_Direct = false;
                 Loader.Show();
-                var resp = await ApiCaller.Post("api/AppEvtetixSaveData/AbonnementCanalClientPos", abo);
+                var resp = await ApiCaller.Post(ApiRoutes.Canal, abo);
 
                 Loader.Hide();
                 if (resp.IsSuccessStatusCode)

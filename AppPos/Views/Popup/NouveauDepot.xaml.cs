@@ -230,7 +230,7 @@ namespace AppPos.Views.Popup
 
 
                 Loader.Show();
-                var response = await ApiCaller.Post<DepotM>("api/AppEvtetixSaveData/Depot", depot);
+                var response = await ApiCaller.Post<DepotM>(ApiRoutes.Depot, depot);
                 Loader.Hide();
 
                 if (response.IsSuccessStatusCode)

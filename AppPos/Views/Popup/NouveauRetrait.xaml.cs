@@ -157,7 +157,7 @@ namespace AppPos.Views.Popup
                 model.Numero = Cryptage_Decryptage.Encrypt(Numero_Telephone.Value.Replace(" ", ""));
                 model.ID_Mode = (byte)ID_Mode_Paiement;
                 Loader.Show();
-                HttpResponseMessage response = await ApiCaller.Post("api/AppEvtetixSaveData/Retrait", model);
+                HttpResponseMessage response = await ApiCaller.Post(ApiRoutes.Retrait, model);
                 Loader.Hide();
                 if (response.IsSuccessStatusCode)
                 {

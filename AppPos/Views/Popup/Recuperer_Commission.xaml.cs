@@ -134,7 +134,7 @@ namespace AppPos.Views.Popup
                 Loader.Show();
                 var response =
                     await ApiCaller.Post<GetEvtetixImput>(
-                        $"api/AppEvtetixSaveData/GetCommission", send);
+                        ApiRoutes.GetCommission, send);
                 Loader.Hide();
                 if (response.IsSuccessStatusCode)
                 {

@@ -159,9 +159,8 @@ namespace AppPos.Views.Popup
                             return;
                         }
 
-                        // Type-4 dialog. The text seems to use " @ " between rows and " & "
-                        // between label and value. OKAction submits and CancelAction only clears
-                        // the open flag.
+                        // The text uses " @ " between rows and " & " between label and value.
+                        // OKAction submits and CancelAction only clears the open flag.
                         MessageDialog.Show(MessageDialogType.Confirmation,
                             "Confirmation réabonnement & fusion" +
                             " @ Numéro & " + NumeroAbonnement.Value +

@@ -40,10 +40,10 @@ namespace AppPos.ViewsModels
             }
             else
             {                
-                int num = Param ?? 0;
+                int valeur = Param ?? 0;
                 separateur.NumberGroupSeparator = " ";
                 separateur.NumberDecimalDigits = 3;
-                var s = num.ToString("N", separateur);
+                var s = valeur.ToString("N", separateur);
                 // fr-FR uses ',' as its decimal separator and three decimals are always written,
                 // so index 1 always exists. A zero fraction is dropped, so 1234567 gives "1 234
                 // 567,000" and then "1 234 567", while 1234.5 keeps "1 234,500".
@@ -79,12 +79,12 @@ namespace AppPos.ViewsModels
             }
             else
             {
-                float num = Param ?? 0;
+                float valeur = Param ?? 0;
                 separateur.NumberGroupSeparator = " ";
                 separateur.NumberDecimalDigits = 3;
                 // Float and double values keep any non-zero fraction, rounded to three digits, for
                 // example 12.3456 gives "12,346".
-                var s = num.ToString("N", separateur);
+                var s = valeur.ToString("N", separateur);
                 return s.Split(',')[1] == "000" ? s.Split(',')[0] : s;
             }
         }
@@ -113,10 +113,10 @@ namespace AppPos.ViewsModels
             }
             else
             {
-                long num = Param ?? 0;
+                long valeur = Param ?? 0;
                 separateur.NumberGroupSeparator = " ";
                 separateur.NumberDecimalDigits = 3;
-                var s = num.ToString("N", separateur);
+                var s = valeur.ToString("N", separateur);
                 return s.Split(',')[1] == "000" ? s.Split(',')[0] : s;
             }
         }
@@ -144,10 +144,10 @@ namespace AppPos.ViewsModels
             }
             else
             {
-                double num = Param ?? 0;
+                double valeur = Param ?? 0;
                 separateur.NumberGroupSeparator = " ";
                 separateur.NumberDecimalDigits = 3;
-                var s = num.ToString("N", separateur);
+                var s = valeur.ToString("N", separateur);
                 return s.Split(',')[1] == "000" ? s.Split(',')[0] : s;
             }
         }
@@ -227,8 +227,7 @@ namespace AppPos.ViewsModels
                         // Any response counts only if its status is a success code. A thrown
                         // exception is treated the same as a failed status.
                         var response = await AppPos.Service.ApiCaller.Get(AppPos.Service.ApiRoutes.TestConnextion);
-                        bool statut = response.IsSuccessStatusCode;
-                        Disponible = statut;
+                        Disponible = response.IsSuccessStatusCode;
                     }
                     catch (Exception)
                     {
@@ -241,8 +240,7 @@ namespace AppPos.ViewsModels
                         {
                             AppPos.Service.ApiRoutes.BaseUrl = Preferences.Get("Utility.Url_Secours", "https://pos-backup.example/");
                             var response = await AppPos.Service.ApiCaller.Get(AppPos.Service.ApiRoutes.TestConnextion);
-                            bool statut = response.IsSuccessStatusCode;
-                            Disponible = statut;
+                            Disponible = response.IsSuccessStatusCode;
                         }
                         catch (Exception)
                         {
@@ -338,7 +336,7 @@ namespace AppPos.ViewsModels
             {
                 // The prompt is shown only while AccepLocation is false. Once consent is granted
                 // in this session it is not asked again, and it is not stored between launches.
-                if (!(AccepLocation))
+                if (!AccepLocation)
                 {
                     var answer = await Application.Current.MainPage.DisplayAlert("Nova Localisation", "Cette application collecte des données de localisation pour activer la fonctionnalité liée à la livraison assistée par GPS. ", "Accepter", "Refuser");
                     // DisplayAlert returns true for "Accepter". ToString gives "False" for the
@@ -460,20 +458,20 @@ namespace AppPos.ViewsModels
         {
             try
             {
-                bool sou;
+                bool accepContact;
                 try
                 {
                     // A missing "AccepContact" key throws, and that is treated as not accepted, so
                     // the prompt appears on first use.
-                    sou = await BlobCache.LocalMachine.GetObject<bool>("AccepContact");
+                    accepContact = await BlobCache.LocalMachine.GetObject<bool>("AccepContact");
                 }
                 catch (Exception)
                 {
-                    sou = false;
+                    accepContact = false;
                 }
                 // Only an earlier grant stored as true skips the prompt. A refusal is stored as
                 // false, so the user is asked again on the next call.
-                if (sou == false)
+                if (accepContact == false)
                 {
                     var answer = await Application.Current.MainPage.DisplayAlert("Nova Contact", "Cette application a besoin d'accéder à vos contacts. Cette fonctionnalité vous permet de sélectionner un numéro dans votre répertoire téléphonique.", "Accepter", "Refuser");
                     if (answer.ToString().ToLower() == "false")
@@ -579,7 +577,7 @@ namespace AppPos.ViewsModels
                 UpdateData = true;
                 // Only commissions with ID 4 belong to this screen. The same filter is repeated
                 // wherever the list is rebuilt.
-                Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 4).ToList<DataCommissionEvtetix>();
+                Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 4).ToList();
             }
             catch (Exception)
             {
@@ -609,7 +607,7 @@ namespace AppPos.ViewsModels
             try
             {
                 Operations = await Operation.GetEvtetixAsync(4);
-                Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 4).ToList<DataCommissionEvtetix>();
+                Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 4).ToList();
                 var Element_En_Attente = await Operation.NB_Element_En_AttenteAsync(4);
                 bool Verifier = Element_En_Attente > 0;
                 // Polling continues every 3 seconds while the server reports pending items and
@@ -629,7 +627,7 @@ namespace AppPos.ViewsModels
                         {
                             Operations.Clear();
                             Liste_Commission.Clear();
-                            Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 4).ToList<DataCommissionEvtetix>();
+                            Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 4).ToList();
                             Operations = eltE;
                         });
                     }
@@ -669,7 +667,7 @@ namespace AppPos.ViewsModels
 
         void GetMode()
         {
-            Liste_Mode = Data.ModePaiement.Select(c => c).ToList<ModePaiement>();
+            Liste_Mode = Data.ModePaiement.Select(c => c).ToList();
             // The item count starts at 1 whenever the payment modes are loaded.
             NBItem = 1;
         }

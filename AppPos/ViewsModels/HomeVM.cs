@@ -275,11 +275,11 @@ namespace AppPos.ViewsModels
         async Task EcrireAsync()
         {
             // This builds a WhatsApp deep link to the support number in Data.globalData.Whatsapp.
-            string imageLocation = String.Format("whatsapp://send?phone={0}", Data.globalData.Whatsapp);
+            string whatsappUrl = String.Format("whatsapp://send?phone={0}", Data.globalData.Whatsapp);
 
             // TryOpenAsync returns false when no app handles the scheme. That is reported as an
             // unsupported device.
-            var appInstalled = await Launcher.TryOpenAsync(new Uri(imageLocation));
+            var appInstalled = await Launcher.TryOpenAsync(new Uri(whatsappUrl));
             if (!appInstalled)
             {
                 MessageDialog.Show(MessageDialogType.Warning, "Votre appareil ne supporte pas cette fonctionnalité!");
@@ -353,12 +353,10 @@ namespace AppPos.ViewsModels
                 List<ItemUpdate> LEnAttente = new List<ItemUpdate>();
                 // The update is awaited, so the loader stays up for the whole wait without
                 // blocking the calling thread.
-                var task = Task.Run(() =>
+                await Task.Run(() =>
                 {
                     return Operation.Update_Data_Solde_Commission(LEnAttente, false);
                 });
-
-                await task;
 
 
                 // Local_DataEvtetix is reassigned after the update so bindings read the refreshed

@@ -137,11 +137,11 @@ namespace AppPos.ViewsModels
                         Xamarin.Essentials.Preferences.Set("Login", Numero_Tel);
                     }
                     Xamarin.Essentials.Preferences.Set("SeSouvenirDeMois", SeSouvenirDeMois);
-                    using (Stream data2 = await responses.Content.ReadAsStreamAsync())
-                    using (GZipStream gzip = new GZipStream(data2, CompressionMode.Decompress))
-                    using (StreamReader rd2 = new StreamReader(gzip))
+                    using (Stream stream = await responses.Content.ReadAsStreamAsync())
+                    using (GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress))
+                    using (StreamReader reader = new StreamReader(gzip))
                     {
-                        string result = await rd2.ReadToEndAsync();
+                        string result = await reader.ReadToEndAsync();
                         string resul = await responses.Content.ReadAsStringAsync();
                         await Akavache.BlobCache.LocalMachine.InsertObject("Date_Derniere_Operation", DateTime.Now, new TimeSpan(1, 0, 0));
                         ProfileM allinfos = JsonConvert.DeserializeObject<ProfileM>(result);

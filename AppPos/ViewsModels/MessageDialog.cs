@@ -38,15 +38,15 @@ namespace AppPos.ViewsModels
         public static Brush Get_Color(int Type)
         {
             if (Type == Warning)
-                return (new SolidColorBrush((Color)System.Drawing.Color.FromArgb(15, 1, 0)));
+                return (new SolidColorBrush(System.Drawing.Color.FromArgb(15, 1, 0)));
             else if (Type == Error)
-                return (new SolidColorBrush((Color)System.Drawing.Color.Red));
+                return (new SolidColorBrush(System.Drawing.Color.Red));
             else if (Type == Success)
-                return (new SolidColorBrush((Color)System.Drawing.Color.Green));
+                return (new SolidColorBrush(System.Drawing.Color.Green));
             else if (Type == Confirmation)
-                return (new SolidColorBrush((Color)System.Drawing.Color.FromArgb(15, 1, 0)));
+                return (new SolidColorBrush(System.Drawing.Color.FromArgb(15, 1, 0)));
 
-            return (new SolidColorBrush((Color)System.Drawing.Color.Transparent));
+            return (new SolidColorBrush(System.Drawing.Color.Transparent));
         }
     }
 

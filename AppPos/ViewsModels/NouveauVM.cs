@@ -239,9 +239,9 @@ namespace AppPos.ViewsModels
                     MessageDialog.Show(MessageDialogType.Warning, "Le code d'acces et la confirmation sont differents.");
                     return;
                 }
-                var a = Numero_Personnel.Replace(" ", "");
-                int intNumeroTelephoneRecharger = int.Parse(a.Substring(0, 3));
-                if (Data.Operateur_Plage_Numero.Where(c => c.Debut == intNumeroTelephoneRecharger).Select(c => c.ID_Operateur).FirstOrDefault() == 0)
+                var numero = Numero_Personnel.Replace(" ", "");
+                int telPersonnel = int.Parse(numero.Substring(0, 3));
+                if (Data.Operateur_Plage_Numero.Where(c => c.Debut == telPersonnel).Select(c => c.ID_Operateur).FirstOrDefault() == 0)
                 {
                     NewBtnIsEnabled = true;
                     MessageDialog.Show(MessageDialogType.Warning, "Le numéro n'est pas reconu!");
@@ -267,7 +267,7 @@ namespace AppPos.ViewsModels
                     var data = JsonConvert.DeserializeObject<Message_RetourM>(await response.Content.ReadAsStringAsync());
                     Data.Display_Message = true;
                     Data.Message = string.Format("Votre Code d'access et code promo est : {0}", data.Message);
-                    Preferences.Set("Login", Numero_Personnel.ToString());
+                    Preferences.Set("Login", Numero_Personnel);
                     await SecureStorage.SetAsync("MotDePasse",data.Message);
                     Preferences.Set("SeSouvenirDeMois", true);
                     await AppInstance.MainPage.Navigation.PushAsync(new Login());
@@ -356,9 +356,9 @@ namespace AppPos.ViewsModels
                     MessageDialog.Show(MessageDialogType.Warning, "Le Numéro Personnel doit contenir 9 chiffres!");
                     return;
                 }
-                var a = Numero_Personnel.Replace(" ", "");
-                int intNumeroTelephoneRecharger = int.Parse(a.Substring(0, 3));
-                if (Data.Operateur_Plage_Numero.Where(c => c.Debut == intNumeroTelephoneRecharger).Select(c => c.ID_Operateur).FirstOrDefault() == 0)
+                var numero = Numero_Personnel.Replace(" ", "");
+                int telPersonnel = int.Parse(numero.Substring(0, 3));
+                if (Data.Operateur_Plage_Numero.Where(c => c.Debut == telPersonnel).Select(c => c.ID_Operateur).FirstOrDefault() == 0)
                 {
                     MessageDialog.Show(MessageDialogType.Warning, "Le numéro n'est pas reconu!");
                     return;

@@ -20,8 +20,8 @@ namespace AppPos.UserControls
         {
             // The static handler receives the control as a BindableObject. The cast is valid
             // because the property is registered with CustomPassWord as its owner.
-            var dataBindingVariable = (CustomPassWord)bindable;
-            dataBindingVariable.Icone.Text = newValue.ToString();
+            var control = (CustomPassWord)bindable;
+            control.Icone.Text = newValue.ToString();
         }
 
         public string IconeText
@@ -43,8 +43,8 @@ namespace AppPos.UserControls
 
         static void OnKeyboardValueChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var dataBindingVariable = (CustomPassWord)bindable;
-            dataBindingVariable.ValueText.Keyboard = (Keyboard)newValue;
+            var control = (CustomPassWord)bindable;
+            control.ValueText.Keyboard = (Keyboard)newValue;
         }
 
         public Keyboard KeyboardValue
@@ -68,14 +68,14 @@ namespace AppPos.UserControls
         {
             try
             {
-                CustomPassWord dataBindingVariable = (CustomPassWord)bindable;
+                CustomPassWord control = (CustomPassWord)bindable;
                 if (newValue != null)
                 {
-                    dataBindingVariable.ValueText.Text = newValue.ToString();
+                    control.ValueText.Text = newValue.ToString();
                 }
                 else
                 {
-                    dataBindingVariable.ValueText.Text = string.Empty;
+                    control.ValueText.Text = string.Empty;
                 }
             }
             catch (System.Exception)
@@ -97,12 +97,12 @@ namespace AppPos.UserControls
         /// user taps the eye icon.
         /// </summary>
         public static readonly BindableProperty IsPasswordProperty =
-            BindableProperty.Create("IsPassword", typeof(bool), typeof(CustomPassWord), default(bool), propertyChanged: OnIsPasswordChanged, defaultBindingMode: BindingMode.TwoWay);
+            BindableProperty.Create("IsPassword", typeof(bool), typeof(CustomPassWord), false, propertyChanged: OnIsPasswordChanged, defaultBindingMode: BindingMode.TwoWay);
 
         static void OnIsPasswordChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var dataBindingVariable = (CustomPassWord)bindable;
-            dataBindingVariable.ValueText.IsPassword = (bool)newValue;
+            var control = (CustomPassWord)bindable;
+            control.ValueText.IsPassword = (bool)newValue;
         }
 
         public bool IsPassword
@@ -120,7 +120,7 @@ namespace AppPos.UserControls
         /// Value; it only affects later assignments through the Value setter.
         /// </summary>
         public static readonly BindableProperty IsSeparatedProperty =
-            BindableProperty.Create("IsSeparated", typeof(bool), typeof(CustomPassWord), default(bool), defaultBindingMode: BindingMode.TwoWay);
+            BindableProperty.Create("IsSeparated", typeof(bool), typeof(CustomPassWord), false, defaultBindingMode: BindingMode.TwoWay);
 
         public bool IsSeparated
         {
@@ -140,8 +140,8 @@ namespace AppPos.UserControls
         /// </summary>
         static void OnPlaceholderChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var dataBindingVariable = (CustomPassWord)bindable;
-            dataBindingVariable.ValueText.Placeholder = newValue.ToString();
+            var control = (CustomPassWord)bindable;
+            control.ValueText.Placeholder = newValue.ToString();
         }
 
         public string Placeholder
@@ -159,8 +159,8 @@ namespace AppPos.UserControls
 
         static void OnTitleChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var dataBindingVariable = (CustomPassWord)bindable;
-            dataBindingVariable.Label.Text = newValue.ToString();
+            var control = (CustomPassWord)bindable;
+            control.Label.Text = newValue.ToString();
         }
 
         public string Title
@@ -181,8 +181,8 @@ namespace AppPos.UserControls
 
         static void OnTitleColorChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var dataBindingVariable = (CustomPassWord)bindable;
-            dataBindingVariable.Label.TextColor = (Color)newValue;
+            var control = (CustomPassWord)bindable;
+            control.Label.TextColor = (Color)newValue;
         }
 
         public Color TitleColor

@@ -29,7 +29,7 @@ namespace AppPos.UserControls
         {
             if (bindable is IconeEntry control)
             {
-                control.Icone.Source = (ImageSource)newValue.ToString();
+                control.Icone.Source = newValue.ToString();
             }
         }
 
@@ -67,7 +67,7 @@ namespace AppPos.UserControls
             get => (Keyboard)GetValue(KeyboardValueProperty);
             set
             {
-                SetValue(KeyboardValueProperty, (Keyboard)value);
+                SetValue(KeyboardValueProperty, value);
                 OnPropertyChanged(nameof(KeyboardValue));
             }
         }
@@ -95,7 +95,7 @@ namespace AppPos.UserControls
                             // Strips separators so text that has already been formatted reduces
                             // back to plain digits. Without this, the Entry-to-Value binding would
                             // feed "771 23 45 67" back in and each pass would insert more spaces.
-                            var val = (newValue).ToString().Replace(",", "").Replace(".", "").Replace(" ", "").Replace(";", "").Replace("(", "").Replace(")", "").Replace(";", "").Replace("*", "").Replace("/", "").Replace("N", "").Replace("#", "").Replace("+", "").Replace("-", "");
+                            var val = newValue.ToString().Replace(",", "").Replace(".", "").Replace(" ", "").Replace(";", "").Replace("(", "").Replace(")", "").Replace(";", "").Replace("*", "").Replace("/", "").Replace("N", "").Replace("#", "").Replace("+", "").Replace("-", "");
                             if (!string.IsNullOrEmpty(val) && !string.IsNullOrWhiteSpace(val))
                             {
                                 // Telephone input is grouped by the mask. For example, "771234567"
@@ -134,11 +134,11 @@ namespace AppPos.UserControls
                             // The first three digits are read as an integer prefix, so "771..." is
                             // looked up as 771 against Debut.
                             int newDebut = int.Parse(number.Substring(0, 3));
-                            // If no range matches, tete is the default ID. Any exception from the
+                            // If no range matches, idOperateur is the default ID. Any exception from the
                             // lookup ends in the empty catch, and the icon keeps its previous
                             // source.
-                            var tete = Data.Operateur_Plage_Numero.Where(c => c.Debut == newDebut).Select(c => c.ID_Operateur).FirstOrDefault();
-                            var p = Data.Produit.Where(c => c.ID_Operateur == tete).FirstOrDefault();
+                            var idOperateur = Data.Operateur_Plage_Numero.Where(c => c.Debut == newDebut).Select(c => c.ID_Operateur).FirstOrDefault();
+                            var p = Data.Produit.Where(c => c.ID_Operateur == idOperateur).FirstOrDefault();
                             control.Icone.Source = p.Source;
                         }
                         else
@@ -170,7 +170,7 @@ namespace AppPos.UserControls
                 IsSeparatedS = IsSeparated;
                 return (string)GetValue(ValueProperty);
             }
-            set => SetValue(ValueProperty, (string)value);
+            set => SetValue(ValueProperty, value);
         }
 
         public static readonly BindableProperty IsPasswordProperty =
@@ -195,7 +195,7 @@ namespace AppPos.UserControls
             get => (bool)GetValue(IsPasswordProperty);
             set
             {
-                SetValue(IsPasswordProperty, (bool)value);
+                SetValue(IsPasswordProperty, value);
                 OnPropertyChanged(nameof(IsPassword));
             }
         }
@@ -227,7 +227,7 @@ namespace AppPos.UserControls
             get => (bool)GetValue(IsFocusProperty);
             set
             {
-                SetValue(IsFocusProperty, (bool)value);
+                SetValue(IsFocusProperty, value);
                 OnPropertyChanged(nameof(IsFocus));
             }
         }
@@ -246,7 +246,7 @@ namespace AppPos.UserControls
         public bool IsSeparated
         {
             get => (bool)GetValue(IsSeparatedProperty);
-            set => SetValue(IsSeparatedProperty, (bool)value);
+            set => SetValue(IsSeparatedProperty, value);
         }
 
         public static readonly BindableProperty PlaceholderProperty =
@@ -272,7 +272,7 @@ namespace AppPos.UserControls
             get => (string)GetValue(PlaceholderProperty);
             set
             {
-                SetValue(PlaceholderProperty, (string)value);
+                SetValue(PlaceholderProperty, value);
                 OnPropertyChanged(nameof(Placeholder));
             }
         }
@@ -299,7 +299,7 @@ namespace AppPos.UserControls
             get => (string)GetValue(TitleProperty);
             set
             {
-                SetValue(TitleProperty, (string)value);
+                SetValue(TitleProperty, value);
                 OnPropertyChanged(nameof(Title));
             }
         }
@@ -326,7 +326,7 @@ namespace AppPos.UserControls
             get => (Color)GetValue(TitleColorProperty);
             set
             {
-                SetValue(TitleColorProperty, (Color)value);
+                SetValue(TitleColorProperty, value);
                 OnPropertyChanged(nameof(TitleColor));
             }
         }
@@ -435,7 +435,7 @@ namespace AppPos.UserControls
             InitializeComponent();
             // The binding is set after InitializeComponent because ValueText exists only from
             // then. It ties the Entry text to Value both ways, so typing runs OnValueChanged.
-            ValueText.SetBinding(Entry.TextProperty, new Binding("Value", BindingMode.TwoWay, null, null, null, this));
+            ValueText.SetBinding(Entry.TextProperty, new Binding("Value", BindingMode.TwoWay, source: this));
         }
 
         public void SetFocus()

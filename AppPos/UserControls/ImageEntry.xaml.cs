@@ -251,12 +251,12 @@ namespace AppPos.UserControls
                     // 2".
                     if (text.Length >= item.Key + 1)
                     {
-                        var start = item.Value.ToString();
+                        var separator = item.Value.ToString();
                         // The space is not inserted again when it is already there, so formatted
                         // text passed back in keeps single spaces.
-                        if (text.Substring(item.Key, 1) != start)
+                        if (text.Substring(item.Key, 1) != separator)
                         {
-                            text = text.Insert(item.Key, start);
+                            text = text.Insert(item.Key, separator);
                         }
                     }
                 }

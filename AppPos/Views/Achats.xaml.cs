@@ -1,3 +1,4 @@
+using AppPos.Models;
 using AppPos.ViewsModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -16,8 +17,8 @@ namespace AppPos.Views
             base.OnAppearing();
 
             // History reloads on every appearance so returning to the page shows current
-            // purchases; argument 3 is passed as the control expects.
-            UCAchat.Load_Data(3);
+            // purchases of the point-of-sale sale type.
+            UCAchat.Load_Data((int)transactionstype.Achat);
 
             vm.OnRefreshAsync();
         }

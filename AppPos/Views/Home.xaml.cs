@@ -44,7 +44,7 @@ namespace AppPos.Views
         {
             var market = "";
             var country = RegionInfo.CurrentRegion.Name.ToLower();
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 market = @"https://play.google.com/store/apps/details?id=APP_PACKAGE_ID";
             }
@@ -83,7 +83,7 @@ namespace AppPos.Views
                     // shows, so the message appears only once.
                     await Task.Delay(1500);
                     Data.Display_Message = false;
-                    AppPos.Views.Popup.MessageDialog.Show(MessageDialogType.Success, Data.Message);
+                    MessageDialog.Show(MessageDialogType.Success, Data.Message);
                 }
                 base.OnAppearing();
             }
@@ -113,7 +113,7 @@ namespace AppPos.Views
 
             Grid LyaoutMenu = new Grid()
             {
-                ColumnDefinitions = (ColumnDefinitionCollection)new ColumnDefinitionCollectionTypeConverter().ConvertFromInvariantString("Auto,*")
+                ColumnDefinitions = { new ColumnDefinition { Width = GridLength.Auto }, new ColumnDefinition { Width = GridLength.Star } }
             };
 
             var tapTheme = new TapGestureRecognizer();
@@ -185,10 +185,10 @@ namespace AppPos.Views
                 ToolbarItems.Add(menu);
             }
 
-            var CollectionViewPos = new Grid
+            var GridPage = new Grid
             {
-                RowDefinitions = (RowDefinitionCollection)new RowDefinitionCollectionTypeConverter().ConvertFromInvariantString("90,110,*"),
-                ColumnDefinitions = (ColumnDefinitionCollection)new ColumnDefinitionCollectionTypeConverter().ConvertFromInvariantString("*,*,*,*"),
+                RowDefinitions = { new RowDefinition { Height = new GridLength(90) }, new RowDefinition { Height = new GridLength(110) }, new RowDefinition { Height = GridLength.Star } },
+                ColumnDefinitions = { new ColumnDefinition { Width = GridLength.Star }, new ColumnDefinition { Width = GridLength.Star }, new ColumnDefinition { Width = GridLength.Star }, new ColumnDefinition { Width = GridLength.Star } },
                 Margin = new Thickness(0, 40, 0, 0),
                 Padding = new Thickness(0),
                 RowSpacing = 0,
@@ -205,7 +205,7 @@ namespace AppPos.Views
             };
             Grid.SetRow(FraLine, 0);
             Grid.SetColumnSpan(FraLine, 4);
-            CollectionViewPos.Children.Add(FraLine);
+            GridPage.Children.Add(FraLine);
 
             var FraSolde = new Frame
             {
@@ -229,8 +229,8 @@ namespace AppPos.Views
 
             var GridSolde = new Grid
             {
-                ColumnDefinitions = (ColumnDefinitionCollection)new ColumnDefinitionCollectionTypeConverter().ConvertFromInvariantString("40,*"),
-                RowDefinitions = (RowDefinitionCollection)new RowDefinitionCollectionTypeConverter().ConvertFromInvariantString("35,*")
+                ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(40) }, new ColumnDefinition { Width = GridLength.Star } },
+                RowDefinitions = { new RowDefinition { Height = new GridLength(35) }, new RowDefinition { Height = GridLength.Star } }
             };
 
             var lblSoldeIcone = new Label
@@ -269,7 +269,7 @@ namespace AppPos.Views
             GridSolde.Children.Add(Lsolde);
 
             FraSolde.Content = GridSolde;
-            CollectionViewPos.Children.Add(FraSolde);
+            GridPage.Children.Add(FraSolde);
 
             var FraCommission = new Frame
             {
@@ -293,8 +293,8 @@ namespace AppPos.Views
 
             var GridCommission = new Grid
             {
-                ColumnDefinitions = (ColumnDefinitionCollection)new ColumnDefinitionCollectionTypeConverter().ConvertFromInvariantString("40,*"),
-                RowDefinitions = (RowDefinitionCollection)new RowDefinitionCollectionTypeConverter().ConvertFromInvariantString("35,*")
+                ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(40) }, new ColumnDefinition { Width = GridLength.Star } },
+                RowDefinitions = { new RowDefinition { Height = new GridLength(35) }, new RowDefinition { Height = GridLength.Star } }
             };
 
             var lblCommissionIcone = new Label
@@ -332,12 +332,12 @@ namespace AppPos.Views
             GridCommission.Children.Add(lblCommissionA);
 
             FraCommission.Content = GridCommission;
-            CollectionViewPos.Children.Add(FraCommission);
+            GridPage.Children.Add(FraCommission);
 
             var GridActions = new Grid
             {
-                ColumnDefinitions = (ColumnDefinitionCollection)new ColumnDefinitionCollectionTypeConverter().ConvertFromInvariantString("*,*,*,*"),
-                RowDefinitions = (RowDefinitionCollection)new RowDefinitionCollectionTypeConverter().ConvertFromInvariantString("50,*"),
+                ColumnDefinitions = { new ColumnDefinition { Width = GridLength.Star }, new ColumnDefinition { Width = GridLength.Star }, new ColumnDefinition { Width = GridLength.Star }, new ColumnDefinition { Width = GridLength.Star } },
+                RowDefinitions = { new RowDefinition { Height = new GridLength(50) }, new RowDefinition { Height = GridLength.Star } },
                 BackgroundColor = Color.White,
                 Padding = new Thickness(5, 25, 5, 5),
                 Margin = new Thickness(-5, -10, -5, 0)
@@ -406,7 +406,7 @@ namespace AppPos.Views
             GridActions.Children.Add(new Label { Text = "Canal +", FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.Center }, 2, 1);
             GridActions.Children.Add(new Label { Text = "Client", FontAttributes = FontAttributes.Bold, HorizontalOptions = LayoutOptions.Center }, 3, 1);
 
-            CollectionViewPos.Children.Add(GridActions);
+            GridPage.Children.Add(GridActions);
 
             var StackOperations = new StackLayout
             {
@@ -426,9 +426,9 @@ namespace AppPos.Views
             listView.SetBinding(ItemsView.ItemsSourceProperty, "Operations");
             StackOperations.Children.Add(listView);
 
-            CollectionViewPos.Children.Add(StackOperations);
+            GridPage.Children.Add(StackOperations);
 
-            Content = CollectionViewPos;
+            Content = GridPage;
         }
 
         /// <summary>

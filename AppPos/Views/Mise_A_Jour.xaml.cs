@@ -18,7 +18,7 @@ namespace AppPos.Views {
             // False means no app on the device can open the store link.
             if (await Launcher.TryOpenAsync (new Uri("https://play.google.com/store/apps/details?id=com.example.pos")) == false)
             {
-            MessageDialog.Show (MessageDialogType.Error, "Votre appareil ne supporte pas cette fonctionnalité!", null);
+            MessageDialog.Show (MessageDialogType.Error, "Votre appareil ne supporte pas cette fonctionnalité!");
             }
         }
     }

@@ -104,7 +104,7 @@ namespace AppPos.ViewsModels
         {
             try
             {
-                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.", null);
+                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.");
                 UpdateData = true;
                 Task.Run<Task>(Lancer_Update_View);
             }
@@ -124,8 +124,8 @@ namespace AppPos.ViewsModels
             try
             {
                 Liste_Produit = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 1).ToList();
-                var e = await Operation.NB_Element_En_AttenteAsync(1);
-                bool Verifier = e > 0;
+                var nb_element_en_attente = await Operation.NB_Element_En_AttenteAsync(1);
+                bool Verifier = nb_element_en_attente > 0;
                 // Polls every 3 seconds while operation type 1 still has pending items; setting
                 // UpdateData to false through Dispose ends the loop after the current pass.
                 while (Verifier && UpdateData)
@@ -144,8 +144,8 @@ namespace AppPos.ViewsModels
                         });
                     }
 
-                    e = await Operation.NB_Element_En_AttenteAsync(1);
-                    Verifier = e > 0;
+                    nb_element_en_attente = await Operation.NB_Element_En_AttenteAsync(1);
+                    Verifier = nb_element_en_attente > 0;
                     await Task.Delay(3000);
                 }
                 return;

@@ -70,7 +70,7 @@ namespace AppPos.ViewsModels
                 // Setting the flag first lets each pull-to-refresh restart polling after Dispose
                 // stopped it.
                 UpdateData = true;
-                Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 3).ToList();
+                Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == (int)transactionstype.Achat).ToList();
                 // Awaited, so the refresh lasts until no operation of type 3 is still pending.
                 await Task.Run(Update_ViewAsync);
             }
@@ -84,7 +84,7 @@ namespace AppPos.ViewsModels
         {
             try
             {
-                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.", null);
+                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.");
                 UpdateData = true;
                 // Polling starts without being awaited; errors inside it are swallowed in
                 // Update_ViewAsync.
@@ -121,14 +121,14 @@ namespace AppPos.ViewsModels
             {
                 // The first fetch fills Operations before the pending count is checked, so the
                 // list shows even when nothing is pending.
-                Operations = await Operation.GetEvtetixAsync(3);
-                Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 3).ToList();
-                var e = await Operation.NB_Element_En_AttenteAsync(3);
-                bool Verifier = e > 0;
+                Operations = await Operation.GetEvtetixAsync((int)transactionstype.Achat);
+                Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == (int)transactionstype.Achat).ToList();
+                var nb_element_en_attente = await Operation.NB_Element_En_AttenteAsync((int)transactionstype.Achat);
+                bool Verifier = nb_element_en_attente > 0;
                 // Polls type 3 every 3 seconds while items are pending and UpdateData stays true.
                 while (Verifier && UpdateData)
                 {
-                    var nouvellesOperations = await Operation.GetEvtetixAsync(3);
+                    var nouvellesOperations = await Operation.GetEvtetixAsync((int)transactionstype.Achat);
 
                     // The fetched list replaces the shown one only when the service reports a
                     // change; otherwise the new result is dropped.
@@ -139,12 +139,12 @@ namespace AppPos.ViewsModels
                         {
                             Operations.Clear();
                             Liste_Commission.Clear();
-                            Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 3).ToList();
+                            Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == (int)transactionstype.Achat).ToList();
                             Operations = nouvellesOperations;
                         });
                     }
-                    e = await Operation.NB_Element_En_AttenteAsync(3);
-                    Verifier = e > 0;
+                    nb_element_en_attente = await Operation.NB_Element_En_AttenteAsync((int)transactionstype.Achat);
+                    Verifier = nb_element_en_attente > 0;
                     await Task.Delay(3000);
                 }
             }

@@ -589,7 +589,7 @@ namespace AppPos.ViewsModels
         {
             try
             {
-                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.", null);
+                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.");
                 UpdateData = true;
                 // The refresh runs in the background, so the dialog and the caller do not wait for
                 // the polling to finish.

@@ -92,14 +92,14 @@ namespace AppPos.ViewsModels
                 {
                     UpdateData = true;
                     List<ItemElementM> Temp = new List<ItemElementM>();
-                    var control = await Operation.GetHistorique(Page_ID, (long)ID_Dernier_Element);
+                    var historique = await Operation.GetHistorique(Page_ID, (long)ID_Dernier_Element);
 
-                    if (control.Count() > 0)
+                    if (historique.Count() > 0)
                     {
                         // Each fetched page becomes one group titled with its first item's date in
                         // the full date/short time pattern.
-                        Titre = control.FirstOrDefault().Create_Date.ToString("f");
-                        foreach (var item in control)
+                        Titre = historique.FirstOrDefault().Create_Date.ToString("f");
+                        foreach (var item in historique)
                         {
                             if (Page_ID == 1 || Page_ID == 3 || Page_ID == 2)
                             {

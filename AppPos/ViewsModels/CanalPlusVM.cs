@@ -228,7 +228,7 @@ namespace AppPos.ViewsModels
                 while (Verifier && UpdateData)
                 {
 
-                    List<ItemElementM> temp = await Operation.GetEvtetixAsync(5);
+                    List<ItemElementM> nouvellesOperations = await Operation.GetEvtetixAsync(5);
                     if (Operation.HasUpdateItem)
                     {
                         // Clears the old lists before replacing them, so any view still holding
@@ -236,7 +236,7 @@ namespace AppPos.ViewsModels
                         Operations.Clear();
                         Liste_Commission.Clear();
                         Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 5).ToList();
-                        Operations = temp;
+                        Operations = nouvellesOperations;
                     }
 
                     nb_element_en_attente = await Operation.NB_Element_En_AttenteAsync(5);

@@ -68,9 +68,9 @@ namespace AppPos.ViewsModels
                 await Xamarin.Essentials.SecureStorage.SetAsync("MotDePasse", Code_Client);
                 var userDataJson = await response.Content.ReadAsStringAsync();
 
-                UserData temp = await BlobCache.LocalMachine.GetObject<UserData>("UserData");
-                temp.Code_Access = Code_Client;
-                await BlobCache.LocalMachine.InsertObject("UserData", temp);
+                UserData userData = await BlobCache.LocalMachine.GetObject<UserData>("UserData");
+                userData.Code_Access = Code_Client;
+                await BlobCache.LocalMachine.InsertObject("UserData", userData);
 
                 await Data.InitUserDataAsync();
 

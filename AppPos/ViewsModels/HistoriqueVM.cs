@@ -156,7 +156,7 @@ namespace AppPos.ViewsModels
             }
             catch (Exception err)
             {
-                // The same reset is repeated here because an exception skips line 167.
+                // The same reset is repeated here because an exception skips the one above.
                 IsRefreshing = false;
                 MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");
             }

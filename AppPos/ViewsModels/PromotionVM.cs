@@ -145,7 +145,7 @@ namespace AppPos.ViewsModels
                     }
                     else if (response.StatusCode == HttpStatusCode.InternalServerError)
                     {
-                        MessageDialog.Show(MessageDialogType.Warning, "Erreur interne", null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Erreur interne");
                     }
                     else if (response.StatusCode == HttpStatusCode.BadRequest)
                     {
@@ -153,16 +153,16 @@ namespace AppPos.ViewsModels
                         // deserialized to string before being shown.
                         string result = await response.Content.ReadAsStringAsync();
                         var data = JsonConvert.DeserializeObject<string>(result);
-                        MessageDialog.Show(MessageDialogType.Warning, data, null);
+                        MessageDialog.Show(MessageDialogType.Warning, data);
                     }
                     else
                     {
-                        MessageDialog.Show(MessageDialogType.Warning, "Erreur!", null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Erreur!");
                     }
                 }
                 catch (Exception)
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Impossible de charger vos informations personnels.", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Impossible de charger vos informations personnels.");
                 }
             }
 

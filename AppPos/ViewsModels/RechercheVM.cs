@@ -106,17 +106,17 @@ namespace AppPos.ViewsModels
                             // before the message appears.
                             if (Historique.Count == 0)
                             {
-                                MessageDialog.Show(MessageDialogType.Warning, "Aucun resultat.", null);
+                                MessageDialog.Show(MessageDialogType.Warning, "Aucun resultat.");
                             }
                         }
                     }
                     else if (response.StatusCode == HttpStatusCode.BadGateway)
                     {
-                        MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!", null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
                     }
                     else if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
-                        MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ", null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ");
                     }
                     else
                     {
@@ -124,7 +124,7 @@ namespace AppPos.ViewsModels
                         // would throw into the catch.
                         string result = await response.Content.ReadAsStringAsync();
                         var data = JsonConvert.DeserializeObject<Models.Message_RetourM>(result);
-                        MessageDialog.Show(MessageDialogType.Warning, "Echec : " + data.Message, null);
+                        MessageDialog.Show(MessageDialogType.Warning, "Echec : " + data.Message);
                     }
 
                     // Reset on both the success and error paths; the catch resets it too, so the
@@ -137,7 +137,7 @@ namespace AppPos.ViewsModels
 
 
                     IsRefreshing = false;
-                    MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");
 
 
 

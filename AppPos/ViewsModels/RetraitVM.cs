@@ -131,7 +131,7 @@ namespace AppPos.ViewsModels
             try
             {
 
-                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.", null);
+                MessageDialog.Show(MessageDialogType.Success, "Enregistrement effectué avec success.");
 
                 // Must be true before Update_ViewAsync starts, or the polling loop exits at once.
                 UpdateData = true;
@@ -168,7 +168,7 @@ namespace AppPos.ViewsModels
                 // ends it silently.
                 while (Verifier && UpdateData)
                 {
-                    var item = await Operation.GetEvtetixAsync(2);
+                    var nouvellesOperations = await Operation.GetEvtetixAsync(2);
 
 
                     // The list is replaced only when the service flags a change, avoiding needless
@@ -184,7 +184,7 @@ namespace AppPos.ViewsModels
                             Operations.Clear();
                             Liste_Commission.Clear();
                             Liste_Commission = Data.dataEvtetix.dataCommissionEvtetix.Where(c => c.ID == 2).ToList();
-                            Operations = item;
+                            Operations = nouvellesOperations;
                         });
                     }
 

@@ -42,7 +42,7 @@ namespace AppPos.ViewsModels
         {
             // Nothing is sent here; the request goes out only from OKAction when the user
             // confirms.
-            MessageDialog.Show(MessageDialogType.Confirmation, "Confirmez vous cette suppression?", true, OKAction, CancelAction, false);
+            MessageDialog.Show(MessageDialogType.Confirmation, "Confirmez vous cette suppression?", true, OKAction, CancelAction);
         }
 
         /// <summary>
@@ -53,15 +53,15 @@ namespace AppPos.ViewsModels
         {
             try
             {
-                SuppressionItem evtetixImput = new SuppressionItem();
+                SuppressionItem suppressionItem = new SuppressionItem();
 
-                evtetixImput.ID_Client = Data.userData.ID_Client;
-                evtetixImput.Motif = Motif;
+                suppressionItem.ID_Client = Data.userData.ID_Client;
+                suppressionItem.Motif = Motif;
 
 
 
                 Loader.Show();
-                HttpResponseMessage response = await ApiCaller.Post<SuppressionItem>(ApiRoutes.SuprimerClient, evtetixImput);
+                HttpResponseMessage response = await ApiCaller.Post<SuppressionItem>(ApiRoutes.SuprimerClient, suppressionItem);
                 // Hidden before the status check; an exception from the post hides it in the catch.
                 Loader.Hide();
 
@@ -83,17 +83,17 @@ namespace AppPos.ViewsModels
                 }
                 else if (response.StatusCode == HttpStatusCode.BadGateway)
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Veuillez vérifier votre connexion!");
                 }
                 else if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
-                    MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ", null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Accès interdit ");
                 }
                 else
                 {
                     string result = await response.Content.ReadAsStringAsync();
                     var data = JsonConvert.DeserializeObject<Models.Message_RetourM>(result);
-                    MessageDialog.Show(MessageDialogType.Warning, "Echec : " + data.Message, null);
+                    MessageDialog.Show(MessageDialogType.Warning, "Echec : " + data.Message);
                 }
             }
             catch (Exception)
@@ -101,7 +101,7 @@ namespace AppPos.ViewsModels
 
 
                 Loader.Hide();
-                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ", null);
+                MessageDialog.Show(MessageDialogType.Warning, "Echec Creation. ");
 
 
 

@@ -19,9 +19,7 @@ namespace AppPos.ViewsModels
          supprimer ?? (supprimer = new Command(PerformSupprimer));
         void PerformSupprimer()
         {
-            string msg;
-            msg = "Confirmez vous cette suppression? ";
-            MessageDialog.Show(MessageDialogType.Confirmation, msg, true, OKAction, CancelAction);
+            MessageDialog.Show(MessageDialogType.Confirmation, "Confirmez vous cette suppression? ", true, OKAction, CancelAction);
 
         }
         /// <summary>
@@ -32,12 +30,12 @@ namespace AppPos.ViewsModels
         {
             try
             {
-                SuppressionItem d = new SuppressionItem();
+                SuppressionItem suppressionItem = new SuppressionItem();
                 // Read when the user confirms, not when the screen opens.
-                d.ID_Client = Data.userData.ID_Client;
-                d.Motif = Motif;
+                suppressionItem.ID_Client = Data.userData.ID_Client;
+                suppressionItem.Motif = Motif;
                 Loader.Show();
-                var reponse = await ApiCaller.Post(ApiRoutes.SuprimerClientLocalisation, d);
+                var reponse = await ApiCaller.Post(ApiRoutes.SuprimerClientLocalisation, suppressionItem);
                 Loader.Hide();
                 if (reponse.IsSuccessStatusCode)
                 {

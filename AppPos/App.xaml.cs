@@ -38,10 +38,9 @@ namespace AppPos
                 }
 
                 //Create Task and Wait
-                Task createTask = Task.Run(() => ViewsModels.Utility.Set_Up_Url());
                 // Set_Up_Url must finish before Utility.Disponible is read below; WaitAll blocks
                 // the UI thread until it does.
-                Task.WaitAll(createTask);
+                Task.WaitAll(Task.Run(() => ViewsModels.Utility.Set_Up_Url()));
 
                 if (Utility.Disponible == false)
                 {
@@ -51,28 +50,24 @@ namespace AppPos
                 {
                     var resultatInitGlobal = false;
                     //Create Task and Wait
-                    Task Taske = Task.Run(async () => resultatInitGlobal = await Data.InitGlobalDataAsync());
-                    Task.WaitAll(Taske);
+                    Task.WaitAll(Task.Run(async () => resultatInitGlobal = await Data.InitGlobalDataAsync()));
                     if (resultatInitGlobal)
                     {
                         var resultatInitUserData = false;
                         var resultatInitEvtetixDataA = false;                    
-                        var IsOnlineAsync = false;
+                        var resultatIsOnline = false;
                         //Create Task and Wait
-                        Task Task1 = Task.Run(async () => resultatInitUserData = await Data.InitUserDataAsync());
                         // Each load is awaited before the next starts, so these steps run one
                         // after another in this order.
-                        Task.WaitAll(Task1);
+                        Task.WaitAll(Task.Run(async () => resultatInitUserData = await Data.InitUserDataAsync()));
 
-                        Task Task3 = Task.Run(async () => resultatInitEvtetixDataA = await Data.InitEvtetixDataAsync());
-                        Task.WaitAll(Task3);
+                        Task.WaitAll(Task.Run(async () => resultatInitEvtetixDataA = await Data.InitEvtetixDataAsync()));
 
-                        Task Task4 = Task.Run(async () => IsOnlineAsync = await Models.Operation.IsOnlineAsync());
-                        Task.WaitAll(Task4);
+                        Task.WaitAll(Task.Run(async () => resultatIsOnline = await Models.Operation.IsOnlineAsync()));
 
                         // The main shell opens only when user data, shared data and the online
                         // check all succeed; any false sends the user to login.
-                        if (resultatInitUserData && resultatInitEvtetixDataA && IsOnlineAsync)
+                        if (resultatInitUserData && resultatInitEvtetixDataA && resultatIsOnline)
                         {
                             Service.PushServeur.Connect();
                             MainPage = new Views.AppShell();
@@ -84,8 +79,7 @@ namespace AppPos
                     {
                         // Global data failed to load, so LoadData runs before falling back to the
                         // login screen.
-                        Task Taske2 = Task.Run(async () => await Service.Tools.LoadData());
-                        Task.WaitAll(Taske2);
+                        Task.WaitAll(Task.Run(async () => await Service.Tools.LoadData()));
                         MainPage = new NavigationPage(new Views.Login());
                     }
                 }

@@ -111,7 +111,7 @@ namespace AppPos.Models
                     Image = "\ue877";
                     Couleur = "Green";
                 }
-                else if ((Etat == 0))
+                else if (Etat == 0)
                 {
                     Image = "\ue876";
                     Couleur = "Gray";
@@ -223,7 +223,7 @@ namespace AppPos.Models
                     Image = "\ue877";
                     Couleur = "Green";
                 }
-                else if ((Etat == 0))
+                else if (Etat == 0)
                 {
                     Image = "\ue876";
                     Couleur = "Gray";
@@ -400,15 +400,15 @@ namespace AppPos.Models
         {
             get
             {
-                string addone = string.Empty;
+                string numfinal = string.Empty;
 
                 if (NumeroRecharger != null && NumeroRecharger != "")
                     if (long.TryParse(NumeroRecharger, out long n))
-                    addone = FormatNumeroTelephone.FormatNumero(NumeroRecharger);
+                    numfinal = FormatNumeroTelephone.FormatNumero(NumeroRecharger);
                     else
-                    addone = NumeroRecharger;
+                    numfinal = NumeroRecharger;
 
-                return addone;
+                return numfinal;
             }
         }
     }

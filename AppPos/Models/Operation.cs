@@ -44,7 +44,7 @@ namespace AppPos.Models
                 {
                     Liste = await Akavache.BlobCache.LocalMachine.GetObject<List<ItemElementM>>("Liste_Evtetix");
                 }
-                catch (KeyNotFoundException kes)
+                catch (KeyNotFoundException)
                 {
                     await Akavache.BlobCache.LocalMachine.InsertObject<List<ItemElementM>>("Liste_Evtetix", Liste);
                 }
@@ -55,7 +55,7 @@ namespace AppPos.Models
                 // Rewrites the same key with no expiry, replacing the one-hour entry stored above.
                 await Akavache.BlobCache.LocalMachine.InsertObject<DateTime>("Date_Derniere_Operation", DateTime.Now);
             }
-            catch (Exception w)
+            catch (Exception)
             {
 
             }
@@ -132,12 +132,12 @@ namespace AppPos.Models
         {
             try
             {
-                GetEvtetixImput Nele = new GetEvtetixImput();
-                Nele.ID_Client = Data.userData.ID_Client;
-                Nele.Element = LEnAttente;
+                GetEvtetixImput Input = new GetEvtetixImput();
+                Input.ID_Client = Data.userData.ID_Client;
+                Input.Element = LEnAttente;
 
 
-                var response = await Service.ApiCaller.Post<GetEvtetixImput>(Service.ApiRoutes.GetEtatEvtetix, Nele);
+                var response = await Service.ApiCaller.Post<GetEvtetixImput>(Service.ApiRoutes.GetEtatEvtetix, Input);
                 if (response.IsSuccessStatusCode)
                 {
 
@@ -165,7 +165,7 @@ namespace AppPos.Models
                     JetonServeur.Cancel();
                 }
             }
-            catch (Exception ewwe)
+            catch (Exception)
             {
                 if (JetonServeur != null && !JetonServeur.IsCancellationRequested)
                 {
@@ -231,7 +231,7 @@ namespace AppPos.Models
                     await Akavache.BlobCache.LocalMachine.InsertObject<List<ItemElementM>>("Liste_Evtetix", LNEWEvtetix);
                 }
             }
-            catch (Exception wkde)
+            catch (Exception)
             {
             }
         }
@@ -263,7 +263,7 @@ namespace AppPos.Models
                 }
                 await Akavache.BlobCache.LocalMachine.InsertObject<List<ItemElementM>>("Liste_Evtetix", LNEWEvtetix);
             }
-            catch (Exception wkde)
+            catch (Exception)
             {
             }
         }
@@ -286,7 +286,7 @@ namespace AppPos.Models
                     return Liste.Where(c => c.ID_Client == ID_Client && c.ID_Type == ID_Type && c.EnAttente).Count();
                 }
             }
-            catch (KeyNotFoundException np)
+            catch (KeyNotFoundException)
             {
                 // A missing list is created empty so later reads and writes find the key.
                 await Akavache.BlobCache.LocalMachine.InsertObject<List<ItemElementM>>("Liste_Evtetix", new List<ItemElementM>());
@@ -327,8 +327,7 @@ namespace AppPos.Models
                                 string resultat = await reader.ReadToEndAsync();
                                 // The deserialized list is returned as is. It is not merged into
                                 // the local cache.
-                                var Evtetix = JsonConvert.DeserializeObject<List<ItemElementM>>(resultat);
-                                return Evtetix;
+                                return JsonConvert.DeserializeObject<List<ItemElementM>>(resultat);
 
                             }
                         }
@@ -339,7 +338,7 @@ namespace AppPos.Models
                     return LElement;
                 }
             }
-            catch (Exception ewwwe)
+            catch (Exception)
             {
 
                 return LElement;
@@ -363,11 +362,11 @@ namespace AppPos.Models
                     return false;
                 }
             }
-            catch (KeyNotFoundException kde)
+            catch (KeyNotFoundException)
             {
                 return false;
             }
-            catch (Exception ee)
+            catch (Exception)
             {
                 return false;
             }
@@ -384,13 +383,11 @@ namespace AppPos.Models
                 // ordered by ID_Element, newest first in both cases.
                 if (ID_Type == 0)
                 {
-                    var LClient = LST_Evtetix.Where(c => c.ID_Client == ID_Client).OrderByDescending(c => c.Create_Date).ToList();
-                    LST_Evtetix = LClient;
+                    LST_Evtetix = LST_Evtetix.Where(c => c.ID_Client == ID_Client).OrderByDescending(c => c.Create_Date).ToList();
                 }
                 else
                 {
-                    var LType = LST_Evtetix.Where(c => c.ID_Client == ID_Client && c.ID_Type == ID_Type).OrderByDescending(c => c.ID_Element).ToList();
-                    LST_Evtetix = LType;
+                    LST_Evtetix = LST_Evtetix.Where(c => c.ID_Client == ID_Client && c.ID_Type == ID_Type).OrderByDescending(c => c.ID_Element).ToList();
                 }
 
                 if (LST_Evtetix.Count() > 0)
@@ -402,7 +399,7 @@ namespace AppPos.Models
                     return new List<ItemElementM>();
                 }
             }
-            catch (KeyNotFoundException hsb)
+            catch (KeyNotFoundException)
             {
                 // Only a missing key is handled here. Other exceptions reach the caller.
                 return Liste_Element;
@@ -413,29 +410,29 @@ namespace AppPos.Models
         /// Applies a push message: stores the balance and commission data, updates the matching
         /// entry, prunes expired settled ones, then broadcasts the list.
         /// </summary>
-        public static async Task Initialisation(PushData outPuEvtetix)
+        public static async Task Initialisation(PushData pushData)
         {
             try
             {
                 Operation.HasUpdateItem = false;
-                AppPos.ViewsModels.DataEvtetix dataEvtetix = new ViewsModels.DataEvtetix(outPuEvtetix.S, outPuEvtetix.TC, outPuEvtetix.DCS);
+                AppPos.ViewsModels.DataEvtetix dataEvtetix = new ViewsModels.DataEvtetix(pushData.S, pushData.TC, pushData.DCS);
                 await Akavache.BlobCache.LocalMachine.InsertObject<DataEvtetix>("DataEvtetix", dataEvtetix);
                 await Data.InitEvtetixDataAsync();
                 List<ItemElementM> LNEWEvtetix = new List<ItemElementM>();
-                if (outPuEvtetix.I > 0)
+                if (pushData.I > 0)
                 {
                     var LESED = await Akavache.BlobCache.LocalMachine.GetObject<List<ItemElementM>>("Liste_Evtetix");
                     foreach (var Evtetix in LESED)
                     {
-                        if (Evtetix.ID_Element == outPuEvtetix.I && Evtetix.ID_Type == outPuEvtetix.T)
+                        if (Evtetix.ID_Element == pushData.I && Evtetix.ID_Type == pushData.T)
                         {
-                            if (Evtetix.Etat != outPuEvtetix.E)
+                            if (Evtetix.Etat != pushData.E)
                             {
 
                                 Operation.HasUpdateItem = true;
                             }
-                            Evtetix.SetEtat(outPuEvtetix.E);
-                            Evtetix.Message = outPuEvtetix.M;
+                            Evtetix.SetEtat(pushData.E);
+                            Evtetix.Message = pushData.M;
                             // Restarts the thirty-minute retention at the time of this push.
                             Evtetix.Expire_Date = DateTime.Now;
 
@@ -460,7 +457,7 @@ namespace AppPos.Models
                 Xamarin.Forms.MessagingCenter.Send<List<ItemElementM>>(LNEWEvtetix, "Hi");
                 LNEWEvtetix = null;
             }
-            catch (Exception wkde)
+            catch (Exception)
             {
             }
         }

@@ -82,12 +82,12 @@ namespace AppPos.Models
             {
                 string numfinal = string.Empty;
 
-                if (!string.IsNullOrEmpty(Telephone) && !string.IsNullOrEmpty(Telephone))
+                if (!string.IsNullOrEmpty(Telephone))
                 {
-                    long numOrange;
+                    long numero;
                     // long.TryParse also accepts a leading sign or surrounding spaces, and those
                     // reach the formatter unchanged.
-                    if (long.TryParse(Telephone, out numOrange))
+                    if (long.TryParse(Telephone, out numero))
                     {
                         numfinal = FormatNumeroTelephone.FormatNumero(Telephone);
                     }

@@ -56,8 +56,8 @@ namespace AppPos.Service
 
                 _httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Authorization", "Basic " + ViewsModels.Data.Authorization);
 
-                var c = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
-                return await _httpClient.PostAsync(url, c);
+                var content = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
+                return await _httpClient.PostAsync(url, content);
             }
             catch (Exception)
             {
@@ -160,8 +160,8 @@ namespace AppPos.Service
 
                 _httpClientTV.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Authorization", "Basic " + ViewsModels.Data.Authorization);
 
-                var c = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
-                return await _httpClientTV.PostAsync(url, c);
+                var content = new System.Net.Http.StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
+                return await _httpClientTV.PostAsync(url, content);
             }
             catch (Exception)
             {

@@ -99,9 +99,9 @@ namespace AppPos.Service
             try
             {
 
-                bool NB_Element_En_Attente = (await Models.Operation.NB_Element_En_AttenteAsync(0)) > 0;
+                bool Has_Element_En_Attente = (await Models.Operation.NB_Element_En_AttenteAsync(0)) > 0;
 
-                if (IsConnected && !NB_Element_En_Attente && !ViewsModels.Data.LabeledSwitch)
+                if (IsConnected && !Has_Element_En_Attente && !ViewsModels.Data.LabeledSwitch)
                 {
                     connection.Stop();
                 }
@@ -133,9 +133,9 @@ namespace AppPos.Service
                 try
                 {
 
-                    bool NB_Element_En_Attente = (await Models.Operation.NB_Element_En_AttenteAsync(0)) > 0;
+                    bool Has_Element_En_Attente = (await Models.Operation.NB_Element_En_AttenteAsync(0)) > 0;
 
-                    if (!IsConnected & NB_Element_En_Attente)
+                    if (!IsConnected && Has_Element_En_Attente)
                     {
 
                         await connection.Start();

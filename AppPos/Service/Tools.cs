@@ -14,7 +14,7 @@ namespace AppPos.Service
         {
             try
             {
-                var I = new App.InPutItem
+                var input = new App.InPutItem
                 {
                     LoadData = true,
                     Version = "3",
@@ -25,7 +25,7 @@ namespace AppPos.Service
 
 
 
-                var response = await ApiCaller.Post(ApiRoutes.PostData, I);
+                var response = await ApiCaller.Post(ApiRoutes.PostData, input);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -40,19 +40,19 @@ namespace AppPos.Service
                             {
                                 string Resultat = await textReader.ReadToEndAsync();
 
-                                var O = JsonConvert.DeserializeObject<App.OutEvtetixItem>(Resultat);
+                                var output = JsonConvert.DeserializeObject<App.OutEvtetixItem>(Resultat);
 
 
-                                if (O.GlobalData.Can_Acces)
+                                if (output.GlobalData.Can_Acces)
                                 {
                                
-                                    await BlobCache.LocalMachine.InsertObject("GlobalData", O.GlobalData);
-                                    await BlobCache.LocalMachine.InsertObject("Localite", O.Localite);
-                                    await BlobCache.LocalMachine.InsertObject("Produit", O.Produit);
-                                    await BlobCache.LocalMachine.InsertObject("ModePaiement", O.ModePaiement);
-                                    await BlobCache.LocalMachine.InsertObject("Operateur_Plage_Numero", O.Operateur_Plage_Numero);
-                                    await BlobCache.LocalMachine.InsertObject("ModePaiementCommission", O.ModePaiementCommission);
-                                    await BlobCache.LocalMachine.InsertObject("Abonnement_Canal", O.Abonnement_Canal);
+                                    await BlobCache.LocalMachine.InsertObject("GlobalData", output.GlobalData);
+                                    await BlobCache.LocalMachine.InsertObject("Localite", output.Localite);
+                                    await BlobCache.LocalMachine.InsertObject("Produit", output.Produit);
+                                    await BlobCache.LocalMachine.InsertObject("ModePaiement", output.ModePaiement);
+                                    await BlobCache.LocalMachine.InsertObject("Operateur_Plage_Numero", output.Operateur_Plage_Numero);
+                                    await BlobCache.LocalMachine.InsertObject("ModePaiementCommission", output.ModePaiementCommission);
+                                    await BlobCache.LocalMachine.InsertObject("Abonnement_Canal", output.Abonnement_Canal);
                                     await ViewsModels.Data.InitGlobalDataAsync();
                                     return true;
                                 }

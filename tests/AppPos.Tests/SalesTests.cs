@@ -231,7 +231,7 @@ namespace AppPos.Tests
         {
             await StartFresh();
             bool? onUiThread = null;
-            Ui(() => MessageDialog.Show(4, "Titre & fusion @ Sans valeur", true, () => onUiThread = !Device.IsInvokeRequired, null, true));
+            Ui(() => MessageDialog.Show(MessageDialogType.Confirmation, "Titre & fusion @ Sans valeur", true, () => onUiThread = !Device.IsInvokeRequired, null, true));
             Assert.Equal("Titre | Sans valeur", (await Dialog()).Replace("  ", " ").Trim());
             Assert.True(await Until(() => onUiThread));
         }

@@ -478,8 +478,7 @@ namespace AppPos.Views.Popup
             Montant.SetValue(ImageEntry.KeyboardValueProperty, Keyboard.Numeric);
             pile.Children.Add(Montant);
 
-            // Starts hidden; nothing in this file changes IsVisible, so it stays hidden unless set
-            // from elsewhere.
+            // Starts hidden; Produit_CheckedChanged shows it for every mode but 5.
             PaiementORMO = new StackLayout
             {
                 StyleId = "PaiementORMO",

@@ -92,7 +92,7 @@ namespace AppPos.Views.Popup
                 // OKAction runs only if the user confirms; CancelAction just clears the flag and
                 // the popup stays open.
                 MessageDialog.Show(MessageDialogType.Confirmation,
-                        $"Confirmez vous la recupération de vos commissions? ", true, OKAction, CancelAction,false);
+                        $"Confirmez vous la recupération de vos commissions? ", true, OKAction, CancelAction);
 
             };
             CancelBtn.Clicked += async (s, e) =>
